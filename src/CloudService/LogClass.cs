@@ -168,6 +168,14 @@ namespace CloudService {
             Log(time, txt, 0, endLine);
         }
 
+        public void Log(bool time, string txt) {
+            Log(time, txt, 0, true);
+        }
+
+        public void Log(bool time, string txt, int ticks) {
+            Log(time, txt, ticks, true);
+        }
+
         public static string GetLogsFolder() {
             string path;
             try {

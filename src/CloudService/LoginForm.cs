@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Reflection;
 
-namespace cloudService
+namespace CloudService
 {
 	public class LoginForm : Form
 	{
@@ -190,7 +190,7 @@ namespace cloudService
 
 			// cloud_token_time_out is passed by ref, so the login call writes it straight into
 			// CloudData.
-			uint status = serverProtocol.serverLoginCas5(MainForm.addrIdProv, MainForm.addrIdClientID, tUserName.Text, tPassword.Text, ref access_token, ref refresh_access_token, ref CloudData.cloud_token_time_out, ref exceptionMessage);
+			uint status = ServerProtocol.serverLoginCas5(tUserName.Text, tPassword.Text, ref access_token, ref refresh_access_token, ref CloudData.cloud_token_time_out, ref exceptionMessage);
 			if (status == 0)
 			{
 				CloudData.cloud_username = tUserName.Text;
@@ -207,69 +207,8 @@ namespace cloudService
 					Config.SetLastUserName(tUserName.Text);
 				}
 
-				//Get the card list from CAS-5.Cloud SCS for that user
-				status = serverProtocol.listCards(MainForm.addrScs, ref listing);
-				// status now holds the listCards result, so a failed listing goes through the same
-				// error path as a failed login. A null card array counts as no cards.
-				if (status == 0 && CloudData.cloud_cards != null)
-				{
-					for (int ci = 0; ci < CloudData.cloud_cards.Length; ci++)
-					{
-						if (CloudData.cloud_cards[ci].tokenFlags == 4)
-						{
-							//A saved certificate card. Check if it is still valid.
-							try
-							{
-								// validTo is parsed with the current culture and compared with
-								// local time. An unparsable date leaves valid as it was.
-								if (DateTime.Parse(CloudData.cloud_cards[ci].validTo) < DateTime.Now)
-								{
-									//Expired
-									CloudData.cloud_cards[ci].valid = false;
-								}
-							}
-							catch
-							{
-							}
-							// Saved certificate cards skip the key and certificate requests, and
-							// their certificates are not registered here.
-							continue;
-						}
-
-						// Get the card public keys list from CAS-5.Cloud SCS
-						// Needed to display the public keys in the window opened by
-						// applications using OCX
-
-						uint status2 = serverProtocol.listPubKeys(MainForm.addrScs, CloudData.cloud_cards[ci].nr, ref listing);
-						// status2 never feeds back into status, so one card's failure does not
-						// fail the sign-in. Certificates already on the card are registered even
-						// when listPubKeys failed.
-						if (status2 != 0)
-						{
-							//Could not get public keys. Check if this is because of blocked card
-							if (status2 == 10)
-							{
-								CloudData.cloud_cards[ci].valid = false;
-							}
-						}
-						else
-						{
-							//Get card certificate list from CAS-5.Cloud SCS. 
-							status2 = serverProtocol.listCertificates(MainForm.addrScs, CloudData.cloud_cards[ci], ref listing);
-						}
-
-						//Register all card certificates
-						if (CloudData.cloud_cards[ci].certificates != null)
-						{
-							//Register every certificate in the Windows Crypto Store
-							foreach (string cert in CloudData.cloud_cards[ci].certificates)
-							{
-								CloudData.cspRegisterCertificate(cert);
-							}
-						}
-
-					}
-				}
+				//Get the cards, their keys and certificates from CAS-5.Cloud SCS for that user
+				status = ServerProtocol.readAllCards(ref listing);
 			}
 
 			Cursor.Current = Cursors.Arrow;
@@ -583,7 +522,7 @@ namespace cloudService
 			// 
 			// PSimplySignIDPLogo
 			// 
-			this.PSimplySignIDPLogo.Image = global::cloudService.Properties.Resources.Minevel_IP_podstawowy;
+			this.PSimplySignIDPLogo.Image = global::CloudService.Properties.Resources.Minevel_IP_podstawowy;
 			this.PSimplySignIDPLogo.Location = new System.Drawing.Point(15, 86);
 			this.PSimplySignIDPLogo.Name = "PSimplySignIDPLogo";
 			this.PSimplySignIDPLogo.Size = new System.Drawing.Size(434, 165);

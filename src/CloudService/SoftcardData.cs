@@ -47,6 +47,14 @@ namespace CloudService
 
 		public const string MINEVEL_ID_PROVIDER_NAME = "Minevel Provider";
 
+		public const int TOKEN_LOGIN_NEED_NO = 0;
+		public const int TOKEN_LOGIN_NEED = 4;
+		public const int TOKEN_INITIALIZED = 8;
+		public const int TOKEN_PERSIONALIZED = 1024;
+		public const int SCF_INITPIN = 4;
+		public const int SCF_PINLOCAL = 8;
+		public const char PROFILE_QCD = 'Q';
+
 		/// <summary>
 		/// The match ignores surrounding whitespace and every CR and LF, then returns the string
 		/// exactly as stored. A null pubKey throws on Trim.
