@@ -1,0 +1,49 @@
+using Xunit;
+
+namespace CloudService.Tests
+{
+    /// <summary>
+    /// Rules the jobs rest on: the client-id codec (IDPData, the proxy password) and the reading
+    /// of card public keys.
+    /// </summary>
+    public class RulesTests
+    {
+        const string publicKey2048 = "-----BEGIN PUBLIC KEY-----\n" +
+            "MIIBIjANBgkqhkiG9w0BAQEFAAOCAQ8AMIIBCgKCAQEAnp5j4gs1J/NswKqtmH1H\n" +
+            "851Xrxzh6GotgXXcbFJr1cljV36xlgEDUmuWTTWzpfnAd4nyuB4ZtnHR4VAWD6Q7\n" +
+            "5FPgfX9aYMa6bE8LSJ36yvjSh0SEeJQuZjfA2N7jvrrV0y1EgmDvQZypbb8m4hUa\n" +
+            "k/w+ZnY7mpSWOJ5HRIKrbbAzCdCXECIg3xUm1b+/m6EEwfQx7xOWsQGg9lukeXos\n" +
+            "4c+qdBqwiHiz+g1kqi8VRS1eVRw+IaadozzYLTWo+DqN0Rgw7cHhPMVNOsYzJl/u\n" +
+            "H6bG1z4NyBMmiZJxRnxNFFG0Rzz2Y1DkNCHCuu55ro9DEc6tGCl8j1rcD+9ZdR6F\n" +
+            "WQIDAQAB\n" +
+            "-----END PUBLIC KEY-----";
+
+        [Fact]
+        public void ClientIdCodecRoundTripsAndIsUrlSafe()
+        {
+            string encoded = Config.getEndodedClientID("CloudService", "proxy", "p@ss:w/rd");
+            Assert.Matches("^[0-9A-F]+$", encoded);
+            string user = null, key = null;
+            Assert.True(Config.getDecodedClientID("CloudService", encoded, ref user, ref key));
+            Assert.Equal("proxy", user);
+            Assert.Equal("p@ss:w/rd", key);
+        }
+
+        [Fact]
+        public void ClientIdCodecRefusesWhatItDidNotEncode()
+        {
+            string encoded = Config.getEndodedClientID("CloudService", "client", "secret");
+            string user = null, key = null;
+            Assert.False(Config.getDecodedClientID("OtherProduct", encoded, ref user, ref key));
+            Assert.False(Config.getDecodedClientID("CloudService", "plainpassword", ref user, ref key));
+            Assert.False(Config.getDecodedClientID("CloudService", encoded.Substring(0, 40) + "00" + encoded.Substring(42), ref user, ref key));
+            Assert.Null(user);
+        }
+
+        [Fact]
+        public void CardKeyLengthComesFromTheSubjectPublicKeyInfo()
+        {
+            Assert.Equal(2048, CloudData.getPubKeyLen(publicKey2048));
+        }
+    }
+}
