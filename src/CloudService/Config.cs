@@ -259,8 +259,9 @@ namespace CloudService
                 using (Aes aes = Aes.Create())
                 {
                     aes.Key = deriveKey(productName, "enc");
-                    aes.IV = new byte[16];
-                    Array.Copy(data, aes.IV, 16);
+                    byte[] iv = new byte[16];
+                    Array.Copy(data, iv, 16);
+                    aes.IV = iv;
                     byte[] plain = aes.CreateDecryptor().TransformFinalBlock(data, 16, data.Length - 16);
                     string[] parts = Encoding.UTF8.GetString(plain).Split(new char[] { '\0' }, 2);
                     user = parts[0];
