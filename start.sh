@@ -8,7 +8,7 @@ dotnet build -nologo -v q CloudService.sln
 out=src/CloudService/bin/Debug/net48
 port=18080
 if ! (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null; then
-    mono stubs/CloudServer/bin/Debug/net48/CloudServer.exe $port > "${TMPDIR:-/tmp}/cloudserver.log" 2>&1 &
+    mono stubs/CloudServer/bin/Debug/net48/CloudServer.exe --port $port > "${TMPDIR:-/tmp}/cloudserver.log" 2>&1 &
     sleep 2
 fi
 export PATH="$PWD/stubs/bin:$PATH"
