@@ -73,7 +73,8 @@ namespace CloudService
         {
             // Opens the same resource string that is shown as the link text, not the designer
             // default.
-            System.Diagnostics.Process.Start(MainForm.texts.GetString("MinevelLink", MainForm.ci));
+            // Mono's shell execute finds xdg-open but never runs it, so on Unix xdg-open is started itself.
+            System.Diagnostics.Process.Start(Environment.OSVersion.Platform == PlatformID.Unix ? new System.Diagnostics.ProcessStartInfo("xdg-open", MainForm.texts.GetString("MinevelLink", MainForm.ci)) : new System.Diagnostics.ProcessStartInfo(MainForm.texts.GetString("MinevelLink", MainForm.ci)));
         }
 
         protected override void Dispose(bool disposing)

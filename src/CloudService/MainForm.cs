@@ -1344,7 +1344,8 @@ namespace CloudService
 				// Only absolute http or https locations are opened.
 				if (Uri.TryCreate(location, UriKind.Absolute, out locationUri) && (locationUri.Scheme == Uri.UriSchemeHttps || locationUri.Scheme == Uri.UriSchemeHttp))
 				{
-					Process.Start(locationUri.AbsoluteUri);
+					// Mono's shell execute finds xdg-open but never runs it, so on Unix xdg-open is started itself.
+					Process.Start(Environment.OSVersion.Platform == PlatformID.Unix ? new ProcessStartInfo("xdg-open", locationUri.AbsoluteUri) : new ProcessStartInfo(locationUri.AbsoluteUri));
 				}
 			}
 		}
@@ -1364,7 +1365,8 @@ namespace CloudService
 			try
 			{
 				// The path is quoted so a folder with spaces still opens. Errors are ignored.
-				Process.Start("\"" + LogClass.GetLogsFolder() + "\"");
+				// Mono's shell execute finds xdg-open but never runs it, so on Unix xdg-open is started itself.
+				Process.Start(Environment.OSVersion.Platform == PlatformID.Unix ? new ProcessStartInfo("xdg-open", "\"" + LogClass.GetLogsFolder() + "\"") : new ProcessStartInfo("\"" + LogClass.GetLogsFolder() + "\""));
 			}
 			catch
 			{
