@@ -11,5 +11,12 @@ if ! (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null; then
     mono stubs/CloudServer/bin/Debug/net48/CloudServer.exe --port $port > "${TMPDIR:-/tmp}/cloudserver.log" 2>&1 &
     sleep 2
 fi
+# CloudData.getCertType types a certificate only when Mono finds its chain's root: the server's
+# test CA (ca.cer, written once the server has its keys) goes into this user's Mono trust store.
+ca=stubs/CloudServer/bin/Debug/net48/out/ca.cer
+while [ ! -f $ca ] && kill -0 $! 2>/dev/null; do sleep 1; done
+[ ! -f $ca ] || certmgr -add -c Trust $ca > /dev/null
 export PATH="$PWD/stubs/bin:$PATH"
+# PAdES mass signing builds its file paths with "\"; Mono 6.8 maps them to "/" with this.
+export MONO_IOMAP=all
 exec mono "$out/CloudService.exe" "$@"
