@@ -9,13 +9,12 @@ out=src/CloudService/bin/Debug/net48
 port=18080
 if ! (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null; then
     mono stubs/CloudServer/bin/Debug/net48/CloudServer.exe --port $port > "${TMPDIR:-/tmp}/cloudserver.log" 2>&1 &
-    sleep 2
+    # The server answers once it has its keys; the first start generates them (a minute or so).
+    while ! (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null && kill -0 $! 2>/dev/null; do sleep 1; done
+    # CloudData.getCertType types a certificate only when Mono finds its chain's root: the
+    # server's test CA goes into this user's Mono trust store.
+    certmgr -add -c Trust stubs/CloudServer/bin/Debug/net48/out/ca.cer > /dev/null
 fi
-# CloudData.getCertType types a certificate only when Mono finds its chain's root: the server's
-# test CA (ca.cer, written once the server has its keys) goes into this user's Mono trust store.
-ca=stubs/CloudServer/bin/Debug/net48/out/ca.cer
-while [ ! -f $ca ] && kill -0 $! 2>/dev/null; do sleep 1; done
-[ ! -f $ca ] || certmgr -add -c Trust $ca > /dev/null
 export PATH="$PWD/stubs/bin:$PATH"
 # PAdES mass signing builds its file paths with "\"; Mono 6.8 maps them to "/" with this.
 export MONO_IOMAP=all
