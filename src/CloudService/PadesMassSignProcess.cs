@@ -187,6 +187,7 @@ namespace CloudService
                         {
                             lock (padesMassSignProcess.pdfs[i])
                             {
+                                padesMassSignProcess.pdfs[i].processing = false;
                                 padesMassSignProcess.pdfs[i].exception = e.Message;
                                 padesMassSignProcess.pdfs[i].state = 3u;
                                 Interlocked.Increment(ref PadesMassSignProcess.filesCompleted);
@@ -579,8 +580,10 @@ namespace CloudService
             // Completion is checked first, so a finished run closes with OK rather than Abort.
             if (PadesMassSignProcess.filesCompleted == this.pdfs.Length)
             {
+                // The workers are stopped before DialogResult is set: Mono closes a modal form
+                // from that setter, and FormClosing would ask whether to cancel the finished run.
+                this.closeForm(false);
                 base.DialogResult = System.Windows.Forms.DialogResult.OK;
-                this.closeForm(true);
                 return;
             }
             if (PadesMassSignProcess.tStop)
