@@ -28,6 +28,11 @@ namespace CloudService
         {
             InitializeComponent();
 
+            // Mono scrolls this list in steps of ItemHeight, so it is set to the tallest item
+            // (7 rows, see MeasureItem); otherwise only the first cards can be reached. MeasureItem
+            // still sets each item's own height.
+            lbCardList.ItemHeight = lbCardList.Font.Height * 7 + listBoxItemHeightExtraPixels;
+
             this.bHideCardsWithNoCerts = Config.getHideCardsWithNoCerts();
 
             // If this changes the box to checked, CheckedChanged runs here and fills the list once
