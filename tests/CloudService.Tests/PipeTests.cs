@@ -1,0 +1,194 @@
+using System;
+using System.Configuration;
+using System.Diagnostics;
+using System.IO.Pipes;
+using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Xunit;
+
+namespace CloudService.Tests
+{
+    /// <summary>
+    /// Requests from local applications through the named pipe, served by the pipe threads a
+    /// MainForm starts; the MainForm runs on its own thread with a message loop, as in the
+    /// program. Card 1111000000000701 (PIN 7011) is this file's.
+    /// </summary>
+    [Collection("server")]
+    public class PipeTests : IClassFixture<PipeTests.Program>
+    {
+        const string card = "1111000000000701";
+
+        public class Program : IDisposable
+        {
+            const string registryKey = @"Software\CloudService";
+            public readonly string PipeName = "CloudService-tests-" + Guid.NewGuid();
+            public MainForm Form;
+            readonly object savedPipeName;
+            readonly Thread ui;
+            volatile bool stop;
+
+            public Program()
+            {
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(registryKey))
+                {
+                    savedPipeName = key.GetValue("PipeName");
+                    key.SetValue("PipeName", PipeName);
+                }
+                System.Globalization.CultureInfo ci = MainForm.ci;
+                ManualResetEvent ready = new ManualResetEvent(false);
+                ui = new Thread(() =>
+                {
+                    Form = new MainForm();
+                    IntPtr handle = Form.Handle;
+                    ready.Set();
+                    // Application.ExitThread cannot end Application.Run on a second UI thread
+                    // under Mono (its quit message goes to the first UI thread), so the loop is
+                    // this.
+                    while (!stop)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(10);
+                    }
+                });
+                ui.Start();
+                ready.WaitOne();
+                MainForm.ci = ci;
+            }
+
+            public void Dispose()
+            {
+                Form.Invoke(new Action(() =>
+                {
+                    typeof(MainForm).GetMethod("closeThreads", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, null);
+                    Form.Dispose();
+                    stop = true;
+                }));
+                ui.Join();
+                MainForm.mainFormDialog = null;
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(registryKey))
+                {
+                    if (savedPipeName == null)
+                        key.DeleteValue("PipeName");
+                    else
+                        key.SetValue("PipeName", savedPipeName);
+                }
+            }
+        }
+
+        readonly StandInServer server;
+        readonly Program program;
+
+        public PipeTests(StandInServer server, Program program)
+        {
+            this.server = server;
+            this.program = program;
+        }
+
+        /// <summary>
+        /// Sends "pid,request" as a crypto-provider module does and reads the reply.
+        /// </summary>
+        string Send(string request)
+        {
+            using (NamedPipeClientStream pipe = new NamedPipeClientStream(".", program.PipeName, PipeDirection.InOut))
+            {
+                pipe.Connect(5000);
+                byte[] bytes = Encoding.UTF8.GetBytes(Process.GetCurrentProcess().Id.ToString("x") + "," + request);
+                pipe.Write(bytes, 0, bytes.Length);
+                byte[] reply = new byte[65536];
+                return Encoding.UTF8.GetString(reply, 0, pipe.Read(reply, 0, reply.Length));
+            }
+        }
+
+        string Sign(string pin)
+        {
+            return Send("sign," + card + "," + pin + ",SHA256," + CloudData.bin2txt(SHA256.Create().ComputeHash(Encoding.ASCII.GetBytes("data")), false, '\0') + "," + server.Card(card).public_keys[0]);
+        }
+
+        [Fact]
+        public void SignOverThePipeVerifiesWithTheCertificate()
+        {
+            Assert.Equal(0u, server.Login("alice"));
+            string reply = Sign(MainForm.encodePin("7011"));
+            Assert.StartsWith("ok,", reply);
+            RSA key = CloudData.x509CertificatePem2Obj(server.Card(card).certificates[0]).GetRSAPublicKey();
+            Assert.True(key.VerifyData(Encoding.ASCII.GetBytes("data"), CloudData.txt2bin(reply.Substring(3), false), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+        }
+
+        [Fact]
+        public async Task WhileDisconnectedTheLoginDialogComesOnlyWhenTheOptionSaysSo()
+        {
+            bool option = MainForm.optionShowLoginDialogOnAppRequest, connected = CloudData.cloud_connected;
+            CloudData.cloud_connected = false;
+            try
+            {
+                MainForm.optionShowLoginDialogOnAppRequest = false;
+                Assert.Equal("not_connected", Send("get_user_data"));
+                MainForm.optionShowLoginDialogOnAppRequest = true;
+                Task<string> reply = Task.Run(() => Send("get_user_data"));
+                Form dialog = null;
+                while (dialog == null && !reply.IsCompleted)
+                    dialog = (Form)program.Form.Invoke(new Func<Form>(() => Application.OpenForms.OfType<LoginForm>().FirstOrDefault()));
+                Assert.NotNull(dialog);
+                dialog.Invoke(new Action(dialog.Close));
+                Assert.Equal("not_connected", await reply);
+            }
+            finally
+            {
+                MainForm.optionShowLoginDialogOnAppRequest = option;
+                CloudData.cloud_connected = connected;
+            }
+        }
+
+        [Fact]
+        public void WrongAndMalformedPinsAreRefused()
+        {
+            Assert.Equal(0u, server.Login("alice"));
+            Assert.Equal("pin_incorrect", Sign(MainForm.encodePin("9999")));
+            Assert.Equal("pin_invalid", Sign(MainForm.encodePin("99")));
+        }
+
+        [Fact]
+        public void AHiddenJobAnswersConfigDisabled()
+        {
+            Assert.Equal(0u, server.Login("alice"));
+            Assert.True(Config.getUIShowCertImport());
+            // Mono builds AppSettings anew on each read, from the configuration it keeps (as in
+            // StandInServer); the flag goes there.
+            object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            KeyValueConfigurationCollection settings = ((Configuration)system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system)).AppSettings.Settings;
+            settings.Add("UIShowCertImport", "false");
+            try
+            {
+                Assert.Equal("config_disabled", Send("add_certificate," + card + "," + server.Card(card).certificates[0]));
+            }
+            finally
+            {
+                settings.Remove("UIShowCertImport");
+            }
+        }
+
+        [Fact]
+        public void OtpAuthSignsWithTheCardPinGivenAtStart()
+        {
+            Assert.Equal(0u, server.Login("alice"));
+            Config.otpAuth = true;
+            Config.otpAuthCardPin = "7011";
+            try
+            {
+                Assert.StartsWith("ok,", Sign(MainForm.encodePin("0000")));
+            }
+            finally
+            {
+                Config.otpAuth = false;
+                Config.otpAuthCardPin = null;
+            }
+        }
+    }
+}
