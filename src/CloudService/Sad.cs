@@ -1,6 +1,10 @@
 using System;
 using System.Security.Cryptography;
 using System.Text;
+using Org.BouncyCastle.Crypto.Digests;
+using Org.BouncyCastle.Crypto.Encodings;
+using Org.BouncyCastle.Crypto.Engines;
+using Org.BouncyCastle.Security;
 
 namespace CloudService
 {
@@ -42,6 +46,24 @@ namespace CloudService
             return time_sec * 1000 + mseconds;
         }
         
+        /// <summary>
+        /// RSA OAEP-SHA512 with the framework where it offers it (Windows); Mono's RSA refuses that
+        /// padding, so there BouncyCastle makes the cryptogram.
+        /// </summary>
+        private static byte[] encryptOaepSHA512(RSA key, byte[] data)
+        {
+            try
+            {
+                return key.Encrypt(data, RSAEncryptionPadding.OaepSHA512);
+            }
+            catch (CryptographicException)
+            {
+                OaepEncoding oaep = new OaepEncoding(new RsaEngine(), new Sha512Digest(), new Sha512Digest(), null);
+                oaep.Init(true, DotNetUtilities.GetRsaPublicKey(key));
+                return oaep.ProcessBlock(data, 0, data.Length);
+            }
+        }
+
         public static string getSad(string token, SoftcardData card, long nonce, string pin, string hashType, string hash, string certificate)
         {
             string sad = null;
@@ -65,7 +87,7 @@ namespace CloudService
 
                 // Only the small JSON with digest, PIN and nonce is RSA-encrypted, so it must fit
                 // within the OAEP-SHA512 size limit of the key.
-                byte[] sadCypher = card.infPubKey.Encrypt(Encoding.ASCII.GetBytes(s), RSAEncryptionPadding.OaepSHA512);
+                byte[] sadCypher = encryptOaepSHA512(card.infPubKey, Encoding.ASCII.GetBytes(s));
 
                 sad = "{" +
                     "\"encryptKeyId\"" + ":" + "\"" + card.infPubKeyID + "\"" + "," +
@@ -111,7 +133,7 @@ namespace CloudService
                 "\"nonce\"" + ":" + "\"" + nonce.ToString() + "\"" +
                 "}";
 
-                byte[] sadCypher = card.infPubKey.Encrypt(Encoding.ASCII.GetBytes(s), RSAEncryptionPadding.OaepSHA512);
+                byte[] sadCypher = encryptOaepSHA512(card.infPubKey, Encoding.ASCII.GetBytes(s));
 
                 sad = "{" +
                     "\"encryptKeyId\"" + ":" + "\"" + card.infPubKeyID + "\"" + "," +

@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -106,6 +108,21 @@ namespace CloudService.Tests
             Assert.Equal(512, pdfs[4].fileSign.Length);
             Assert.Contains("hsm.digest.algorithm.error", pdfs[2].exception);
             Assert.Equal(pdfs[2].exception, pdfs[3].exception);
+        }
+
+        [Fact]
+        public void SadCardSignsThroughTheSadService()
+        {
+            // Card 1111000000000601 (PIN 6011) has an infrastructure key: its signatures go
+            // through the SAD service, which decrypts and checks the OAEP-SHA512 cryptogram.
+            SoftcardData card = server.Card("1111000000000601");
+            byte[] digest = SHA256.Create().ComputeHash(Encoding.ASCII.GetBytes("data"));
+            string signature = null, error = null;
+
+            Assert.Equal(0u, ServerProtocol.signSAD(false, card, MainForm.encodePin("6011"), "SHA256", CloudData.bin2txt(digest, false, '\0'), card.certificates[0], ref signature, ref error));
+
+            RSA key = CloudData.x509CertificatePem2Obj(card.certificates[0]).GetRSAPublicKey();
+            Assert.True(key.VerifyHash(digest, CloudData.txt2bin(signature, false), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
         }
 
         [Fact]
