@@ -191,6 +191,8 @@ namespace CloudService
 			// cloud_token_time_out is passed by ref, so the login call writes it straight into
 			// CloudData.
 			uint status = ServerProtocol.serverLoginCas5(tUserName.Text, tPassword.Text, ref access_token, ref refresh_access_token, ref CloudData.cloud_token_time_out, ref exceptionMessage);
+			// The identity provider's 401 comes back from V2 as VSCR_AUTH: a wrong user or code.
+			if (status == ErrorCodes.VSCR_AUTH) status = ServerProtocol.SERVER_INVALID_USER_PASSWORD;
 			if (status == 0)
 			{
 				CloudData.cloud_username = tUserName.Text;

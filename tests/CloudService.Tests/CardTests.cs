@@ -36,7 +36,7 @@ namespace CloudService.Tests
         /// Shows the form, types the values into the named text boxes and presses OK. Returns the
         /// text of the message box the form shows (closed here), or null when it shows none.
         /// </summary>
-        static string Submit(Form form, params string[] nameValue)
+        internal static string Submit(Form form, params string[] nameValue)
         {
             string message = null;
             Timer timer = new Timer { Interval = 50 };

@@ -66,8 +66,8 @@ namespace CloudService.Tests
         }
 
         /// <summary>
-        /// A wrong code comes back as 401, i.e. VSCR_AUTH (14): the login dialog shows the server
-        /// error and closes, /autologin closes the program.
+        /// A wrong code comes back as 401, i.e. VSCR_AUTH (14): the login dialog reads it as a
+        /// wrong user or password and stays open with the password cleared.
         /// </summary>
         [Fact]
         public void WrongCodeIsRefused()
@@ -77,6 +77,12 @@ namespace CloudService.Tests
             int timeout = 0;
             Assert.Equal(ErrorCodes.VSCR_AUTH, ServerProtocol.serverLoginCas5("alice", wrong, ref token, ref refresh, ref timeout, ref error));
             Assert.Null(token);
+            using (LoginForm form = new LoginForm(0))
+            {
+                Assert.Equal(MainForm.texts.GetString("InvalidUserPassword", MainForm.ci), CardTests.Submit(form, "tUserName", "alice", "tPassword", wrong));
+                Assert.True(form.Visible);
+                Assert.Equal("", form.Controls.Find("tPassword", true)[0].Text);
+            }
         }
 
         /// <summary>
