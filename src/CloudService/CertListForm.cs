@@ -53,6 +53,10 @@ namespace CloudService
     public CertListForm()
     {
       InitializeComponent();
+      // Mono scrolls this list in steps of ItemHeight, so it is set to the tallest item
+      // (7 rows, see MeasureItem); otherwise only the first certificates can be reached.
+      // MeasureItem still sets each item's own height.
+      lbCertList.ItemHeight = lbCertList.Font.Height * 7 + listBoxItemHeightExtraPixels;
       bHideExpiredCerts = Config.getHideExpiredCerts();
       // bHideExpiredCerts is read first, so if this fires cbHideExpiredCerts_CheckedChanged, it
       // saves and refills with the same value.

@@ -81,6 +81,10 @@ namespace CloudService.Tests
             using (CertListForm form = new CertListForm())
             {
                 Assert.Equal(2, Listed(form, "1111000000000002"));
+                ListBox list = Field<ListBox>(form, "lbCertList");
+                form.Show();
+                list.SelectedIndex = list.Items.Count - 1;
+                Assert.NotEqual(0, list.TopIndex);
                 Field<CheckBox>(form, "cbHideExpiredCerts").Checked = true;
                 Assert.Equal(1, Listed(form, "1111000000000002"));
                 Field<CheckBox>(form, "cbHideExpiredCerts").Checked = false;
