@@ -12,7 +12,8 @@ using Xunit;
 namespace CloudService.Tests
 {
     /// <summary>
-    /// PAdES mass signing against the stand-in's SFS side, with card 1111000000000602 (PIN 6022).
+    /// PAdES mass signing against the stand-in's SFS side, with card 1111000000000602 (PIN 6022),
+    /// and the SAD signing that a card with an infrastructure key takes (1111000000000601).
     /// </summary>
     [Collection("server")]
     public class PadesTests
