@@ -590,12 +590,7 @@ namespace CloudService
 					}
 				}
 				presult = serverError2Result(ServerProtocol.changePuk(false, parameters[2], parameters[3], parameters[4], ref tlog));
-				if (presult == PIPE_RESPONSE_PIN_INCORRECT)
-				{
-					if (cd.puk_count > 0)
-						cd.puk_count--;
-				}
-				else if (presult == PIPE_RESPONSE_PIN_LOCKED)
+				if (presult == PIPE_RESPONSE_PIN_LOCKED)
 				{
 					if (cd.puk_count > 0)
 						cd.puk_count = 0;
@@ -714,12 +709,7 @@ namespace CloudService
 					}
 				}
 				presult = serverError2Result(ServerProtocol.resetPin(false, parameters[2], parameters[3], parameters[4], ref tlog));
-				if (presult == PIPE_RESPONSE_PIN_INCORRECT)
-				{
-					if (cd.puk_count > 0)
-						cd.puk_count--;
-				}
-				else if (presult == PIPE_RESPONSE_PIN_LOCKED)
+				if (presult == PIPE_RESPONSE_PIN_LOCKED)
 				{
 					if (cd.puk_count > 0)
 						cd.puk_count = 0;

@@ -152,6 +152,14 @@ namespace CloudService.Tests
             Assert.Equal(0u, server.Login("alice"));
             Assert.Equal("pin_incorrect", Sign(MainForm.encodePin("9999")));
             Assert.Equal("pin_invalid", Sign(MainForm.encodePin("99")));
+            // A wrong PUK leaves the tries the stand-in counts (field 7 of the status, the maximum in 6).
+            string wrong = MainForm.encodePin("99999999"), puk = MainForm.encodePin("70117011");
+            Assert.Equal("pin_incorrect", Send("change_puk," + card + "," + wrong + "," + puk));
+            string[] status = Send("get_softcard_status," + card).Split(',');
+            Assert.Equal(int.Parse(status[6]) - 1, int.Parse(status[7]));
+            Assert.Equal("pin_incorrect", Send("reset_pin," + card + "," + wrong + "," + MainForm.encodePin("7011")));
+            Assert.Equal(int.Parse(status[6]) - 2, int.Parse(Send("get_softcard_status," + card).Split(',')[7]));
+            Assert.Equal("ok", Send("change_puk," + card + "," + puk + "," + puk));
         }
 
         [Fact]
