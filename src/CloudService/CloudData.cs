@@ -1334,7 +1334,7 @@ namespace CloudService
             }
             else
             {
-                while (response.Length - 1 > idxEnd)
+                while (response.Length > idxEnd)
                 {
                     if ((response[idxEnd] < '0') || ((response[idxEnd] > '9') && (response[idxEnd] < 'A')) || ((response[idxEnd] > 'Z') && (response[idxEnd] < 'a')) || (response[idxEnd] > 'z'))
                         break;

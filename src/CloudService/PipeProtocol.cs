@@ -592,8 +592,11 @@ namespace CloudService
 				presult = serverError2Result(ServerProtocol.changePuk(false, parameters[2], parameters[3], parameters[4], ref tlog));
 				if (presult == PIPE_RESPONSE_PIN_LOCKED)
 				{
-					if (cd.puk_count > 0)
-						cd.puk_count = 0;
+					lock (CloudData.cs)
+					{
+						if (cd.puk_count > 0)
+							cd.puk_count = 0;
+					}
 				}
 		l_changePuk:
 				Log = "... pipe->" + parameters[0] + ":" + parameters[1] + ":" + responseLog(presult, iValue);
@@ -711,8 +714,11 @@ namespace CloudService
 				presult = serverError2Result(ServerProtocol.resetPin(false, parameters[2], parameters[3], parameters[4], ref tlog));
 				if (presult == PIPE_RESPONSE_PIN_LOCKED)
 				{
-					if (cd.puk_count > 0)
-						cd.puk_count = 0;
+					lock (CloudData.cs)
+					{
+						if (cd.puk_count > 0)
+							cd.puk_count = 0;
+					}
 				}
 		l_resetPin:
 				Log = "... pipe->" + parameters[0] + ":" + parameters[1] + ":" + responseLog(presult, iValue);

@@ -70,6 +70,8 @@ namespace CloudService {
             try {
                 result = sr.ReadToEnd();
             } catch {
+            } finally {
+                sr.Close();
             }
             return result;
         }
@@ -94,7 +96,7 @@ namespace CloudService {
 				r.Headers.Add(HttpRequestHeader.Authorization, "Bearer " + token);
 			try {
 				Uri uri = new Uri(url);
-				r.Host = uri.Host;
+				r.Host = uri.Authority;
 			} catch {
 			}
 			// Redirects are not followed, so a Location header from the task endpoint stays
@@ -160,10 +162,11 @@ namespace CloudService {
 				return error;
 			}
 			i = 0;
-			// Polls at most SERVER_MAX_REPEATS times. With the sleep capped at 5000 ms, waiting
-			// adds up to at most about 100 seconds plus request time. Any state other than done,
-			// failed or pending ends the loop at once with a communication error.
-			while (i < SERVER_MAX_REPEATS) {
+			// Polls at most SERVER_MAX_REPEATS times, and checks the last poll's state too. With
+			// the sleep capped at 5000 ms, waiting adds up to at most about 100 seconds plus
+			// request time. Any state other than done, failed or pending ends the loop at once with
+			// a communication error.
+			while (i <= SERVER_MAX_REPEATS) {
 				if (CloudData.jsonGetStringValue(responseData, "state") == "done")
                     break;
 				if (CloudData.jsonGetStringValue(responseData, "state") == "failed") {
@@ -173,6 +176,8 @@ namespace CloudService {
 					error = Error.COMMUNICATION_ERROR;
 					return error;
 				}
+				if (i == SERVER_MAX_REPEATS)
+					break;
 				try {
 					// A missing "ping-after" converts to 0, so polling continues without a pause.
 					// A non-numeric value throws and ends the command as a communication error.
@@ -212,7 +217,7 @@ namespace CloudService {
 			}
 			// The loop ran out of polls while the task was still pending. Any text already in
 			// response is kept instead of being replaced.
-			if (i == SERVER_MAX_REPEATS) {
+			if (CloudData.jsonGetStringValue(responseData, "state") == "pending") {
 				error = Error.COMMUNICATION_ERROR;
 				if (response == null)
 					response = callFuncName + " exception: " + SERVER_MAX_REPEATS_EXCEEDED;
@@ -344,7 +349,7 @@ namespace CloudService {
 				string logMsg = "nr:" + cd.nr + " type:" + cd.profileType.ToString() + " valid:" + cd.validTo;
 				// Expired cards are logged but kept out of the list. ignoredFound records that the
 				// list is empty because of expiry rather than because the reply was empty.
-				if (DateTime.Parse(cd.validTo) < DateTime.Now) {
+				if (DateTime.Parse(cd.validTo) < DateTime.Today) {
 					expired = true;
 					logMsg += "(expired)";
 				}
@@ -503,7 +508,7 @@ namespace CloudService {
                                 // expired past NotAfter (compared in UTC) and as valid otherwise.
                                 if (certStatus == CertificateData.STATUS_UNKNOWN) {
                                     MainForm.log.Log(false, "unknown certificate status " + cert.Thumbprint.ToLower() + "\n" + responseCerts);
-                                    if (cert.NotAfter < DateTime.UtcNow) {
+                                    if (cert.NotAfter.ToUniversalTime() < DateTime.UtcNow) {
                                         certStatus = CertificateData.STATUS_EXPIRED;
                                     } else {
                                         certStatus = CertificateData.STATUS_VALID;
@@ -904,13 +909,15 @@ namespace CloudService {
 
 		/// <summary>
 		/// Deleting a certificate deletes the key pair that belongs to it. The public key is looked
-		/// up from the cached card without taking the CloudData.cs lock.
+		/// up from the cached card under the CloudData.cs lock.
 		/// </summary>
 		public static uint deleteCertificate(string servAddr, string cardno, string pin, string certificate, ref string serverError) {
             string pubKey = null;
-            SoftcardData cd = CloudData.getSoftcardByNr(cardno);
-            if ( cd != null ) {
-                pubKey = cd.getPubKeyByCert(certificate);
+            lock (CloudData.cs) {
+                SoftcardData cd = CloudData.getSoftcardByNr(cardno);
+                if ( cd != null ) {
+                    pubKey = cd.getPubKeyByCert(certificate);
+                }
             }
             return deleteKeyPair(servAddr, cardno, pin, pubKey, ref serverError);
         }

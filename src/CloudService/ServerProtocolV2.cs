@@ -430,13 +430,14 @@ namespace CloudService
 
                     if (ret == ErrorCodes.VSCR_SUCCESS)
                     {
-                        token = CloudData.jsonGetStringValue(tokenRsp, "access_token");
-                        if (token == null)
+                        string newToken = CloudData.jsonGetStringValue(tokenRsp, "access_token");
+                        if (newToken == null)
                         {
                             ret = ErrorCodes.VSCR_PARSE;
                         }
                         else
                         {
+                            token = newToken;
                             try
                             {
                                 // Unlike login, refresh requires expires_in. When it is missing,
@@ -611,7 +612,7 @@ namespace CloudService
                 string s = card.nr + " type:" + card.profileType.ToString() + " valid:" + card.validTo;
                 // validTo was stored as a short date string, so it is parsed back here under the
                 // same culture. Expiry is judged against local time at whole-day precision.
-                if (DateTime.Parse(card.validTo) < DateTime.Now)
+                if (DateTime.Parse(card.validTo) < DateTime.Today)
                 {
                     expired = true;
                     s = s + "(expired)";
@@ -895,7 +896,7 @@ namespace CloudService
                                         // An unknown status is inferred from the certificate's own
                                         // NotAfter compared in UTC: expired if past, otherwise
                                         // valid.
-                                        if (certx509.NotAfter < DateTime.UtcNow)
+                                        if (certx509.NotAfter.ToUniversalTime() < DateTime.UtcNow)
                                             certstatus = CertData.CERT_ST_EXPIRED;
                                         else
                                             certstatus = CertData.CERT_ST_VALID;

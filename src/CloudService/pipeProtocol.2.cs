@@ -611,13 +611,16 @@ namespace cloudService
 						}
 					}
 					result = serverError2Result(serverProtocol.changePuk(MainForm.addrScs, cmds[2], cmds[3], cmds[4], ref details));
-					if (result == PIPE_RESPONSE_PIN_INCORRECT)
-					{ //sync to our knowledge in any case
-						if (card.puk_count>0) card.puk_count--;
-					}
-					else if (result == PIPE_RESPONSE_PIN_LOCKED)
+					lock (CloudData.cs)
 					{
-						if (card.puk_count > 0) card.puk_count = 0;
+						if (result == PIPE_RESPONSE_PIN_INCORRECT)
+						{ //sync to our knowledge in any case
+							if (card.puk_count>0) card.puk_count--;
+						}
+						else if (result == PIPE_RESPONSE_PIN_LOCKED)
+						{
+							if (card.puk_count > 0) card.puk_count = 0;
+						}
 					}
 				}
 				else if ((cmds[1] == PIPE_COMMAND_CHANGE_PIN))
@@ -736,13 +739,16 @@ namespace cloudService
 						}
 					}
 					result = serverError2Result(serverProtocol.resetPin(MainForm.addrScs, cmds[2], cmds[3], cmds[4], ref details));
-					if (result == PIPE_RESPONSE_PIN_INCORRECT)
-					{ //sync to our knowledge in any case
-						if (card.puk_count > 0) card.puk_count--;
-					}
-					else if (result == PIPE_RESPONSE_PIN_LOCKED)
+					lock (CloudData.cs)
 					{
-						if (card.puk_count > 0) card.puk_count = 0;
+						if (result == PIPE_RESPONSE_PIN_INCORRECT)
+						{ //sync to our knowledge in any case
+							if (card.puk_count > 0) card.puk_count--;
+						}
+						else if (result == PIPE_RESPONSE_PIN_LOCKED)
+						{
+							if (card.puk_count > 0) card.puk_count = 0;
+						}
 					}
 				}
 				else if (cmds[1] == PIPE_COMMAND_DECRYPT)

@@ -156,6 +156,7 @@ namespace cloudService {
       request.Accept = "text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8";
       request.Headers.Add(HttpRequestHeader.AcceptLanguage, "pl,en-US;q=0.7,en;q=0.3");
       request.Headers.Add(HttpRequestHeader.AcceptEncoding, "gzip, deflate");
+      request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
       request.KeepAlive = true;
       request.ContentType = "application/x-www-form-urlencoded";
 
@@ -219,8 +220,8 @@ namespace cloudService {
             firstRead = false;
           }
 
-          // A multipart body is read until a chunk ends with the closing marker. A zero-length
-          // read here does not end the loop; it sleeps 100 ms and reads again.
+          // A multipart body is read until a chunk ends with the closing marker, or until the
+          // stream ends (a zero-length read).
           if (isMultipart) {
             if (readLen > 0) {
               string tmp = new string(buffer, 0, readLen);
@@ -232,8 +233,7 @@ namespace cloudService {
               }
             }
             else {
-              Thread.Sleep(100);
-              continue;
+              break;
             }
           }
           else {
@@ -310,6 +310,7 @@ namespace cloudService {
         request.Accept = "text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8";
         request.Headers.Add(HttpRequestHeader.AcceptLanguage, "pl,en-US;q=0.7,en;q=0.3");
         request.Headers.Add(HttpRequestHeader.AcceptEncoding, "gzip, deflate");
+        request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
         request.KeepAlive = true;
         request.ContentType = "application/x-www-form-urlencoded";
 
@@ -376,8 +377,7 @@ namespace cloudService {
                 }
               }
               else {
-                Thread.Sleep(100);
-                continue;
+                break;
               }
             }
             else {
@@ -403,11 +403,12 @@ namespace cloudService {
         // error the old token stays in place.
         if (error == SERVER_OK) {
           string s = sb.ToString();
-          token = getJsonStringValue(s, "access_token");
-          if (token == null) {
+          string newToken = getJsonStringValue(s, "access_token");
+          if (newToken == null) {
             error = SERVER_ID_PROVIDER_ERROR;
             return error;
           }
+          token = newToken;
 
           ticketTimeOut = IDP_TICKET_TIMEOUT_DEFAULT;
           string ttimeout = getJsonStringValue(s, "expires_in");
@@ -458,6 +459,8 @@ namespace cloudService {
       try {
         result = reader.ReadToEnd();
       } catch {
+      } finally {
+        reader.Close();
       }
 
       return result;
@@ -483,7 +486,7 @@ namespace cloudService {
 
       try {
         Uri uri = new Uri(url);
-        request.Host = uri.Host;
+        request.Host = uri.Authority;
       }
       catch {
       }
@@ -597,8 +600,8 @@ namespace cloudService {
 
       repeat = 0;
       // Polls at most SERVER_MAX_REPEATS (20) times. With the delay capped at 5000 ms, the total
-      // wait is at most about 100 s.
-      for (; repeat < SERVER_MAX_REPEATS; repeat++) {
+      // wait is at most about 100 s. The state of the last poll is checked too.
+      for (; repeat <= SERVER_MAX_REPEATS; repeat++) {
         string r = getJsonStringValue(content, "state");
 
         if (r == "done") break;
@@ -613,6 +616,7 @@ namespace cloudService {
           error = SERVER_ERROR;
           return error;
         }
+        if (repeat == SERVER_MAX_REPEATS) break;
 
         try {
           // ping-after is in milliseconds and capped at 5 s. If it is missing,
@@ -657,7 +661,7 @@ namespace cloudService {
 
       // The poll count was used up without reaching done or failed. An earlier message in response
       // is kept; otherwise pending.repeats.exceeded is reported.
-      if (repeat == SERVER_MAX_REPEATS) {
+      if (getJsonStringValue(content, "state") == "pending") {
         error = SERVER_ERROR;
         if (response == null) {
           response = callFuncName + " exception: " + SERVER_MAX_REPEATS_EXCEEDED;
@@ -787,7 +791,7 @@ namespace cloudService {
 
       // A bare value such as "ping-after":500, reads letters and digits only, so "500" is
       // returned. The scan stops at a comma, a brace or '-'.
-      while (response.Length - 1 > i2 &&
+      while (response.Length > i2 &&
         (response[i2] >= '0' && response[i2] <= '9' || response[i2] >= 'A' && response[i2] <= 'Z' || response[i2] >= 'a' && response[i2] <= 'z')) i2++;
 
       return response.Substring(i1, i2 - i1);

@@ -98,6 +98,25 @@ namespace CloudService.Tests
         }
 
         [Fact]
+        public void ACardValidThroughTodayIsListed()
+        {
+            object card = ((System.Collections.IList)server.Server.GetType().GetField("cards", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(server.Server)).Cast<object>().First(c => (string)c.GetType().GetField("No").GetValue(c) == "1111000000000409");
+            FieldInfo validThru = card.GetType().GetField("ValidThru");
+            object saved = validThru.GetValue(card);
+            validThru.SetValue(card, System.DateTime.Today.ToString("yyyy-MM-dd") + "T23:59:59");
+            try
+            {
+                Assert.Equal(0u, server.Login("alice"));
+                Assert.NotNull(server.Card("1111000000000409"));
+            }
+            finally
+            {
+                validThru.SetValue(card, saved);
+            }
+        }
+
+        [Fact]
         public void InitialiseRefusesAShortPinAndDifferingEntriesThenSetsPinAndPuk()
         {
             SoftcardData card = server.Card("1111000000000406");

@@ -41,6 +41,14 @@ namespace CloudService.Tests
         }
 
         [Fact]
+        public void JsonBareValueEndingTheTextIsReadWhole()
+        {
+            // jsonGetStringTable gives each object without its braces, so its last field ends the text.
+            string[] cards = CloudData.jsonGetStringTable("[{\"pinRequired\":true,\"maxKeys\":12}]");
+            Assert.Equal("12", CloudData.jsonGetStringValue(cards[0], "maxKeys"));
+        }
+
+        [Fact]
         public void CardKeyLengthComesFromTheSubjectPublicKeyInfo()
         {
             Assert.Equal(2048, CloudData.getPubKeyLen(publicKey2048));
