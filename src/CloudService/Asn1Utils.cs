@@ -45,6 +45,7 @@ namespace CloudService
                     derTag <<= 8;
                     derTag += derBuf[offset];
                 } while ((derBuf[offset] & 0x80) != 0); 
+                offset++;
             }
             else                                      // sam bajt
             {
@@ -87,7 +88,7 @@ namespace CloudService
                 offset++;
             }
             // The value must lie wholly inside the buffer.
-            if (offset + derLen > derBuf.Length) return 0;       // blad !
+            if ((long)offset + derLen > derBuf.Length) return 0; // blad !
 
             // A zero-length value leaves val null rather than an empty array.
             if (derLen > 0)
@@ -125,8 +126,12 @@ namespace CloudService
                 lenBuf = new byte[] { (byte)(data.Length) };
             else if (data.Length < 256)
                 lenBuf = new byte[] { 0x81, (byte)(data.Length) };
-            else
+            else if (data.Length < 65536)
                 lenBuf = new byte[] { 0x82, (byte)(data.Length >> 8), (byte)(data.Length) };
+            else if (data.Length < 0x1000000)
+                lenBuf = new byte[] { 0x83, (byte)(data.Length >> 16), (byte)(data.Length >> 8), (byte)(data.Length) };
+            else
+                lenBuf = new byte[] { 0x84, (byte)(data.Length >> 24), (byte)(data.Length >> 16), (byte)(data.Length >> 8), (byte)(data.Length) };
 
             byte[] outBuf;
             if (data == null)
@@ -467,7 +472,7 @@ namespace CloudService
             if (data == null) return null;
             if (data.Length == 0) return null;
 
-            usedBits = (uint)(data.Length * 8 - data[0]);
+            usedBits = (uint)((data.Length - 1) * 8 - data[0]);
             byte[] outBuf = new byte[data.Length - 1];
             Array.Copy(data, 1, outBuf, 0, outBuf.Length);
             return outBuf;
@@ -484,15 +489,15 @@ namespace CloudService
             if (data.Length == 0) return null;
 
             // The output is the input preceded by one byte, which stays 0 unless setUnusedBits is
-            // true.
+            // true. Then it counts the trailing zero bits of the last byte, at most 7.
             byte[] outBuf = new byte[data.Length + 1];
             outBuf[0] = 0;
             if (setUnusedBits == true)
             {
                 byte b;
-                for (b = 0x80; b != 0; b >>= 1)
+                for (b = 0x01; b != 0x80; b <<= 1)
                 {
-                    if ((data[0] & b) != 0)
+                    if ((data[data.Length - 1] & b) != 0)
                         break;
                     outBuf[0]++;
                 }

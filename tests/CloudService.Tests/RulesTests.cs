@@ -45,5 +45,28 @@ namespace CloudService.Tests
         {
             Assert.Equal(2048, CloudData.getPubKeyLen(publicKey2048));
         }
+
+        [Fact]
+        public void Asn1DecodesHighTagsAndRefusesLengthsPastTheBuffer()
+        {
+            uint tag = 0;
+            byte[] val;
+            Assert.Equal(6u, Asn1Utils.decodeDer(new byte[] { 0x1F, 0x81, 0x01, 0x02, 0xAA, 0xBB }, ref tag, out val));
+            Assert.Equal(0x1F8101u, tag);
+            Assert.Equal(new byte[] { 0xAA, 0xBB }, val);
+            Assert.Equal(0u, Asn1Utils.decodeDer(new byte[] { 0x04, 0x84, 0xFF, 0xFF, 0xFF, 0xFF, 0x00 }, ref tag, out val));
+        }
+
+        [Fact]
+        public void Asn1EncodesLongValuesAndBitStrings()
+        {
+            uint tag = 0, usedBits = 0;
+            byte[] val;
+            Assert.Equal(70005u, Asn1Utils.decodeDer(Asn1Utils.encodeDer(0x04, new byte[70000]), ref tag, out val));
+            Assert.Equal(70000, val.Length);
+            Assert.Equal(new byte[] { 0x03, 0x05, 0xA8 }, Asn1Utils.encodeBitStringFromByteArray(new byte[] { 0x05, 0xA8 }, true));
+            Assert.Equal(new byte[] { 0x05, 0xA8 }, Asn1Utils.decodeBitString2ByteArray(new byte[] { 0x03, 0x05, 0xA8 }, ref usedBits));
+            Assert.Equal(13u, usedBits);
+        }
     }
 }
