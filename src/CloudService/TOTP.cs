@@ -269,8 +269,8 @@ namespace CloudService
         }
 
         /// <summary>
-        /// alg is matched case-insensitively. The seed must be exactly the hash output size: 20,
-        /// 32, 48 or 64 bytes for SHA1, SHA256, SHA384 and SHA512.
+        /// alg is matched case-insensitively. The seed may have any length but 0, as HMAC takes a
+        /// key of any length; SHA1, SHA256, SHA384 and SHA512 are supported.
         /// </summary>
         public static string qrGetOTP(byte[] seed, string alg, int digits, int period)
         {
@@ -279,7 +279,7 @@ namespace CloudService
             switch(alg.ToLower())
             {
                 case "sha1":
-                    if(seed.Length!= 160/8)
+                    if(seed.Length== 0)
                     {
                         throw new Exception("seed invalid length");
                     }
@@ -287,7 +287,7 @@ namespace CloudService
                 break;
 
                 case "sha256":
-                    if(seed.Length!= 256/8)
+                    if(seed.Length== 0)
                     {
                         throw new Exception("seed invalid length");
                     }
@@ -295,7 +295,7 @@ namespace CloudService
                 break;
 
                 case "sha384":
-                    if(seed.Length!= 384/8)
+                    if(seed.Length== 0)
                     {
                         throw new Exception("seed invalid length");
                     }
@@ -303,7 +303,7 @@ namespace CloudService
                 break;
 
                 case "sha512":
-                    if(seed.Length!= 512/8)
+                    if(seed.Length== 0)
                     {
                         throw new Exception("seed invalid length");
                     }
@@ -330,6 +330,7 @@ namespace CloudService
 
             // HOTP RFC 6238
             byte[] hmac_result= hmac.ComputeHash(txt2bin(time_step_as_text.ToString()));
+            hmac.Dispose();
 
 
             // HOTP RFC 4226

@@ -47,6 +47,13 @@ namespace CloudService.Tests
         }
 
         [Fact]
+        public void TotpTakesSecretsOfAnyLength()
+        {
+            Assert.Matches("^[0-9]{6}$", TotpCalc.qrGetOTP(new byte[10], "SHA1", 6, 30));
+            Assert.Matches("^[0-9]{8}$", TotpCalc.qrGetOTP(new byte[20], "SHA256", 8, 30));
+        }
+
+        [Fact]
         public void Asn1DecodesHighTagsAndRefusesLengthsPastTheBuffer()
         {
             uint tag = 0;
