@@ -708,8 +708,14 @@ namespace CloudService
         {
             try
             {
-                // Both stores are cleared. If the CSP call throws, the KSP call is skipped.
+                // Both stores are cleared. If the CSP call throws, the KSP call still runs.
                 cspUnregisterAllCerts();
+            }
+            catch
+            {
+            }
+            try
+            {
                 kspUnregisterAllCerts();
             }
             catch
@@ -791,7 +797,13 @@ namespace CloudService
             try
             {
                 X509Certificate2 cert = CloudData.x509CertificatePem2Obj(certPem);
-                cspUnregisterCertificate(cert.RawData, cert.RawData.Length);
+                try
+                {
+                    cspUnregisterCertificate(cert.RawData, cert.RawData.Length);
+                }
+                catch
+                {
+                }
                 kspUnregisterCertificate(cert.RawData, cert.RawData.Length);
             }
             catch
@@ -809,7 +821,7 @@ namespace CloudService
                 // This hashes the DER between the first begin and end markers. The result is a
                 // SHA-1 in lowercase hex, 40 characters. Any failure gives null.
                 string str = pem.Substring(pem.IndexOf("-----BEGIN"));
-                str = str.Substring(pem.IndexOf("\n") + 1);
+                str = str.Substring(str.IndexOf("\n") + 1);
                 str = str.Substring(0, str.IndexOf("-----END"));
                 // Both line-break styles are removed before base64 decoding.
                 str = str.Replace("\n", string.Empty);
@@ -879,7 +891,7 @@ namespace CloudService
         
         /// <summary>
         /// Each line has the 64-bit version first and the 32-bit version second. The lookups use
-        /// suffixed names, which only the 64-bit branch of getFilesVersions produces.
+        /// suffixed names, as getFilesVersions produces them.
         /// </summary>
         public static string getMiddlewareFilesVersionString()
         {
@@ -998,7 +1010,7 @@ namespace CloudService
                 try
                 {
                     FileVersionInfo PKCS = FileVersionInfo.GetVersionInfo(Environment.SystemDirectory + Path.DirectorySeparatorChar + CloudData.pkcsFileName);
-                    list.Add(new string[] { CloudData.pkcsFileName, PKCS.FileVersion });
+                    list.Add(new string[] { CloudData.pkcsFileName + bit32Suffix, PKCS.FileVersion });
                 }
                 catch
                 {
@@ -1011,11 +1023,11 @@ namespace CloudService
                     {
                         // release with same flags 
                         CryptReleaseContext(phProv, 0);
-                        list.Add(new string[] { CloudData.cspFileName, CSP.FileVersion });
+                        list.Add(new string[] { CloudData.cspFileName + bit32Suffix, CSP.FileVersion });
                     }
                     else
                     {
-                        list.Add(new string[] { CloudData.cspFileName, CSP.FileVersion + cspUnregistered });
+                        list.Add(new string[] { CloudData.cspFileName + bit32Suffix, CSP.FileVersion + cspUnregistered });
                     }
                 }
                 catch
@@ -1028,11 +1040,11 @@ namespace CloudService
                     if (NCryptOpenStorageProvider(ref phProv, kspName, 0) == 0)
                     {
                         NCryptFreeObject(phProv);
-                        list.Add(new string[] { CloudData.kspFileName, KSP.FileVersion });
+                        list.Add(new string[] { CloudData.kspFileName + bit32Suffix, KSP.FileVersion });
                     }
                     else
                     {
-                        list.Add(new string[] { CloudData.kspFileName, KSP.FileVersion + cspUnregistered });
+                        list.Add(new string[] { CloudData.kspFileName + bit32Suffix, KSP.FileVersion + cspUnregistered });
                     }
                 }
                 catch
@@ -1137,13 +1149,15 @@ namespace CloudService
 
             try
             {
-                Process process = Process.GetProcessById(processID);
-                // The window title is preferred. The module path is used only for processes
-                // without a visible title.
-                if ((process.MainWindowTitle != null) && (process.MainWindowTitle != ""))
-                    lastName = process.MainWindowTitle;
-                if ((lastName == null) && (process.MainModule != null) && (process.MainModule.FileName != null) && (process.MainModule.FileName != ""))
-                    lastName = process.MainModule.FileName;
+                using (Process process = Process.GetProcessById(processID))
+                {
+                    // The window title is preferred. The module path is used only for processes
+                    // without a visible title.
+                    if ((process.MainWindowTitle != null) && (process.MainWindowTitle != ""))
+                        lastName = process.MainWindowTitle;
+                    if ((lastName == null) && (process.MainModule != null) && (process.MainModule.FileName != null) && (process.MainModule.FileName != ""))
+                        lastName = process.MainModule.FileName;
+                }
             }
             catch
             {
@@ -1620,9 +1634,16 @@ namespace CloudService
             Marshal.StructureToPtr(certViewInfo, onStack, false);
 
             int temp = 0;
-            CryptUIDlgViewCertificateW(onStack, ref temp);
-
-            Marshal.FreeHGlobal(onStack);
+            try
+            {
+                CryptUIDlgViewCertificateW(onStack, ref temp);
+            }
+            finally
+            {
+                // This also frees the native copy of the title.
+                Marshal.DestroyStructure(onStack, typeof(CRYPTUI_VIEWCERTIFICATE_STRUCT));
+                Marshal.FreeHGlobal(onStack);
+            }
         }
 
         #endregion misc

@@ -47,6 +47,13 @@ namespace CloudService.Tests
         }
 
         [Fact]
+        public void PemFingerprintIgnoresTextBeforeTheBeginMarker()
+        {
+            Assert.NotNull(CloudData.getPemFingerprint(publicKey2048));
+            Assert.Equal(CloudData.getPemFingerprint(publicKey2048), CloudData.getPemFingerprint("Bag Attributes\n" + publicKey2048));
+        }
+
+        [Fact]
         public void TotpTakesSecretsOfAnyLength()
         {
             Assert.Matches("^[0-9]{6}$", TotpCalc.qrGetOTP(new byte[10], "SHA1", 6, 30));
