@@ -177,14 +177,15 @@ namespace cloudService
         {
             if (public_keys == null) return null; //no keys
 
-            // Only the base64 of the certificate's key value is searched for in each stored PEM
-            // after line breaks are removed, so a stored key matches if that text appears anywhere
-            // in it.
-            string certPubKey = Convert.ToBase64String(cert.GetPublicKey());
+            // Only the hex of the certificate's key value is searched for in the hex of each stored
+            // key's DER, so a stored key matches if that text appears anywhere in it. Base64 would
+            // match only when the key starts at a multiple of 3 bytes in the DER.
+            string certPubKey = CloudData.bin2txt(cert.GetPublicKey(), '\0');
 
             foreach (string pubKeySoftcard in public_keys)
             {
-                if (pubKeySoftcard.Replace("\n", String.Empty).Replace("\r", String.Empty).IndexOf(certPubKey) != -1)
+                byte[] pkDer = CloudData.PublicKeyPem2Der(pubKeySoftcard);
+                if (pkDer != null && CloudData.bin2txt(pkDer, '\0').IndexOf(certPubKey) != -1)
                 {
                     //key match
                     return pubKeySoftcard;

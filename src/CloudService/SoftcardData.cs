@@ -283,11 +283,14 @@ namespace CloudService
 			if (public_keys == null)
 				return null;
 
-			string certpubkey = Convert.ToBase64String(cert.GetPublicKey());
+			string certpubkey = CloudData.bin2txt(cert.GetPublicKey(), true, '\0');
 
 			foreach (string c in public_keys)
 			{
-				if (c.Replace("\n", String.Empty).Replace("\r", String.Empty).IndexOf(certpubkey) != -1)
+				// The bytes are compared as hex, because base64 of the key alone matches the
+				// base64 of the PEM only when the key starts at a multiple of 3 bytes in it.
+				byte[] pubKeyDER = CloudData.publicKeyPem2Der(c);
+				if ((pubKeyDER != null) && (CloudData.bin2txt(pubKeyDER, true, '\0').IndexOf(certpubkey) != -1))
 					return c;
 			}
 

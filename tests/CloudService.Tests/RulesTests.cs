@@ -54,6 +54,35 @@ namespace CloudService.Tests
         }
 
         [Fact]
+        public void CardKeyIsFoundForACertificateWhoseKeyIsNotAlignedInBase64()
+        {
+            // In a 1024-bit key's SubjectPublicKeyInfo the key bits start at byte 22.
+            const string cert1024 = "-----BEGIN CERTIFICATE-----\n" +
+                "MIIB9DCCAV2gAwIBAgIUW6OLfYncz6XacsNasCW89gwBADYwDQYJKoZIhvcNAQEL\n" +
+                "BQAwDDEKMAgGA1UEAwwBdDAeFw0yNjEyMTQxNzQ5MjBaFw0zNjEyMTExNzQ5MjBa\n" +
+                "MAwxCjAIBgNVBAMMAXQwgZ8wDQYJKoZIhvcNAQEBBQADgY0AMIGJAoGBAMRcq3qx\n" +
+                "XFABzW5W4vp9vGdAY/T3LM0IMk+Wq0kia+dyd+Utsi9nORt33LcMvsfSeY6XmNzx\n" +
+                "4B0J1SSMLxd1gl4wjit/jT8k9VAr+DsYlQ1dEPrObal8mTbVnWjSAosK2PRzUFKX\n" +
+                "HjgZ4YZyenRu/263CfwhPewd+R17hE5MjICJAgMBAAGjUzBRMB0GA1UdDgQWBBQB\n" +
+                "ObaT+emmmuzJWGoYK0LjRE2LCTAfBgNVHSMEGDAWgBQBObaT+emmmuzJWGoYK0Lj\n" +
+                "RE2LCTAPBgNVHRMBAf8EBTADAQH/MA0GCSqGSIb3DQEBCwUAA4GBAH4h0zxAQprT\n" +
+                "3YW7fy1TSTeBquZAgsroEOIwYFvwSFRDGwX/rHDTbfSFbd0MxamYfUtBz+XT5wyR\n" +
+                "TEP0MY9FqhB/hA+f607T3DVKLjbw0sOYjNTDsQIBw7UJj6CGqXSHe+I5mQOVVyoL\n" +
+                "Gpm0DevFMd9CYpyQTO7ookedvA1NtEio\n" +
+                "-----END CERTIFICATE-----";
+            const string key1024 = "-----BEGIN PUBLIC KEY-----\n" +
+                "MIGfMA0GCSqGSIb3DQEBAQUAA4GNADCBiQKBgQDEXKt6sVxQAc1uVuL6fbxnQGP0\n" +
+                "9yzNCDJPlqtJImvncnflLbIvZzkbd9y3DL7H0nmOl5jc8eAdCdUkjC8XdYJeMI4r\n" +
+                "f40/JPVQK/g7GJUNXRD6zm2pfJk21Z1o0gKLCtj0c1BSlx44GeGGcnp0bv9utwn8\n" +
+                "IT3sHfkde4ROTIyAiQIDAQAB\n" +
+                "-----END PUBLIC KEY-----";
+            SoftcardData card = new SoftcardData();
+            card.addPublicKey(publicKey2048, "a");
+            card.addPublicKey(key1024, "b");
+            Assert.Equal(key1024, card.getPubKeyByCert(cert1024));
+        }
+
+        [Fact]
         public void TotpTakesSecretsOfAnyLength()
         {
             Assert.Matches("^[0-9]{6}$", TotpCalc.qrGetOTP(new byte[10], "SHA1", 6, 30));
