@@ -4,7 +4,7 @@ namespace cloudService
 {
     class Log
     {
-        private static object olock;
+        private static object olock = new Object();
 
         /// <summary>
         /// Returns false instead of throwing when the file cannot be written, so a logging failure

@@ -6,7 +6,7 @@ namespace CloudService
 {
     class Log
     {
-        private static object olock = null;
+        private static object olock = new object();
         public static bool log(String fileName, bool time, String text)
         {
             bool result = true;
