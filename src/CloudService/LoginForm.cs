@@ -67,16 +67,24 @@ namespace CloudService
 				}
 
 				string name = null;
-				if (p != null && p.MainWindowTitle != null && p.MainWindowTitle != "")
+				// An elevated, other-bitness or exited requester refuses these reads; it is then
+				// shown with the generic text.
+				try
 				{
-					name = p.MainWindowTitle;
-				}
-				if (name == null && p != null)
-				{
-					if (p.MainModule != null && p.MainModule.FileName != null && p.MainModule.FileName != "")
+					if (p != null && p.MainWindowTitle != null && p.MainWindowTitle != "")
 					{
-						name = p.MainModule.FileName;
+						name = p.MainWindowTitle;
 					}
+					if (name == null && p != null)
+					{
+						if (p.MainModule != null && p.MainModule.FileName != null && p.MainModule.FileName != "")
+						{
+							name = p.MainModule.FileName;
+						}
+					}
+				}
+				catch
+				{
 				}
 				// name can only be non-null when p is non-null, so the else branch may dereference
 				// p.
@@ -89,13 +97,21 @@ namespace CloudService
 				{
 					//Try to determine program icon
 					IntPtr icon = IntPtr.Zero;
+					Icon associatedIcon = null;
 					// With no main window no icon is fetched, and the icon box stays hidden.
 					if (p.MainWindowHandle != IntPtr.Zero)
 					{
 						icon = GetClassLongPtrW(p.MainWindowHandle, -14 /* GCLP_HICON */);
 						if (icon == IntPtr.Zero)
 						{
-							icon = Icon.ExtractAssociatedIcon(p.MainModule.FileName).Handle;
+							try
+							{
+								associatedIcon = Icon.ExtractAssociatedIcon(p.MainModule.FileName);
+								icon = associatedIcon.Handle;
+							}
+							catch
+							{
+							}
 						}
 
 						//Try to get a larger icon
@@ -114,6 +130,10 @@ namespace CloudService
 					{
 						pbReqAppIcon.Image = (Image)(Bitmap.FromHicon(icon));
 						pbReqAppIcon.Visible = true;
+					}
+					if (associatedIcon != null)
+					{
+						associatedIcon.Dispose();
 					}
 
 					lReqAppName.Text = name;
@@ -185,7 +205,7 @@ namespace CloudService
 
 			string access_token = null;
 			string refresh_access_token = null;
-			string listing = "";
+			string listing = null;
 			string exceptionMessage = null;
 
 			// cloud_token_time_out is passed by ref, so the login call writes it straight into

@@ -366,6 +366,10 @@ namespace cloudService
                     {
                         MassPadesStripMenuItem.Visible = true;
                     }
+                    else
+                    {
+                        MassPadesStripMenuItem.Visible = false;
+                    }
                     // NotifyIcon.Text throws on text longer than 63 characters in .NET Framework.
                     // The localized name plus the status line must fit.
                     ni.Text = MainForm.texts.GetString("AppName", MainForm.ci) + "\n" + MainForm.texts.GetString("StatusConnected", MainForm.ci);

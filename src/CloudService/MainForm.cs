@@ -422,6 +422,10 @@ namespace CloudService
 					{
 						this.miMassPadesStrip.Visible = true;
 					}
+					else
+					{
+						this.miMassPadesStrip.Visible = false;
+					}
 					this.ni.Text = MainForm.texts.GetString("AppName", MainForm.ci) + "\n" + MainForm.texts.GetString("StatusConnected", MainForm.ci);
 				}
 				else
@@ -625,9 +629,13 @@ namespace CloudService
 				}
 				// Seed sessions are renewed by a full seed login with a fresh one-time code, not
 				// by the refresh token. A timeout of 300 seconds gives 270000 ms, so the next
-				// login runs 30 seconds before expiry.
-				this.timerIDPSeed.Interval = (CloudData.cloud_token_time_out - 30) * 1000;
-				this.timerIDPSeed.Start();
+				// login runs 30 seconds before expiry; as in idpTimerRestart, a timeout of 30
+				// seconds or less leaves the timer stopped.
+				if (CloudData.cloud_token_time_out > 30)
+				{
+					this.timerIDPSeed.Interval = (CloudData.cloud_token_time_out - 30) * 1000;
+					this.timerIDPSeed.Start();
+				}
 				return;
 			}
 			MainForm.PostMessageW(MainForm.mainFormDialog.Handle, 16U, IntPtr.Zero, IntPtr.Zero);

@@ -133,13 +133,13 @@ namespace cloudService
 							// password fields stay empty.
 							int colonPos = proxyUri.UserInfo.IndexOf(':');
 							if (colonPos == -1) {
-								tProxyUser.Text = proxyUri.UserInfo;
+								tProxyUser.Text = Uri.UnescapeDataString(proxyUri.UserInfo);
 							} else {
 								string clientId = "";
 								string type = "";
 								if (Config.getDecodedClientID(Application.ProductName, proxyUri.UserInfo.Substring(colonPos+1), ref type, ref clientId) &&
 									type == "proxy") {
-									tProxyUser.Text = proxyUri.UserInfo.Substring(0, colonPos);
+									tProxyUser.Text = Uri.UnescapeDataString(proxyUri.UserInfo.Substring(0, colonPos));
 									tProxyPass.Text = clientId;
 								}
 							}
@@ -240,7 +240,7 @@ namespace cloudService
 					// A password without a user name is dropped. The password is encoded with type
 					// "proxy" so the constructor can decode it.
 					if (tProxyUser.Text.Length != 0) {
-						proxyUser = tProxyUser.Text;
+						proxyUser = Uri.EscapeDataString(tProxyUser.Text);
 
 						if (tProxyPass.Text.Length != 0) {
 							proxyUser += ":" + Config.getEndodedClientID(Application.ProductName, "proxy", tProxyPass.Text);

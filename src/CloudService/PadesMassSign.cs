@@ -257,7 +257,7 @@ namespace CloudService
                         }
                     }
 
-                    if (errorText == null)
+                    if (errorText != null)
                     {
                         tPin.Focus(); // ustaw focus na pole pin
                     }
@@ -351,6 +351,7 @@ namespace CloudService
                     switch (status)
                     {
                         case 4:
+                            this.pinStatusChanged = true;
                             displayText = MainForm.texts.GetString("EnteredPinIsInvalid", MainForm.ci);
                             // pin_count is read after verifyPin has run; zero adds the locked note
                             // to the invalid-PIN message.
@@ -364,6 +365,7 @@ namespace CloudService
                         // Status 6 is always shown as both invalid and locked, whatever pin_count
                         // holds.
                         case 6:
+                            this.pinStatusChanged = true;
                             displayText =
                                 MainForm.texts.GetString("EnteredPinIsInvalid", MainForm.ci) +
                                 "\n\n" +
@@ -470,6 +472,7 @@ namespace CloudService
 
             MainForm.mainFormDialog.disableNi(); // wyłącz notify ikony
             DialogResult dr = signingPadesProcessForm.ShowDialog(this); // wyświetl formularz realizacji masowego podpisu pades
+            signingPadesProcessForm.Dispose();
             MainForm.mainFormDialog.enableNi(); // ponownie włącz notify ikony (muszą być włączone przed możliwym problemem i zamknięciem głównego formularza)
 
             refreshUi(); // zaktualizuj napisy na głównym formularzu po wyjściu z podpisu (bo mógł to być podpis w innym języku)

@@ -249,6 +249,7 @@ namespace cloudService {
 						fileData = File.ReadAllBytes(filePath);
 					} catch(Exception ex) {
 						lock(form.pdfs[i]) {
+							form.pdfs[i].processing = false;
 							form.pdfs[i].exception = ex.Message;
 							form.pdfs[i].state = MassSignFileData.STATE_COMPLETED;
 							Interlocked.Increment(ref filesCompleted);

@@ -125,6 +125,20 @@ namespace CloudService
                 return;
             }
 
+            // A launch with credentials has just asked the running instance to close: it waits
+            // for that instance to let the mutex go (up to 30 s, its logout's request timeout).
+            if (!first && (autoLogin || otpAuth))
+            {
+                try
+                {
+                    first = mutex.WaitOne(30000);
+                }
+                catch (AbandonedMutexException)
+                {
+                    first = true;
+                }
+            }
+
             // A second instance releases its handle and only asks the existing window to restore
             // itself through the custom message 0x0411.
             if (!first)

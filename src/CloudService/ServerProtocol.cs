@@ -378,7 +378,7 @@ namespace CloudService
 							if (upos == -1)
 							{
 								// no password
-								proxy.Credentials = new NetworkCredential(uri.UserInfo, "");
+								proxy.Credentials = new NetworkCredential(Uri.UnescapeDataString(uri.UserInfo), "");
 							}
 							else
 							{

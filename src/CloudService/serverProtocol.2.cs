@@ -120,7 +120,7 @@ namespace cloudService {
             if (uri.UserInfo != "") {
               int i = uri.UserInfo.IndexOf(':');
               if (i == -1) {
-                webProxy.Credentials = new NetworkCredential(uri.UserInfo, "");
+                webProxy.Credentials = new NetworkCredential(Uri.UnescapeDataString(uri.UserInfo), "");
               } else {
                 string password = "";
                 string pwdUser = "";
@@ -133,7 +133,7 @@ namespace cloudService {
                   return null;
                 }
 
-                webProxy.Credentials = new NetworkCredential(uri.UserInfo.Substring(0, i), password);
+                webProxy.Credentials = new NetworkCredential(Uri.UnescapeDataString(uri.UserInfo.Substring(0, i)), password);
               }
             }
           }

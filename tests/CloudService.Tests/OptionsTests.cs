@@ -96,7 +96,11 @@ namespace CloudService.Tests
                 Assert.Equal(1, Control<ComboBox>(form, "cbLanguage").SelectedIndex);
                 Assert.Equal("bob smith", Control<TextBox>(form, "tProxyUser").Text);
                 Assert.Equal("s3cr:t@x", Control<TextBox>(form, "tProxyPass").Text);
+                Control<TextBox>(form, "tProxyUser").Text = @"DOMAIN\bob";
+                Control<TextBox>(form, "tProxyPass").Text = "";
+                PressOk(form);
             }
+            Assert.Equal(@"DOMAIN\bob", ((NetworkCredential)ServerProtocol.getConfigProxy().Credentials).UserName);
         }
 
         [Fact]

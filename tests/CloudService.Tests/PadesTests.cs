@@ -89,6 +89,27 @@ namespace CloudService.Tests
         }
 
         [Fact]
+        public void AWrongPinThenCancelTellsTheCallerThePinStateChanged()
+        {
+            string dir = Folder("wrong-pin");
+            Pdfs(dir, "a.pdf");
+            using (PadesMassSign form = new PadesMassSign())
+            {
+                FieldInfo certs = typeof(PadesMassSign).GetField("certs", BindingFlags.NonPublic | BindingFlags.Instance);
+                int index = Array.FindIndex((PadesMassSign.SoftcardCert[])certs.GetValue(form), c => c.card.nr == cardNo);
+                ((ComboBox)form.Controls.Find("cbCertList", true)[0]).SelectedIndex = index;
+                form.Controls.Find("ltInFolder", true)[0].Text = dir;
+                form.Controls.Find("ltOutFolder", true)[0].Text = Path.Combine(dir, "out");
+                form.Controls.Find("ltLogFile", true)[0].Text = Path.Combine(dir, "log.txt");
+                Assert.Equal(MainForm.texts.GetString("EnteredPinIsInvalid", MainForm.ci), CardTests.Submit(form, "tPin", "0000"));
+                ((Button)form.Controls.Find("bCancel", true)[0]).PerformClick();
+                Assert.Equal(DialogResult.OK, form.DialogResult);
+            }
+            string error = null;
+            Assert.Equal(0u, ServerProtocol.verifyPin(true, cardNo, MainForm.encodePin("6022"), ref error));
+        }
+
+        [Fact]
         public void SignThreadSendsBatchesInFileOrderWithTheFirstFilesDigestType()
         {
             string dir = Folder("batches");

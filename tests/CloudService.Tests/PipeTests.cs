@@ -183,6 +183,40 @@ namespace CloudService.Tests
         }
 
         [Fact]
+        public void SeedLoginTakesAShortTokenLifetimeAndTheMenuFollowsTheMassSigningFlag()
+        {
+            string dir = server.OutDir;
+            Assert.True(CloudData.parseOtpAuthSeed(System.IO.Path.Combine(dir, "alice.seed")));
+            Assert.True(CloudData.parseOtpAuthConfig(System.IO.Path.Combine(dir, "alice.config.json")));
+            Config.otpAuthPubKey = CloudData.getCertPublicKeyPem(CloudData.parseOtpAuthCert(System.IO.Path.Combine(dir, "alice.cert.pem")));
+            FieldInfo lifetime = server.Server.GetType().GetField("tokenLifetime", BindingFlags.NonPublic | BindingFlags.Instance);
+            object saved = lifetime.GetValue(server.Server);
+            lifetime.SetValue(server.Server, 30);
+            CloudData.cloud_connected = false;
+            object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            KeyValueConfigurationCollection settings = ((Configuration)system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system)).AppSettings.Settings;
+            try
+            {
+                program.Form.Invoke(new Action(() => typeof(MainForm).GetMethod("loginUserSeed", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(program.Form, null)));
+                Assert.True(CloudData.cloud_connected);
+
+                MainForm.addrSfs2 = Config.getSFSAddress();
+                ToolStripItem massSigning = (ToolStripItem)typeof(MainForm).GetField("miMassPadesStrip", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(program.Form);
+                Action refresh = () => typeof(MainForm).GetMethod("refreshNi", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).Invoke(program.Form, null);
+                program.Form.Invoke(refresh);
+                Assert.True(massSigning.Available);
+                settings.Add("UIShowPadesMassSigning", "false");
+                program.Form.Invoke(refresh);
+                Assert.False(massSigning.Available);
+            }
+            finally
+            {
+                settings.Remove("UIShowPadesMassSigning");
+                lifetime.SetValue(server.Server, saved);
+            }
+        }
+
+        [Fact]
         public void OtpAuthSignsWithTheCardPinGivenAtStart()
         {
             Assert.Equal(0u, server.Login("alice"));
