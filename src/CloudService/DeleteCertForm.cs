@@ -243,6 +243,7 @@ namespace CloudService
                     // Code 6 always reports a locked PIN, whatever pin_count says, and clears the
                     // field.
                     msgText = MainForm.texts.GetString("EnteredPinIsInvalid", MainForm.ci) + "\n\n" + MainForm.texts.GetString("PinHasBeenLocked", MainForm.ci);
+                    pinStatusChanged = true;
                     tPin.Text = "";
                     msgIcon = MessageBoxIcon.Error;
                     break;

@@ -12,7 +12,7 @@ namespace CloudService.Tests
 {
     /// <summary>
     /// The certificate jobs (list, show, delete, request, import, old requests; cards
-    /// 1111000000000501-503 change), then the rules they rest on: the certificate type, the pairing
+    /// 1111000000000501-504 change), then the rules they rest on: the certificate type, the pairing
     /// of keys and certificates, the request's DER and the reading of a certificate file.
     /// </summary>
     [Collection("server")]
@@ -109,6 +109,23 @@ namespace CloudService.Tests
             Assert.Equal(0u, ServerProtocol.deleteCertificate(true, card.nr, MainForm.encodePin("5011"), cert, ref error));
             Assert.Equal(0u, ServerProtocol.readAllCards(ref error));
             Assert.Null(server.Card("1111000000000501").certificates);
+        }
+
+        [Fact]
+        public void CancelAfterTheServerFoundThePinLockedTellsTheListItChanged()
+        {
+            Assert.Equal(0u, server.Login("alice"));
+            SoftcardData card = server.Card("1111000000000504");
+            string error = null;
+            using (DeleteCertForm form = new DeleteCertForm(card.nr, card.certificates[0], card.certificatesStatus[0]))
+            {
+                // While the dialog is open, another request with a wrong PIN locks it (1 try).
+                Assert.Equal(4u, ServerProtocol.verifyPin(true, card.nr, MainForm.encodePin("0000"), ref error));
+                Assert.Equal(MainForm.texts.GetString("EnteredPinIsInvalid", MainForm.ci) + "\n\n" + MainForm.texts.GetString("PinHasBeenLocked", MainForm.ci),
+                    CardTests.Submit(form, "tPin", "5044"));
+                ((Button)form.Controls.Find("bCancel", true)[0]).PerformClick();
+                Assert.Equal(DialogResult.OK, form.DialogResult);
+            }
         }
 
         [Fact]
