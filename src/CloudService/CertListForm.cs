@@ -118,15 +118,6 @@ namespace CloudService
                   cd.sadEnabled = false;
                 else
                   cd.sadEnabled = true;
-                // ukryj po dacie ważności
-                if (bHideExpiredCerts)
-                {
-                  // NotAfter is in local time, like DateTime.Now.
-                  if (cd.cert.NotAfter.CompareTo(DateTime.Now) < 0)
-                  {
-                    continue;
-                  }
-                }
                 if (cd.certType == CloudData.QSIG_CERTTYPE_QSEAL)
                 {
                   if (MainForm.optionHideSeals)
@@ -145,6 +136,15 @@ namespace CloudService
                     {
                       CloudData.cspRegisterCertificate(scd.certificates[i]);
                     }
+                  }
+                }
+                // ukryj po dacie ważności
+                if (bHideExpiredCerts)
+                {
+                  // NotAfter is in local time, like DateTime.Now.
+                  if (cd.cert.NotAfter.CompareTo(DateTime.Now) < 0)
+                  {
+                    continue;
                   }
                 }
                 items.Add(cd);
