@@ -410,12 +410,12 @@ namespace cloudService
                     // OK repaints the list so the counters show the card's updated data.
                     refreshUi();
                     lbCardList.Refresh();
-                    break;
+                    goto default;
 
                 // No means the user logged out, so this dialog closes too.
                 case DialogResult.No: // logout
                     Close();
-                    return;
+                    break;
                 default:
                     if (MainForm.mainFormDialog.currentDialog != null)
                     {
@@ -423,6 +423,7 @@ namespace cloudService
                     }
                     break;
             }
+            changePin.Dispose();
 
         }
 
@@ -435,11 +436,11 @@ namespace cloudService
                 case DialogResult.OK:
                     refreshUi();
                     lbCardList.Refresh();
-                    break;
+                    goto default;
 
                 case DialogResult.No: // logout
                     Close();
-                    return;
+                    break;
                 default:
                     if (MainForm.mainFormDialog.currentDialog != null)
                     {
@@ -447,6 +448,7 @@ namespace cloudService
                     }
                     break;
             }
+            resetPin.Dispose();
         }
 
         private void tsChangePuk_Click(object sender, EventArgs e)
@@ -458,11 +460,11 @@ namespace cloudService
                 case DialogResult.OK:
                     refreshUi();
                     lbCardList.Refresh();
-                    break;
+                    goto default;
 
                 case DialogResult.No: // logout
                     Close();
-                    return;
+                    break;
                 default:
                     if (MainForm.mainFormDialog.currentDialog != null)
                     {
@@ -470,6 +472,7 @@ namespace cloudService
                     }
                     break;
             }
+            changePuk.Dispose();
         }
 
         private void tsInitCard_Click(object sender, EventArgs e)
@@ -481,11 +484,11 @@ namespace cloudService
                 case DialogResult.OK:
                     refreshUi();
                     lbCardList.Refresh();
-                    break;
+                    goto default;
 
                 case DialogResult.No: // logout
                     Close();
-                    return;
+                    break;
                 default:
                     if (MainForm.mainFormDialog.currentDialog != null)
                     {
@@ -493,6 +496,7 @@ namespace cloudService
                     }
                     break;
             }
+            initCard.Dispose();
         }
 
         private void bClose_Click(object sender, EventArgs e)
@@ -509,10 +513,10 @@ namespace cloudService
                 case DialogResult.OK:
                     refreshUi();
                     lbCardList.Refresh();
-                    break;
+                    goto default;
                 case DialogResult.No: // logout
                     Close();
-                    return;
+                    break;
                 default:
                     if (MainForm.mainFormDialog.currentDialog != null)
                     {
@@ -520,6 +524,7 @@ namespace cloudService
                     }
                     break;
             }
+            genPKCS10.Dispose();
         }
 
         private void tsDeletePKCS10_Click(object sender, EventArgs e)
@@ -531,11 +536,11 @@ namespace cloudService
                 case DialogResult.OK:
                     refreshUi();
                     lbCardList.Refresh();
-                    break;
+                    goto default;
 
                 case DialogResult.No: // logout
                     Close();
-                    return;
+                    break;
                 default:
                     if (MainForm.mainFormDialog.currentDialog != null)
                     {
@@ -543,6 +548,7 @@ namespace cloudService
                     }
                     break;
             }
+            deletePkcs10.Dispose();
         }
 
         private void tsImportCert_Click(object sender, EventArgs e)
@@ -555,10 +561,10 @@ namespace cloudService
                 case DialogResult.OK:
                     refreshUi();
                     lbCardList.Refresh();
-                    break;
+                    goto default;
                 case DialogResult.No: // logout
                     Close();
-                    return;
+                    break;
                 default:
                     if (MainForm.mainFormDialog.currentDialog != null)
                     {
@@ -566,6 +572,7 @@ namespace cloudService
                     }
                     break;
             }
+            storeCert.Dispose();
         }
     }
 }

@@ -515,8 +515,9 @@ namespace CloudService
         /// <summary>
         /// The child dialog is tracked as the current dialog while open. OK redraws the list, whose
         /// items are the same card objects the dialog was given. No closes this window as well. Any
-        /// other result hands tracking back to this window unless it was cleared meanwhile. The
-        /// other menu handlers below follow the same pattern.
+        /// other result, and OK after its redraw, hands tracking back to this window unless it was
+        /// cleared meanwhile. The closed dialog is then disposed. The other menu handlers below
+        /// follow the same pattern.
         /// </summary>
         private void tsChangePin_Click(object sender, EventArgs e)
         {
@@ -529,7 +530,7 @@ namespace CloudService
                         refreshUi();
                         this.lbCardList.Refresh();
 
-                        break;
+                        goto default;
                     }
                 case DialogResult.No:
                     {
@@ -546,6 +547,7 @@ namespace CloudService
                         break;
                     }
             }
+            changePinForm.Dispose();
         }
 
         private void tsResetPin_Click(object sender, EventArgs e)
@@ -559,7 +561,7 @@ namespace CloudService
                         refreshUi();
                         this.lbCardList.Refresh();
 
-                        break;
+                        goto default;
                     }
                 case DialogResult.No:
                     {
@@ -576,6 +578,7 @@ namespace CloudService
                         break;
                     }
             }
+            changePinForm.Dispose();
         }
 
         private void tsChangePuk_Click(object sender, EventArgs e)
@@ -589,7 +592,7 @@ namespace CloudService
                         refreshUi();
                         this.lbCardList.Refresh();
 
-                        break;
+                        goto default;
                     }
                 case DialogResult.No:
                     {
@@ -606,6 +609,7 @@ namespace CloudService
                         break;
                     }
             }
+            changePinForm.Dispose();
         }
 
         private void tsInitCard_Click(object sender, EventArgs e)
@@ -619,7 +623,7 @@ namespace CloudService
                         refreshUi();
                         this.lbCardList.Refresh();
 
-                        break;
+                        goto default;
                     }
                 case DialogResult.No:
                     {
@@ -636,6 +640,7 @@ namespace CloudService
                         break;
                     }
             }
+            initCardForm.Dispose();
         }
 
         private void bClose_Click(object sender, EventArgs e)
@@ -654,7 +659,7 @@ namespace CloudService
                         refreshUi();
                         this.lbCardList.Refresh();
 
-                        break;
+                        goto default;
                     }
                 case DialogResult.No:
                     {
@@ -671,6 +676,7 @@ namespace CloudService
                         break;
                     }
             }
+            gpcs10Form.Dispose();
         }
 
         private void tsDeletePKCS10_Click(object sender, EventArgs e)
@@ -684,7 +690,7 @@ namespace CloudService
                         refreshUi();
                         this.lbCardList.Refresh();
 
-                        break;
+                        goto default;
                     }
                 case DialogResult.No:
                     {
@@ -701,6 +707,7 @@ namespace CloudService
                         break;
                     };
             }
+            deleteKeysForm.Dispose();
         }
 
         private void tsImportCert_Click(object sender, EventArgs e)
@@ -715,7 +722,7 @@ namespace CloudService
                         refreshUi();
                         this.lbCardList.Refresh();
 
-                        break;
+                        goto default;
                     }
                 case DialogResult.No:
                     {
@@ -732,6 +739,7 @@ namespace CloudService
                         break;
                     }
             }
+            scf.Dispose();
         }
 
         /// <summary>

@@ -334,6 +334,7 @@ namespace cloudService
             // Lets the main form know which dialog is currently on top.
             MainForm.mainFormDialog.currentDialog = dcForm;
             DialogResult res = dcForm.ShowDialog(this);
+            dcForm.Dispose();
             switch (res)
             {
 
@@ -342,7 +343,7 @@ namespace cloudService
                 case DialogResult.OK:
                     fillData();
                     refreshUi();
-                    break;
+                    goto default;
 
                 // No from the delete dialog closes this list as well.
                 case DialogResult.No:

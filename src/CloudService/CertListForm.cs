@@ -382,13 +382,14 @@ namespace CloudService
       DeleteCertForm dcf = new DeleteCertForm(((CertData)lbCertList.Items[this.lbCertList.SelectedIndex]).cardNr, ((CertData)lbCertList.Items[this.lbCertList.SelectedIndex]).certPem, ((CertData)lbCertList.Items[this.lbCertList.SelectedIndex]).certStatus);
       MainForm.mainFormDialog.currentDialog = dcf;
       DialogResult dr = dcf.ShowDialog(this);
+      dcf.Dispose();
       switch (dr)
       {
-        // OK means the certificate was deleted, so the list is rebuilt.
+        // OK means the certificate was deleted or the PIN state changed, so the list is rebuilt.
         case DialogResult.OK:
           fillData();
           refreshUi();
-          break;
+          goto default;
         // No closes this list as well.
         case DialogResult.No:
           Close();

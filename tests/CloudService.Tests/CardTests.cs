@@ -1,6 +1,8 @@
+using System;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Windows.Forms;
 using Xunit;
 
@@ -9,7 +11,7 @@ namespace CloudService.Tests
     /// <summary>
     /// The card jobs through their dialogs against the stand-in: card list, initialise,
     /// personalise, change PIN / reset PIN / change PUK, and their error paths. Cards
-    /// 1111000000000401-409 are this file's own (stubs/CloudServer/data.json).
+    /// 1111000000000401-410 are this file's own (stubs/CloudServer/data.json).
     /// </summary>
     [Collection("server")]
     public class CardTests
@@ -59,6 +61,37 @@ namespace CloudService.Tests
             return message;
         }
 
+        /// <summary>
+        /// Opens a child dialog through the list form's menu item, with a bare tray form for the
+        /// current-dialog slot, types the values into the child's text boxes and presses its OK
+        /// (message boxes are closed). Returns the child.
+        /// </summary>
+        internal static T ThroughMenu<T>(Form list, string item, params string[] nameValue) where T : Form
+        {
+            T child = null;
+            MainForm.mainFormDialog = (MainForm)FormatterServices.GetUninitializedObject(typeof(MainForm));
+            GC.SuppressFinalize(MainForm.mainFormDialog);
+            using (Timer timer = new Timer { Interval = 50 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+                    if (box != null)
+                        box.Close();
+                    else if (child == null && (child = Application.OpenForms.OfType<T>().FirstOrDefault()) != null)
+                    {
+                        for (int i = 0; i < nameValue.Length; i += 2)
+                            Get<TextBox>(child, nameValue[i]).Text = nameValue[i + 1];
+                        // Pressed after this tick, as Mono does not tick again inside a tick.
+                        child.BeginInvoke(new Action(Get<Button>(child, "bOk").PerformClick));
+                    }
+                };
+                timer.Start();
+                ((ToolStripItem)list.GetType().GetField(item, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(list)).PerformClick();
+            }
+            return child;
+        }
+
         static uint Verify(string nr, string pin)
         {
             string error = null;
@@ -95,6 +128,20 @@ namespace CloudService.Tests
                 Assert.Contains(server.Card("1111000000000002"), list.Items.Cast<SoftcardData>());
             }
             Config.setHideCardsWithNoCerts(hide);
+        }
+
+        [Fact]
+        public void ChangingThePinFromTheListDisposesTheDialogAndMakesTheListCurrentAgain()
+        {
+            using (CardListForm form = new CardListForm())
+            {
+                form.Show();
+                Get<ListBox>(form, "lbCardList").SelectedItem = server.Card("1111000000000410");
+                Assert.True(ThroughMenu<ChangePinForm>(form, "tsChangePin", "tPuk", "4104", "tPin", "2345", "tPinConf", "2345").IsDisposed);
+                Assert.Same(form, MainForm.mainFormDialog.currentDialog);
+            }
+            MainForm.mainFormDialog = null;
+            Assert.Equal(0u, Verify("1111000000000410", "2345"));
         }
 
         [Fact]

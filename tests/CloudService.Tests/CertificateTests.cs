@@ -12,7 +12,7 @@ namespace CloudService.Tests
 {
     /// <summary>
     /// The certificate jobs (list, show, delete, request, import, old requests; cards
-    /// 1111000000000501-504 change), then the rules they rest on: the certificate type, the pairing
+    /// 1111000000000501-505 change), then the rules they rest on: the certificate type, the pairing
     /// of keys and certificates, the request's DER and the reading of a certificate file.
     /// </summary>
     [Collection("server")]
@@ -126,6 +126,22 @@ namespace CloudService.Tests
                 ((Button)form.Controls.Find("bCancel", true)[0]).PerformClick();
                 Assert.Equal(DialogResult.OK, form.DialogResult);
             }
+        }
+
+        [Fact]
+        public void DeletingFromTheListDisposesTheDialogAndMakesTheListCurrentAgain()
+        {
+            Assert.Equal(0u, server.Login("alice"));
+            using (CertListForm form = new CertListForm())
+            {
+                ListBox list = Field<ListBox>(form, "lbCertList");
+                form.Show();
+                list.SelectedIndex = list.Items.Cast<object>().ToList().FindIndex(i => (string)i.GetType().GetField("cardNr").GetValue(i) == "1111000000000505");
+                Assert.True(CardTests.ThroughMenu<DeleteCertForm>(form, "tsDeleteCert", "tPin", "5055").IsDisposed);
+                Assert.Equal(0, Listed(form, "1111000000000505"));
+                Assert.Same(form, MainForm.mainFormDialog.currentDialog);
+            }
+            MainForm.mainFormDialog = null;
         }
 
         [Fact]
