@@ -217,6 +217,7 @@ namespace cloudService
             // Polls up to 10 times with a 2000 ms sleep before each try, so the wait is at most 10
             // × 2 s = 20 s. The sleep runs on the calling thread inside the click handler. The
             // loop stops early on a listCards failure or once the card number is found.
+            Cursor.Current = Cursors.WaitCursor;
             for (int i = 0; i < 10; i++)
             {
                 System.Threading.Thread.Sleep(2000);
@@ -280,6 +281,7 @@ namespace cloudService
                 }
                 if( bCardDetected ) break;
             }
+            Cursor.Current = Cursors.Arrow;
 
             // Personalization has already succeeded here, so both outcomes end with
             // DialogResult.OK. Only the message tells whether the card appeared within the polling

@@ -184,6 +184,7 @@ namespace CloudService
 
 			// Blocks the UI thread for 3 seconds, and the dialog stays unresponsive until the card
 			// list is read again.
+			Cursor.Current = Cursors.WaitCursor;
 			System.Threading.Thread.Sleep (3000);
 
 			// A zero return is taken to mean CloudData.cloud_cards now holds the reloaded list;
@@ -201,6 +202,7 @@ namespace CloudService
 					}
 				}
 			}
+			Cursor.Current = Cursors.Arrow;
 
 			if (newCard)
 				MessageBox.Show (MainForm.texts.GetString("NewCardPersonalizationOk_CardAvaible", MainForm.ci), MainForm.texts.GetString("AppName", MainForm.ci), MessageBoxButtons.OK, MessageBoxIcon.Information);
