@@ -68,12 +68,16 @@ namespace cloudService
             Font fontBold = new Font(e.Font, FontStyle.Bold);
             if (CloudData.cloud_cards[e.Index].newCard)
             {
-                e.Graphics.DrawString(showtxt, fontBold, new SolidBrush(SoftcardData.newColor), mrect);
+                using (SolidBrush newBrush = new SolidBrush(SoftcardData.newColor))
+                {
+                    e.Graphics.DrawString(showtxt, fontBold, newBrush, mrect);
+                }
             }
             else
             {
                 e.Graphics.DrawString(showtxt, fontBold, SystemBrushes.WindowText, mrect);
             }
+            fontBold.Dispose();
 
             // The detail block sits 4 px lower and is indented 12 px under the card number.
             mrect.Y += 4;
@@ -166,7 +170,8 @@ namespace cloudService
                 // card expired
                 showtxt = showtxt + " (" + MainForm.texts.GetString("CardExpired", MainForm.ci) + ")";
             }
-            e.Graphics.DrawString(showtxt, e.Font, SystemBrushes.WindowText, mrect, new StringFormat(StringFormatFlags.NoWrap));
+            StringFormat noWrap = new StringFormat(StringFormatFlags.NoWrap);
+            e.Graphics.DrawString(showtxt, e.Font, SystemBrushes.WindowText, mrect, noWrap);
             // Lock markers are placed one "0 / 0  " width to the right of the counter values.
             sizf = e.Graphics.MeasureString("0 / 0  ", e.Font);
             mrect.X += (int)(sizf.Width);
@@ -177,20 +182,21 @@ namespace cloudService
 
                 // Five newlines put this marker on row 5 of the value column, which is the PUK row
                 // (row 1 is the user name).
-                e.Graphics.DrawString("" + "\n\n\n\n" + "\n (" + MainForm.texts.GetString("Locked", MainForm.ci) + ")", e.Font, new SolidBrush(Color.Red), mrect, new StringFormat(StringFormatFlags.NoWrap));
+                e.Graphics.DrawString("" + "\n\n\n\n" + "\n (" + MainForm.texts.GetString("Locked", MainForm.ci) + ")", e.Font, Brushes.Red, mrect, noWrap);
             }
             if (pinLocked == true)
             {
 
                 // Six newlines put this marker on row 6, the PIN row.
-                e.Graphics.DrawString("" + "\n\n\n\n\n" + "\n (" + MainForm.texts.GetString("Locked", MainForm.ci) + ")", e.Font, new SolidBrush(Color.Red), mrect, new StringFormat(StringFormatFlags.NoWrap));
+                e.Graphics.DrawString("" + "\n\n\n\n\n" + "\n (" + MainForm.texts.GetString("Locked", MainForm.ci) + ")", e.Font, Brushes.Red, mrect, noWrap);
 
             }
+            noWrap.Dispose();
 
             // No separator is drawn under the last card.
             if (e.Index < (CloudData.cloud_cards.Length - 1))
             {
-                e.Graphics.DrawLine(new Pen(SystemColors.ScrollBar), new Point(e.Bounds.X + 4, e.Bounds.Y + e.Bounds.Height - 1), new Point(e.Bounds.X + e.Bounds.Width - 8, e.Bounds.Y + e.Bounds.Height - 1));
+                e.Graphics.DrawLine(SystemPens.ScrollBar, new Point(e.Bounds.X + 4, e.Bounds.Y + e.Bounds.Height - 1), new Point(e.Bounds.X + e.Bounds.Width - 8, e.Bounds.Y + e.Bounds.Height - 1));
             }
         }
 

@@ -163,12 +163,16 @@ namespace CloudService
 
             if (sCards[e.Index].newCard == true)
             {
-                e.Graphics.DrawString(sText, boldFont, new SolidBrush(SoftcardData.newColor), rect);
+                using (SolidBrush newBrush = new SolidBrush(SoftcardData.newColor))
+                {
+                    e.Graphics.DrawString(sText, boldFont, newBrush, rect);
+                }
             }
             else
             {
                 e.Graphics.DrawString(sText, boldFont, System.Drawing.SystemBrushes.WindowText, rect);
             }
+            boldFont.Dispose();
 
             // Detail rows start slightly lower and indented under the bold card name.
             rect.Y += 4;
@@ -277,7 +281,8 @@ namespace CloudService
                 sText = sText + " (" + MainForm.texts.GetString("CardExpired", MainForm.ci) + ")";
             }
 
-            e.Graphics.DrawString(sText, e.Font, System.Drawing.SystemBrushes.WindowText, rect, new StringFormat(StringFormatFlags.NoWrap));
+            StringFormat noWrap = new StringFormat(StringFormatFlags.NoWrap);
+            e.Graphics.DrawString(sText, e.Font, System.Drawing.SystemBrushes.WindowText, rect, noWrap);
 
             // The locked marker sits to the right of the counter text, offset by the width of "0 /
             // 0  ". Five leading newlines reach the PUK row and six reach the PIN row.
@@ -287,18 +292,19 @@ namespace CloudService
 
             if (pukIsLocked)
             {
-                e.Graphics.DrawString("\n\n\n\n\n (" + MainForm.texts.GetString("Locked", MainForm.ci) + ")", e.Font, new SolidBrush(Color.Red), rect, new StringFormat(StringFormatFlags.NoWrap));
+                e.Graphics.DrawString("\n\n\n\n\n (" + MainForm.texts.GetString("Locked", MainForm.ci) + ")", e.Font, Brushes.Red, rect, noWrap);
             }
 
             if (pinIsLocked)
             {
-                e.Graphics.DrawString("\n\n\n\n\n\n (" + MainForm.texts.GetString("Locked", MainForm.ci) + ")", e.Font, new SolidBrush(Color.Red), rect, new StringFormat(StringFormatFlags.NoWrap));
+                e.Graphics.DrawString("\n\n\n\n\n\n (" + MainForm.texts.GetString("Locked", MainForm.ci) + ")", e.Font, Brushes.Red, rect, noWrap);
             }
+            noWrap.Dispose();
 
             // The separator line is drawn under every item except the last.
             if (e.Index < sCards.Length - 1)
             {
-                e.Graphics.DrawLine(new Pen(SystemColors.ScrollBar), new Point(e.Bounds.X + 4, e.Bounds.Y + e.Bounds.Height - 1),
+                e.Graphics.DrawLine(SystemPens.ScrollBar, new Point(e.Bounds.X + 4, e.Bounds.Y + e.Bounds.Height - 1),
                     new Point(e.Bounds.X + e.Bounds.Width - 8, e.Bounds.Y + e.Bounds.Height - 1));
             }
         }

@@ -174,7 +174,9 @@ namespace cloudService
             newBounds.X += (int)descrSize.Width + 32;
             newBounds.Width -= (int)descrSize.Width + 32;
             Font boldFont = new Font(e.Font, FontStyle.Bold);
-            e.Graphics.DrawString(CloudData.getCertSubject(((CertData)lbCertList.Items[e.Index]).cert), boldFont, SystemBrushes.WindowText, newBounds, new StringFormat(StringFormatFlags.NoWrap));
+            StringFormat noWrap = new StringFormat(StringFormatFlags.NoWrap);
+            e.Graphics.DrawString(CloudData.getCertSubject(((CertData)lbCertList.Items[e.Index]).cert), boldFont, SystemBrushes.WindowText, newBounds, noWrap);
+            boldFont.Dispose();
 
             // Starts with a newline because the owner was drawn in bold on the first row. Each
             // value must keep to one line so it stays level with its label.
@@ -211,12 +213,17 @@ namespace cloudService
                 txt += " [" + ((CertData)lbCertList.Items[e.Index]).cardLabel + "]";
             if (((CertData)lbCertList.Items[e.Index]).pinLocked)
                 txt += " (" + MainForm.texts.GetString("CardsPinLocked", MainForm.ci) + ")";
-            e.Graphics.DrawString(txt, e.Font, SystemBrushes.WindowText, newBounds, new StringFormat(StringFormatFlags.NoWrap));
+            e.Graphics.DrawString(txt, e.Font, SystemBrushes.WindowText, newBounds, noWrap);
 
             // wypisanie ważności
             txt = "\n" + "\n" + "\n" + "\n" + CloudData.getCertValidity(((CertData)lbCertList.Items[e.Index]).cert);
             // Four newlines move this text to the fifth row, level with the validity label.
-            e.Graphics.DrawString(txt, e.Font, getCertificateValidityBrush(((CertData)lbCertList.Items[e.Index]).cert), newBounds, new StringFormat(StringFormatFlags.NoWrap));
+            Brush validityBrush = getCertificateValidityBrush(((CertData)lbCertList.Items[e.Index]).cert);
+            e.Graphics.DrawString(txt, e.Font, validityBrush, newBounds, noWrap);
+            // Only the brushes made for a warning colour are the caller's; the stock one must stay.
+            if (validityBrush != SystemBrushes.WindowText)
+                validityBrush.Dispose();
+            noWrap.Dispose();
 
             // linia oddzielająca:
             if (e.Index < lbCertList.Items.Count - 1)
@@ -224,7 +231,7 @@ namespace cloudService
                 // The separator sits on the item's bottom pixel row and is left out after the last
                 // item.
                 e.Graphics.DrawLine(
-                    new Pen(SystemColors.ScrollBar),
+                    SystemPens.ScrollBar,
                     new Point(e.Bounds.X + 4, e.Bounds.Y + e.Bounds.Height - 1),
                     new Point(e.Bounds.X + e.Bounds.Width - 8, e.Bounds.Y + e.Bounds.Height - 1));
             }

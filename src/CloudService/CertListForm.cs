@@ -235,7 +235,9 @@ namespace CloudService
       rect.Width -= (int)size.Width + 32;
 
       Font certNameFont = new Font(e.Font, FontStyle.Bold);
-      e.Graphics.DrawString(CloudData.getCertSubject(((CertData)lbCertList.Items[e.Index]).cert), certNameFont, SystemBrushes.WindowText, rect, new StringFormat(StringFormatFlags.NoWrap));
+      StringFormat noWrap = new StringFormat(StringFormatFlags.NoWrap);
+      e.Graphics.DrawString(CloudData.getCertSubject(((CertData)lbCertList.Items[e.Index]).cert), certNameFont, SystemBrushes.WindowText, rect, noWrap);
+      certNameFont.Dispose();
 
       // The leading newline skips the owner row, drawn bold above, so the values line up with the
       // seven label rows.
@@ -280,16 +282,21 @@ namespace CloudService
       {
         detailsString = detailsString + " (" + MainForm.texts.GetString("CardsPinLocked", MainForm.ci) + ")";
       }
-      e.Graphics.DrawString(detailsString, e.Font, SystemBrushes.WindowText, rect, new StringFormat(StringFormatFlags.NoWrap));
+      e.Graphics.DrawString(detailsString, e.Font, SystemBrushes.WindowText, rect, noWrap);
 
       // Four newlines put this on the fifth row, the validity label.
       detailsString = "\n\n\n\n" + CloudData.getCertValidity(((CertData)lbCertList.Items[e.Index]).certStatus, ((CertData)lbCertList.Items[e.Index]).cert);
-      e.Graphics.DrawString(detailsString, e.Font, getCertificateValidityBrush(((CertData)lbCertList.Items[e.Index]).cert), rect, new StringFormat(StringFormatFlags.NoWrap));
+      Brush validityBrush = getCertificateValidityBrush(((CertData)lbCertList.Items[e.Index]).cert);
+      e.Graphics.DrawString(detailsString, e.Font, validityBrush, rect, noWrap);
+      // Only the brushes made for a warning colour are the caller's; the stock one must stay.
+      if (validityBrush != SystemBrushes.WindowText)
+        validityBrush.Dispose();
+      noWrap.Dispose();
 
       // No separator under the last item.
       if (e.Index < lbCertList.Items.Count - 1)
       {
-        e.Graphics.DrawLine(new Pen(SystemColors.ScrollBar), new Point(e.Bounds.X + 4, e.Bounds.Y + e.Bounds.Height - 1), new Point(e.Bounds.X + e.Bounds.Width - 8, e.Bounds.Y + e.Bounds.Height - 1));
+        e.Graphics.DrawLine(SystemPens.ScrollBar, new Point(e.Bounds.X + 4, e.Bounds.Y + e.Bounds.Height - 1), new Point(e.Bounds.X + e.Bounds.Width - 8, e.Bounds.Y + e.Bounds.Height - 1));
       }
     }
     /// <summary>
