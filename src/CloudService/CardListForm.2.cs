@@ -68,12 +68,16 @@ namespace cloudService
             Font fontBold = new Font(e.Font, FontStyle.Bold);
             if (CloudData.cloud_cards[e.Index].newCard)
             {
-                e.Graphics.DrawString(showtxt, fontBold, new SolidBrush(SoftcardData.newColor), mrect);
+                using (SolidBrush newBrush = new SolidBrush(SoftcardData.newColor))
+                {
+                    e.Graphics.DrawString(showtxt, fontBold, newBrush, mrect);
+                }
             }
             else
             {
                 e.Graphics.DrawString(showtxt, fontBold, SystemBrushes.WindowText, mrect);
             }
+            fontBold.Dispose();
 
             // The detail block sits 4 px lower and is indented 12 px under the card number.
             mrect.Y += 4;
@@ -166,7 +170,8 @@ namespace cloudService
                 // card expired
                 showtxt = showtxt + " (" + MainForm.texts.GetString("CardExpired", MainForm.ci) + ")";
             }
-            e.Graphics.DrawString(showtxt, e.Font, SystemBrushes.WindowText, mrect, new StringFormat(StringFormatFlags.NoWrap));
+            StringFormat noWrap = new StringFormat(StringFormatFlags.NoWrap);
+            e.Graphics.DrawString(showtxt, e.Font, SystemBrushes.WindowText, mrect, noWrap);
             // Lock markers are placed one "0 / 0  " width to the right of the counter values.
             sizf = e.Graphics.MeasureString("0 / 0  ", e.Font);
             mrect.X += (int)(sizf.Width);
@@ -177,20 +182,21 @@ namespace cloudService
 
                 // Five newlines put this marker on row 5 of the value column, which is the PUK row
                 // (row 1 is the user name).
-                e.Graphics.DrawString("" + "\n\n\n\n" + "\n (" + MainForm.texts.GetString("Locked", MainForm.ci) + ")", e.Font, new SolidBrush(Color.Red), mrect, new StringFormat(StringFormatFlags.NoWrap));
+                e.Graphics.DrawString("" + "\n\n\n\n" + "\n (" + MainForm.texts.GetString("Locked", MainForm.ci) + ")", e.Font, Brushes.Red, mrect, noWrap);
             }
             if (pinLocked == true)
             {
 
                 // Six newlines put this marker on row 6, the PIN row.
-                e.Graphics.DrawString("" + "\n\n\n\n\n" + "\n (" + MainForm.texts.GetString("Locked", MainForm.ci) + ")", e.Font, new SolidBrush(Color.Red), mrect, new StringFormat(StringFormatFlags.NoWrap));
+                e.Graphics.DrawString("" + "\n\n\n\n\n" + "\n (" + MainForm.texts.GetString("Locked", MainForm.ci) + ")", e.Font, Brushes.Red, mrect, noWrap);
 
             }
+            noWrap.Dispose();
 
             // No separator is drawn under the last card.
             if (e.Index < (CloudData.cloud_cards.Length - 1))
             {
-                e.Graphics.DrawLine(new Pen(SystemColors.ScrollBar), new Point(e.Bounds.X + 4, e.Bounds.Y + e.Bounds.Height - 1), new Point(e.Bounds.X + e.Bounds.Width - 8, e.Bounds.Y + e.Bounds.Height - 1));
+                e.Graphics.DrawLine(SystemPens.ScrollBar, new Point(e.Bounds.X + 4, e.Bounds.Y + e.Bounds.Height - 1), new Point(e.Bounds.X + e.Bounds.Width - 8, e.Bounds.Y + e.Bounds.Height - 1));
             }
         }
 
@@ -410,12 +416,12 @@ namespace cloudService
                     // OK repaints the list so the counters show the card's updated data.
                     refreshUi();
                     lbCardList.Refresh();
-                    break;
+                    goto default;
 
                 // No means the user logged out, so this dialog closes too.
                 case DialogResult.No: // logout
                     Close();
-                    return;
+                    break;
                 default:
                     if (MainForm.mainFormDialog.currentDialog != null)
                     {
@@ -423,6 +429,7 @@ namespace cloudService
                     }
                     break;
             }
+            changePin.Dispose();
 
         }
 
@@ -435,11 +442,11 @@ namespace cloudService
                 case DialogResult.OK:
                     refreshUi();
                     lbCardList.Refresh();
-                    break;
+                    goto default;
 
                 case DialogResult.No: // logout
                     Close();
-                    return;
+                    break;
                 default:
                     if (MainForm.mainFormDialog.currentDialog != null)
                     {
@@ -447,6 +454,7 @@ namespace cloudService
                     }
                     break;
             }
+            resetPin.Dispose();
         }
 
         private void tsChangePuk_Click(object sender, EventArgs e)
@@ -458,11 +466,11 @@ namespace cloudService
                 case DialogResult.OK:
                     refreshUi();
                     lbCardList.Refresh();
-                    break;
+                    goto default;
 
                 case DialogResult.No: // logout
                     Close();
-                    return;
+                    break;
                 default:
                     if (MainForm.mainFormDialog.currentDialog != null)
                     {
@@ -470,6 +478,7 @@ namespace cloudService
                     }
                     break;
             }
+            changePuk.Dispose();
         }
 
         private void tsInitCard_Click(object sender, EventArgs e)
@@ -481,11 +490,11 @@ namespace cloudService
                 case DialogResult.OK:
                     refreshUi();
                     lbCardList.Refresh();
-                    break;
+                    goto default;
 
                 case DialogResult.No: // logout
                     Close();
-                    return;
+                    break;
                 default:
                     if (MainForm.mainFormDialog.currentDialog != null)
                     {
@@ -493,6 +502,7 @@ namespace cloudService
                     }
                     break;
             }
+            initCard.Dispose();
         }
 
         private void bClose_Click(object sender, EventArgs e)
@@ -509,10 +519,10 @@ namespace cloudService
                 case DialogResult.OK:
                     refreshUi();
                     lbCardList.Refresh();
-                    break;
+                    goto default;
                 case DialogResult.No: // logout
                     Close();
-                    return;
+                    break;
                 default:
                     if (MainForm.mainFormDialog.currentDialog != null)
                     {
@@ -520,6 +530,7 @@ namespace cloudService
                     }
                     break;
             }
+            genPKCS10.Dispose();
         }
 
         private void tsDeletePKCS10_Click(object sender, EventArgs e)
@@ -531,11 +542,11 @@ namespace cloudService
                 case DialogResult.OK:
                     refreshUi();
                     lbCardList.Refresh();
-                    break;
+                    goto default;
 
                 case DialogResult.No: // logout
                     Close();
-                    return;
+                    break;
                 default:
                     if (MainForm.mainFormDialog.currentDialog != null)
                     {
@@ -543,6 +554,7 @@ namespace cloudService
                     }
                     break;
             }
+            deletePkcs10.Dispose();
         }
 
         private void tsImportCert_Click(object sender, EventArgs e)
@@ -555,10 +567,10 @@ namespace cloudService
                 case DialogResult.OK:
                     refreshUi();
                     lbCardList.Refresh();
-                    break;
+                    goto default;
                 case DialogResult.No: // logout
                     Close();
-                    return;
+                    break;
                 default:
                     if (MainForm.mainFormDialog.currentDialog != null)
                     {
@@ -566,6 +578,7 @@ namespace cloudService
                     }
                     break;
             }
+            storeCert.Dispose();
         }
     }
 }

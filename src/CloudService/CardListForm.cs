@@ -163,12 +163,16 @@ namespace CloudService
 
             if (sCards[e.Index].newCard == true)
             {
-                e.Graphics.DrawString(sText, boldFont, new SolidBrush(SoftcardData.newColor), rect);
+                using (SolidBrush newBrush = new SolidBrush(SoftcardData.newColor))
+                {
+                    e.Graphics.DrawString(sText, boldFont, newBrush, rect);
+                }
             }
             else
             {
                 e.Graphics.DrawString(sText, boldFont, System.Drawing.SystemBrushes.WindowText, rect);
             }
+            boldFont.Dispose();
 
             // Detail rows start slightly lower and indented under the bold card name.
             rect.Y += 4;
@@ -277,7 +281,8 @@ namespace CloudService
                 sText = sText + " (" + MainForm.texts.GetString("CardExpired", MainForm.ci) + ")";
             }
 
-            e.Graphics.DrawString(sText, e.Font, System.Drawing.SystemBrushes.WindowText, rect, new StringFormat(StringFormatFlags.NoWrap));
+            StringFormat noWrap = new StringFormat(StringFormatFlags.NoWrap);
+            e.Graphics.DrawString(sText, e.Font, System.Drawing.SystemBrushes.WindowText, rect, noWrap);
 
             // The locked marker sits to the right of the counter text, offset by the width of "0 /
             // 0  ". Five leading newlines reach the PUK row and six reach the PIN row.
@@ -287,18 +292,19 @@ namespace CloudService
 
             if (pukIsLocked)
             {
-                e.Graphics.DrawString("\n\n\n\n\n (" + MainForm.texts.GetString("Locked", MainForm.ci) + ")", e.Font, new SolidBrush(Color.Red), rect, new StringFormat(StringFormatFlags.NoWrap));
+                e.Graphics.DrawString("\n\n\n\n\n (" + MainForm.texts.GetString("Locked", MainForm.ci) + ")", e.Font, Brushes.Red, rect, noWrap);
             }
 
             if (pinIsLocked)
             {
-                e.Graphics.DrawString("\n\n\n\n\n\n (" + MainForm.texts.GetString("Locked", MainForm.ci) + ")", e.Font, new SolidBrush(Color.Red), rect, new StringFormat(StringFormatFlags.NoWrap));
+                e.Graphics.DrawString("\n\n\n\n\n\n (" + MainForm.texts.GetString("Locked", MainForm.ci) + ")", e.Font, Brushes.Red, rect, noWrap);
             }
+            noWrap.Dispose();
 
             // The separator line is drawn under every item except the last.
             if (e.Index < sCards.Length - 1)
             {
-                e.Graphics.DrawLine(new Pen(SystemColors.ScrollBar), new Point(e.Bounds.X + 4, e.Bounds.Y + e.Bounds.Height - 1),
+                e.Graphics.DrawLine(SystemPens.ScrollBar, new Point(e.Bounds.X + 4, e.Bounds.Y + e.Bounds.Height - 1),
                     new Point(e.Bounds.X + e.Bounds.Width - 8, e.Bounds.Y + e.Bounds.Height - 1));
             }
         }
@@ -515,8 +521,9 @@ namespace CloudService
         /// <summary>
         /// The child dialog is tracked as the current dialog while open. OK redraws the list, whose
         /// items are the same card objects the dialog was given. No closes this window as well. Any
-        /// other result hands tracking back to this window unless it was cleared meanwhile. The
-        /// other menu handlers below follow the same pattern.
+        /// other result, and OK after its redraw, hands tracking back to this window unless it was
+        /// cleared meanwhile. The closed dialog is then disposed. The other menu handlers below
+        /// follow the same pattern.
         /// </summary>
         private void tsChangePin_Click(object sender, EventArgs e)
         {
@@ -529,7 +536,7 @@ namespace CloudService
                         refreshUi();
                         this.lbCardList.Refresh();
 
-                        break;
+                        goto default;
                     }
                 case DialogResult.No:
                     {
@@ -546,6 +553,7 @@ namespace CloudService
                         break;
                     }
             }
+            changePinForm.Dispose();
         }
 
         private void tsResetPin_Click(object sender, EventArgs e)
@@ -559,7 +567,7 @@ namespace CloudService
                         refreshUi();
                         this.lbCardList.Refresh();
 
-                        break;
+                        goto default;
                     }
                 case DialogResult.No:
                     {
@@ -576,6 +584,7 @@ namespace CloudService
                         break;
                     }
             }
+            changePinForm.Dispose();
         }
 
         private void tsChangePuk_Click(object sender, EventArgs e)
@@ -589,7 +598,7 @@ namespace CloudService
                         refreshUi();
                         this.lbCardList.Refresh();
 
-                        break;
+                        goto default;
                     }
                 case DialogResult.No:
                     {
@@ -606,6 +615,7 @@ namespace CloudService
                         break;
                     }
             }
+            changePinForm.Dispose();
         }
 
         private void tsInitCard_Click(object sender, EventArgs e)
@@ -619,7 +629,7 @@ namespace CloudService
                         refreshUi();
                         this.lbCardList.Refresh();
 
-                        break;
+                        goto default;
                     }
                 case DialogResult.No:
                     {
@@ -636,6 +646,7 @@ namespace CloudService
                         break;
                     }
             }
+            initCardForm.Dispose();
         }
 
         private void bClose_Click(object sender, EventArgs e)
@@ -654,7 +665,7 @@ namespace CloudService
                         refreshUi();
                         this.lbCardList.Refresh();
 
-                        break;
+                        goto default;
                     }
                 case DialogResult.No:
                     {
@@ -671,6 +682,7 @@ namespace CloudService
                         break;
                     }
             }
+            gpcs10Form.Dispose();
         }
 
         private void tsDeletePKCS10_Click(object sender, EventArgs e)
@@ -684,7 +696,7 @@ namespace CloudService
                         refreshUi();
                         this.lbCardList.Refresh();
 
-                        break;
+                        goto default;
                     }
                 case DialogResult.No:
                     {
@@ -701,6 +713,7 @@ namespace CloudService
                         break;
                     };
             }
+            deleteKeysForm.Dispose();
         }
 
         private void tsImportCert_Click(object sender, EventArgs e)
@@ -715,7 +728,7 @@ namespace CloudService
                         refreshUi();
                         this.lbCardList.Refresh();
 
-                        break;
+                        goto default;
                     }
                 case DialogResult.No:
                     {
@@ -732,6 +745,7 @@ namespace CloudService
                         break;
                     }
             }
+            scf.Dispose();
         }
 
         /// <summary>

@@ -200,6 +200,7 @@ namespace CloudService {
                 case 6: {
                     icon = MessageBoxIcon.Error;
                     message = MainForm.texts.GetString("EnteredPinIsInvalid", MainForm.ci) + "\n\n" + MainForm.texts.GetString("PinHasBeenLocked", MainForm.ci);
+                    pinChanged = true;
                     tPin.Text = "";
                     bCancel.Focus();
                     break;
