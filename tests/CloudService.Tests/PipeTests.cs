@@ -111,6 +111,16 @@ namespace CloudService.Tests
             return Send("sign," + card + "," + pin + ",SHA256," + CloudData.bin2txt(SHA256.Create().ComputeHash(Encoding.ASCII.GetBytes("data")), false, '\0') + "," + server.Card(card).public_keys[0]);
         }
 
+        /// <summary>
+        /// The administrator settings the program reads: Mono builds AppSettings anew on each read,
+        /// from the configuration it keeps (as in StandInServer), so a flag set here takes effect.
+        /// </summary>
+        static KeyValueConfigurationCollection AdminSettings()
+        {
+            object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            return ((Configuration)system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system)).AppSettings.Settings;
+        }
+
         [Fact]
         public void SignOverThePipeVerifiesWithTheCertificate()
         {
@@ -167,10 +177,7 @@ namespace CloudService.Tests
         {
             Assert.Equal(0u, server.Login("alice"));
             Assert.True(Config.getUIShowCertImport());
-            // Mono builds AppSettings anew on each read, from the configuration it keeps (as in
-            // StandInServer); the flag goes there.
-            object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            KeyValueConfigurationCollection settings = ((Configuration)system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system)).AppSettings.Settings;
+            KeyValueConfigurationCollection settings = AdminSettings();
             settings.Add("UIShowCertImport", "false");
             try
             {
@@ -193,8 +200,7 @@ namespace CloudService.Tests
             object saved = lifetime.GetValue(server.Server);
             lifetime.SetValue(server.Server, 30);
             CloudData.cloud_connected = false;
-            object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            KeyValueConfigurationCollection settings = ((Configuration)system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system)).AppSettings.Settings;
+            KeyValueConfigurationCollection settings = AdminSettings();
             try
             {
                 program.Form.Invoke(new Action(() => typeof(MainForm).GetMethod("loginUserSeed", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(program.Form, null)));
