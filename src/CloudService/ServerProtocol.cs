@@ -40,7 +40,7 @@ namespace CloudService
 		/// <summary>
 		/// Produced by serverError2Error for "card.is.not.sad".
 		/// </summary>
-		public const uint SERVER_CARD_HAPPY = 16;
+		public const uint SERVER_CARD_NOT_SAD = 16;
 
 		public const string HTTP_METHOD_GET = "GET";
 		public const string HTTP_METHOD_POST = "POST";
@@ -228,7 +228,7 @@ namespace CloudService
 				return SERVER_CODE_NOT_FOUND;
 
 			if (serverMessage.ToLower() == "card.is.not.sad")
-				return SERVER_CARD_HAPPY;
+				return SERVER_CARD_NOT_SAD;
 
 			// The hsm PIN codes must stay above the "hsm." prefix test. Otherwise they would map
 			// to SERVER_ERROR instead of the PIN results.
@@ -340,8 +340,8 @@ namespace CloudService
 					msg = "ID_PROVIDER_CONNECT_ERROR";
 					break;
 
-				case ServerProtocol.SERVER_CARD_HAPPY:
-					msg = "CARD_HAPPY";
+				case ServerProtocol.SERVER_CARD_NOT_SAD:
+					msg = "CARD_NOT_SAD";
 					break;
 			}
 
