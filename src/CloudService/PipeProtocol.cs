@@ -44,19 +44,19 @@ namespace CloudService
 		{
 			switch (error)
 			{
-				case 0:
+				case ServerProtocol.SERVER_OK:
 					return PIPE_RESPONSE_OK;
-				case 1:
+				case ServerProtocol.SERVER_ERROR:
 					return PIPE_RESPONSE_SERVER_ERROR;
-				case 4:
+				case ServerProtocol.SERVER_INVALID_PIN:
 					return PIPE_RESPONSE_PIN_INCORRECT;
-				case 5:
+				case ServerProtocol.SERVER_INVALID_PUK:
 					return PIPE_RESPONSE_PIN_INCORRECT;
-				case 6:
+				case ServerProtocol.SERVER_PIN_LOCKED:
 					return PIPE_RESPONSE_PIN_LOCKED;
-				case 7:
+				case ServerProtocol.SERVER_PUK_LOCKED:
 					return PIPE_RESPONSE_PIN_LOCKED;
-				case 14:
+				case ServerProtocol.SERVER_TICKET_TIME_OUT:
 					return PIPE_RESPONSE_NOT_CONNECTED;
 			}
 			return PIPE_RESPONSE_UNKNOWN_ERROR;

@@ -42,13 +42,13 @@ namespace cloudService
 		{
 			switch (error)
 			{
-				case 0: return PIPE_RESPONSE_OK;
-				case 1: return PIPE_RESPONSE_SERVER_ERROR;
-				case 4: return PIPE_RESPONSE_PIN_INCORRECT;
-				case 5: return PIPE_RESPONSE_PIN_INCORRECT;
-				case 6: return PIPE_RESPONSE_PIN_LOCKED;
-				case 7: return PIPE_RESPONSE_PIN_LOCKED;
-				case 14: return PIPE_RESPONSE_NOT_CONNECTED;
+				case serverProtocol.SERVER_OK: return PIPE_RESPONSE_OK;
+				case serverProtocol.SERVER_ERROR: return PIPE_RESPONSE_SERVER_ERROR;
+				case serverProtocol.SERVER_INVALID_PIN: return PIPE_RESPONSE_PIN_INCORRECT;
+				case serverProtocol.SERVER_INVALID_PUK: return PIPE_RESPONSE_PIN_INCORRECT;
+				case serverProtocol.SERVER_PIN_LOCKED: return PIPE_RESPONSE_PIN_LOCKED;
+				case serverProtocol.SERVER_PUK_LOCKED: return PIPE_RESPONSE_PIN_LOCKED;
+				case serverProtocol.SERVER_TICKET_TIME_OUT: return PIPE_RESPONSE_NOT_CONNECTED;
 				default: return PIPE_RESPONSE_UNKNOWN_ERROR;
 			}
 		}
