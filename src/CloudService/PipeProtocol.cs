@@ -252,7 +252,7 @@ namespace CloudService
 						int cl = 0;
 						for (int i = 0; i < cd.certificates.Count; ++i)
 						{
-							if (MainForm.optionHideSeals && (CloudData.getCertType(CloudData.x509CertificatePem2Obj(cd.certificates[i])) == 3))
+							if (MainForm.optionHideSeals && (CloudData.getCertType(CloudData.x509CertificatePem2Obj(cd.certificates[i])) == CloudData.CERT_TYPE_QSEAL))
 								continue;
 							if (cl != 0)
 								presult += ",";
@@ -289,7 +289,7 @@ namespace CloudService
 						presult = PIPE_RESPONSE_UNKNOWN_OBJECT;
 						goto l_processCommand;
 					}
-					if ((cd.tokenFlags & 4) == 0)
+					if ((cd.tokenFlags & SoftcardData.TOKEN_LOGIN_NEED) == 0)
 						encodedPin = null;
 					else
 					{
@@ -387,7 +387,7 @@ namespace CloudService
 							}
 							break;
 					}
-					if ((cd.tokenFlags & 4) == 0)
+					if ((cd.tokenFlags & SoftcardData.TOKEN_LOGIN_NEED) == 0)
 						encodedPin = null;
 					else
 					{
@@ -453,7 +453,7 @@ namespace CloudService
 						presult = PIPE_RESPONSE_UNKNOWN_OBJECT;
 						goto l_deleteKeyPair;
 					}
-					if ((cd.tokenFlags & 4) == 0)
+					if ((cd.tokenFlags & SoftcardData.TOKEN_LOGIN_NEED) == 0)
 						encodedPin = null;
 					else
 					{
@@ -505,12 +505,12 @@ namespace CloudService
 							}
 							break;
 					}
-					if ((cd.tokenFlags & 1024) != 0)
+					if ((cd.tokenFlags & SoftcardData.TOKEN_PERSIONALIZED) != 0)
 					{
 						presult = PIPE_RESPONSE_ALREADY_EXIST;
 						goto l_initCard;
 					}
-					if ((cd.tokenFlags & 4) == 0)
+					if ((cd.tokenFlags & SoftcardData.TOKEN_LOGIN_NEED) == 0)
 					{
 						presult = PIPE_RESPONSE_ALREADY_EXIST;
 						goto l_initCard;
@@ -568,7 +568,7 @@ namespace CloudService
 							}
 							break;
 					}
-					if ((cd.tokenFlags & 4) == 0)
+					if ((cd.tokenFlags & SoftcardData.TOKEN_LOGIN_NEED) == 0)
 					{
 						presult = PIPE_RESPONSE_ALREADY_EXIST;
 						goto l_changePuk;
@@ -633,7 +633,7 @@ namespace CloudService
 							}
 							break;
 					}
-					if ((cd.tokenFlags & 4) == 0)
+					if ((cd.tokenFlags & SoftcardData.TOKEN_LOGIN_NEED) == 0)
 					{
 						presult = PIPE_RESPONSE_ALREADY_EXIST;
 						goto l_changePin;
@@ -690,7 +690,7 @@ namespace CloudService
 							}
 							break;
 					}
-					if ((cd.tokenFlags & 4) == 0)
+					if ((cd.tokenFlags & SoftcardData.TOKEN_LOGIN_NEED) == 0)
 					{
 						presult = PIPE_RESPONSE_ALREADY_EXIST;
 						goto l_resetPin;
@@ -746,7 +746,7 @@ namespace CloudService
 						presult = PIPE_RESPONSE_UNKNOWN_OBJECT;
 						goto l_decrypt;
 					}
-					if ((cd.tokenFlags & 4) == 0)
+					if ((cd.tokenFlags & SoftcardData.TOKEN_LOGIN_NEED) == 0)
 						encodedPin = null;
 					else
 					{
