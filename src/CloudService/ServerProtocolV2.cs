@@ -77,7 +77,7 @@ namespace CloudService
                 if (messageStringParts.Length > 2)
                 {
                     uint err2 = ServerProtocol.serverError2Error(messageStringParts[1]);
-                    if (err2 != 2)
+                    if (err2 != ServerProtocol.SERVER_INTERNAL_ERROR)
                         return err2;
                 }
                 return ServerProtocol.serverError2Error(messageStringParts[0]);
@@ -774,7 +774,7 @@ namespace CloudService
                 string s = "... SCSCORE->listCertificates(" + cardno + ") error: " + ServerProtocol.error2txt(err);
                 // For error code 10 the response body is left out of the log but still returned in
                 // serverErrorCode.
-                if ((err != 10) && (response != null))
+                if ((err != ServerProtocol.SERVER_CARD_EXPIRED) && (response != null))
                     s = s + "; " + response;
                 MainForm.log.Log(false, s, ticks, true);
                 serverErrorCode = response;
@@ -1831,7 +1831,7 @@ namespace CloudService
 
             // For the PUK, result 7 sets the counter to zero and result 5 reads the remaining
             // tries from the message. This mirrors the PIN handling but updates puk_count.
-            if ((err == 7) || (err == 5) || (err == ErrorCodes.VSCR_SUCCESS))
+            if ((err == ServerProtocol.SERVER_PUK_LOCKED) || (err == ServerProtocol.SERVER_INVALID_PUK) || (err == ErrorCodes.VSCR_SUCCESS))
             {
                 string m = "... SCSCORE->changePuk: " + ServerProtocol.error2txt(err);
 
@@ -1846,10 +1846,10 @@ namespace CloudService
                             case ErrorCodes.VSCR_SUCCESS:
                                 card.puk_count = card.max_puk_count;
                                 break;
-                            case 7:
+                            case ServerProtocol.SERVER_PUK_LOCKED:
                                 card.puk_count = 0;
                                 break;
-                            case 5:
+                            case ServerProtocol.SERVER_INVALID_PUK:
                                 {
                                     try
                                     {
@@ -1899,7 +1899,7 @@ namespace CloudService
                 err = DoHttpReq(scs2, servAddr + "/cards/" + cardno + "/resetPin", "POST", CloudData.cloud_access_token, reqBodyJson, "application/json", "resetPin", ref response);
 
             // Failed PUK attempts here lower puk_count, never pin_count.
-            if ((err == 7) || (err == 5) || (err == ErrorCodes.VSCR_SUCCESS))
+            if ((err == ServerProtocol.SERVER_PUK_LOCKED) || (err == ServerProtocol.SERVER_INVALID_PUK) || (err == ErrorCodes.VSCR_SUCCESS))
             {
                 string m = "... SCSCORE->resetPin: " + ServerProtocol.error2txt(err);
 
@@ -1917,10 +1917,10 @@ namespace CloudService
                                 card.puk_count = card.max_puk_count;
                                 card.pin_count = card.max_pin_count;
                                 break;
-                            case 7:
+                            case ServerProtocol.SERVER_PUK_LOCKED:
                                 card.puk_count = 0;
                                 break;
-                            case 5:
+                            case ServerProtocol.SERVER_INVALID_PUK:
                                 {
                                     try
                                     {
