@@ -87,7 +87,7 @@ namespace CloudService {
 			if (contentType != null)
 				r.ContentType = contentType;
 			r.Method = method;
-			r.Timeout = 30000;
+			r.Timeout = ServerProtocol.HTTP_TIMEOUT;
 			r.KeepAlive = true;
 			r.Accept = accept;
 			r.UserAgent = "Mozilla/5.0";

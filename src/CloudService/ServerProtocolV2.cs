@@ -99,7 +99,7 @@ namespace CloudService
 
             // This 30000 ms wait matches the client Timeout set in getCli. Either limit can end
             // the call first.
-            if (!t.Wait(30000))
+            if (!t.Wait(ServerProtocol.HTTP_TIMEOUT))
             {
                 response = funcName + ": timeout";
             }
@@ -229,7 +229,7 @@ namespace CloudService
             else
                 cli = new HttpClient();
 
-            cli.Timeout = TimeSpan.FromMilliseconds(30000);
+            cli.Timeout = TimeSpan.FromMilliseconds(ServerProtocol.HTTP_TIMEOUT);
 
             return cli;
         }
