@@ -517,7 +517,7 @@ namespace CloudService
             MainForm.log.Log(true, "SCSCORE->listCards ...", true);
             int ticks = Environment.TickCount;
 
-            bool foundValidCard = false;
+            bool ignoredFound = false;
             string response = null;
             uint err;
 
@@ -625,7 +625,7 @@ namespace CloudService
                 // set here only suppresses the raw response dump below.
                 if (expired || (cardState != "ACTIVE"))
                 {
-                    foundValidCard = true;
+                    ignoredFound = true;
                     continue;
                 }
                 cards.Add(card);
@@ -641,7 +641,7 @@ namespace CloudService
             MainForm.log.Log(false, "... SCSCORE->listCards ok. cards: " + cards.Count, ticks, true);
             // The raw response is logged only when no card at all was listed, neither usable nor
             // excluded.
-            if ((cards.Count == 0) && (!foundValidCard))
+            if ((cards.Count == 0) && (!ignoredFound))
                 MainForm.log.Log(false, "response: " + response, 0, true);
 
             return err;
