@@ -1098,16 +1098,16 @@ namespace CloudService
                         CloudData.getCertSerialNo(CloudData.x509CertificatePem2Obj(certificate), false) + ") ...", true);
 
             SoftcardData card = CloudData.getSoftcardByNr(cardno);
-            string pubKeyOnCard = null;
+            string certOnCard = null;
             string pubKeyFingerprint = null;
             if (card != null)
             {
                 // The certificate must already be on the card, and its paired key must have a
                 // fingerprint. Otherwise the call returns VSCR_NOSUCHFILE without any request.
-                pubKeyOnCard = card.getCertOnCard(certificate);
-                pubKeyFingerprint = card.getPublicKeyFingerprint(card.getPubKeyByCert(pubKeyOnCard));
+                certOnCard = card.getCertOnCard(certificate);
+                pubKeyFingerprint = card.getPublicKeyFingerprint(card.getPubKeyByCert(certOnCard));
             }
-            if ((pubKeyOnCard == null) || (pubKeyFingerprint == null))
+            if ((certOnCard == null) || (pubKeyFingerprint == null))
             {
                 MainForm.log.Log(false, "... SCSSIGN->signRSACert(" + cardno + ") error: card, cert or key not found", true);
                 return ErrorCodes.VSCR_NOSUCHFILE;
@@ -1127,7 +1127,7 @@ namespace CloudService
             // The trailing comma after the last digest is trimmed. With an empty hashes array this
             // yields "digests":[].
             reqBodyJson = reqBodyJson.TrimEnd(',');
-            reqBodyJson = reqBodyJson + "],\"certificate\":\"" + Convert.ToBase64String(Encoding.ASCII.GetBytes(pubKeyOnCard)) + "\"}";
+            reqBodyJson = reqBodyJson + "],\"certificate\":\"" + Convert.ToBase64String(Encoding.ASCII.GetBytes(certOnCard)) + "\"}";
 
             string response = null;
             uint err;
