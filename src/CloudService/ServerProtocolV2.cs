@@ -2108,9 +2108,9 @@ namespace CloudService
                 // keyValue is text that txt2bin turns into bytes holding an ASCII public key. A
                 // missing ID or an unparsable key becomes VSCR_ERROR with the body in
                 // serverErrorCode.
-                byte[] okBytes = CloudData.txt2bin(CloudData.jsonGetStringValue(response, "keyValue"), false);
-                if (okBytes != null)
-                    infKey = CloudData.getRSAPublicKey(Encoding.ASCII.GetString(okBytes));
+                byte[] keyBytes = CloudData.txt2bin(CloudData.jsonGetStringValue(response, "keyValue"), false);
+                if (keyBytes != null)
+                    infKey = CloudData.getRSAPublicKey(Encoding.ASCII.GetString(keyBytes));
 
                 if ((keyID == null) || (infKey == null))
                 {
