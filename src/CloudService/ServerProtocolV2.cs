@@ -77,7 +77,7 @@ namespace CloudService
                 if (messageStringParts.Length > 2)
                 {
                     uint err2 = ServerProtocol.serverError2Error(messageStringParts[1]);
-                    if (err2 != 2)
+                    if (err2 != ServerProtocol.SERVER_INTERNAL_ERROR)
                         return err2;
                 }
                 return ServerProtocol.serverError2Error(messageStringParts[0]);
@@ -99,7 +99,7 @@ namespace CloudService
 
             // This 30000 ms wait matches the client Timeout set in getCli. Either limit can end
             // the call first.
-            if (!t.Wait(30000))
+            if (!t.Wait(ServerProtocol.HTTP_TIMEOUT))
             {
                 response = funcName + ": timeout";
             }
@@ -229,7 +229,7 @@ namespace CloudService
             else
                 cli = new HttpClient();
 
-            cli.Timeout = TimeSpan.FromMilliseconds(30000);
+            cli.Timeout = TimeSpan.FromMilliseconds(ServerProtocol.HTTP_TIMEOUT);
 
             return cli;
         }
@@ -517,7 +517,7 @@ namespace CloudService
             MainForm.log.Log(true, "SCSCORE->listCards ...", true);
             int ticks = Environment.TickCount;
 
-            bool foundValidCard = false;
+            bool ignoredFound = false;
             string response = null;
             uint err;
 
@@ -599,7 +599,7 @@ namespace CloudService
                     // Every listed card starts with flag 1024. Cards that need a PIN also get
                     // SCF_INITPIN and SCF_PINLOCAL, and listCertificates refines these flags
                     // later.
-                    card.tokenFlags = 1024;
+                    card.tokenFlags = SoftcardData.TOKEN_PERSIONALIZED;
                     if (pinRequired)
                         card.tokenFlags |= SoftcardData.SCF_INITPIN | SoftcardData.SCF_PINLOCAL;
                 }
@@ -625,7 +625,7 @@ namespace CloudService
                 // set here only suppresses the raw response dump below.
                 if (expired || (cardState != "ACTIVE"))
                 {
-                    foundValidCard = true;
+                    ignoredFound = true;
                     continue;
                 }
                 cards.Add(card);
@@ -641,7 +641,7 @@ namespace CloudService
             MainForm.log.Log(false, "... SCSCORE->listCards ok. cards: " + cards.Count, ticks, true);
             // The raw response is logged only when no card at all was listed, neither usable nor
             // excluded.
-            if ((cards.Count == 0) && (!foundValidCard))
+            if ((cards.Count == 0) && (!ignoredFound))
                 MainForm.log.Log(false, "response: " + response, 0, true);
 
             return err;
@@ -774,7 +774,7 @@ namespace CloudService
                 string s = "... SCSCORE->listCertificates(" + cardno + ") error: " + ServerProtocol.error2txt(err);
                 // For error code 10 the response body is left out of the log but still returned in
                 // serverErrorCode.
-                if ((err != 10) && (response != null))
+                if ((err != ServerProtocol.SERVER_CARD_EXPIRED) && (response != null))
                     s = s + "; " + response;
                 MainForm.log.Log(false, s, ticks, true);
                 serverErrorCode = response;
@@ -838,11 +838,11 @@ namespace CloudService
                                     throw new Exception("invalid 'pinCounter'");
                                 card.pin_count = (byte)tmp;
 
-                                card.tokenFlags |= SoftcardData.SCF_PINLOCAL | 1024;
+                                card.tokenFlags |= SoftcardData.SCF_PINLOCAL | SoftcardData.TOKEN_PERSIONALIZED;
                             }
                         }
                         else
-                            card.tokenFlags = 1024;
+                            card.tokenFlags = SoftcardData.TOKEN_PERSIONALIZED;
 
                         string p = cardno;
                         if (pinRequired)
@@ -1098,16 +1098,16 @@ namespace CloudService
                         CloudData.getCertSerialNo(CloudData.x509CertificatePem2Obj(certificate), false) + ") ...", true);
 
             SoftcardData card = CloudData.getSoftcardByNr(cardno);
-            string pubKeyOnCard = null;
+            string certOnCard = null;
             string pubKeyFingerprint = null;
             if (card != null)
             {
                 // The certificate must already be on the card, and its paired key must have a
                 // fingerprint. Otherwise the call returns VSCR_NOSUCHFILE without any request.
-                pubKeyOnCard = card.getCertOnCard(certificate);
-                pubKeyFingerprint = card.getPublicKeyFingerprint(card.getPubKeyByCert(pubKeyOnCard));
+                certOnCard = card.getCertOnCard(certificate);
+                pubKeyFingerprint = card.getPublicKeyFingerprint(card.getPubKeyByCert(certOnCard));
             }
-            if ((pubKeyOnCard == null) || (pubKeyFingerprint == null))
+            if ((certOnCard == null) || (pubKeyFingerprint == null))
             {
                 MainForm.log.Log(false, "... SCSSIGN->signRSACert(" + cardno + ") error: card, cert or key not found", true);
                 return ErrorCodes.VSCR_NOSUCHFILE;
@@ -1127,7 +1127,7 @@ namespace CloudService
             // The trailing comma after the last digest is trimmed. With an empty hashes array this
             // yields "digests":[].
             reqBodyJson = reqBodyJson.TrimEnd(',');
-            reqBodyJson = reqBodyJson + "],\"certificate\":\"" + Convert.ToBase64String(Encoding.ASCII.GetBytes(pubKeyOnCard)) + "\"}";
+            reqBodyJson = reqBodyJson + "],\"certificate\":\"" + Convert.ToBase64String(Encoding.ASCII.GetBytes(certOnCard)) + "\"}";
 
             string response = null;
             uint err;
@@ -1719,7 +1719,7 @@ namespace CloudService
                     {
                         // These are the same two flags listCertificates sets for an initialized
                         // PIN card, so the local state matches without a re-list.
-                        card.tokenFlags |= SoftcardData.SCF_PINLOCAL | 1024;
+                        card.tokenFlags |= SoftcardData.SCF_PINLOCAL | SoftcardData.TOKEN_PERSIONALIZED;
                         card.pin_count = card.max_pin_count;
                         card.puk_count = card.max_puk_count;
                     }
@@ -1831,7 +1831,7 @@ namespace CloudService
 
             // For the PUK, result 7 sets the counter to zero and result 5 reads the remaining
             // tries from the message. This mirrors the PIN handling but updates puk_count.
-            if ((err == 7) || (err == 5) || (err == ErrorCodes.VSCR_SUCCESS))
+            if ((err == ServerProtocol.SERVER_PUK_LOCKED) || (err == ServerProtocol.SERVER_INVALID_PUK) || (err == ErrorCodes.VSCR_SUCCESS))
             {
                 string m = "... SCSCORE->changePuk: " + ServerProtocol.error2txt(err);
 
@@ -1846,10 +1846,10 @@ namespace CloudService
                             case ErrorCodes.VSCR_SUCCESS:
                                 card.puk_count = card.max_puk_count;
                                 break;
-                            case 7:
+                            case ServerProtocol.SERVER_PUK_LOCKED:
                                 card.puk_count = 0;
                                 break;
-                            case 5:
+                            case ServerProtocol.SERVER_INVALID_PUK:
                                 {
                                     try
                                     {
@@ -1899,7 +1899,7 @@ namespace CloudService
                 err = DoHttpReq(scs2, servAddr + "/cards/" + cardno + "/resetPin", "POST", CloudData.cloud_access_token, reqBodyJson, "application/json", "resetPin", ref response);
 
             // Failed PUK attempts here lower puk_count, never pin_count.
-            if ((err == 7) || (err == 5) || (err == ErrorCodes.VSCR_SUCCESS))
+            if ((err == ServerProtocol.SERVER_PUK_LOCKED) || (err == ServerProtocol.SERVER_INVALID_PUK) || (err == ErrorCodes.VSCR_SUCCESS))
             {
                 string m = "... SCSCORE->resetPin: " + ServerProtocol.error2txt(err);
 
@@ -1917,10 +1917,10 @@ namespace CloudService
                                 card.puk_count = card.max_puk_count;
                                 card.pin_count = card.max_pin_count;
                                 break;
-                            case 7:
+                            case ServerProtocol.SERVER_PUK_LOCKED:
                                 card.puk_count = 0;
                                 break;
-                            case 5:
+                            case ServerProtocol.SERVER_INVALID_PUK:
                                 {
                                     try
                                     {
@@ -2108,9 +2108,9 @@ namespace CloudService
                 // keyValue is text that txt2bin turns into bytes holding an ASCII public key. A
                 // missing ID or an unparsable key becomes VSCR_ERROR with the body in
                 // serverErrorCode.
-                byte[] okBytes = CloudData.txt2bin(CloudData.jsonGetStringValue(response, "keyValue"), false);
-                if (okBytes != null)
-                    infKey = CloudData.getRSAPublicKey(Encoding.ASCII.GetString(okBytes));
+                byte[] keyBytes = CloudData.txt2bin(CloudData.jsonGetStringValue(response, "keyValue"), false);
+                if (keyBytes != null)
+                    infKey = CloudData.getRSAPublicKey(Encoding.ASCII.GetString(keyBytes));
 
                 if ((keyID == null) || (infKey == null))
                 {
