@@ -128,7 +128,7 @@ namespace CloudService
 
 					if (icon != IntPtr.Zero)
 					{
-						pbReqAppIcon.Image = (Image)(Bitmap.FromHicon(icon));
+						pbReqAppIcon.Image = Bitmap.FromHicon(icon);
 						pbReqAppIcon.Visible = true;
 					}
 					if (associatedIcon != null)
