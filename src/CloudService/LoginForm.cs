@@ -246,19 +246,19 @@ namespace CloudService
 				string errorText="";
 				switch (status)
 				{
-					case 15:
+					case ServerProtocol.SERVER_ID_PROVIDER_CONNECT_ERROR:
 						errorText = MainForm.texts.GetString("ServerErrorIDProviderConnect", MainForm.ci);
 						break;
 
-					case 12:
+					case ServerProtocol.SERVER_ID_PROVIDER_ERROR:
 						errorText = MainForm.texts.GetString("ServerErrorIDProvider", MainForm.ci);
 						break;
 
-					case 3:
+					case ServerProtocol.SERVER_INVALID_USER_PASSWORD:
 						errorText = MainForm.texts.GetString("InvalidUserPassword", MainForm.ci);
 						break;
 
-					case 11:
+					case ServerProtocol.SERVER_PASSIVE_MODE:
 						errorText = MainForm.texts.GetString("ServerErrorPassiveMode", MainForm.ci);
 						break;
 
@@ -276,7 +276,7 @@ namespace CloudService
 				}
 
 				//If there is an exception message, display it
-				if (exceptionMessage != null && status != 3)
+				if (exceptionMessage != null && status != ServerProtocol.SERVER_INVALID_USER_PASSWORD)
 				{
 					errorText += "\n\n" + MainForm.texts.GetString("ServerErrorIDProviderExceptionText", MainForm.ci) + exceptionMessage;
 				}
@@ -286,7 +286,7 @@ namespace CloudService
 
 			// For status 3 the dialog stays open with the password cleared for a retry. Every
 			// other outcome, success or failure, closes it.
-			if (status == 3)
+			if (status == ServerProtocol.SERVER_INVALID_USER_PASSWORD)
 			{
 				//Logon failed
 				tPassword.Text = "";
