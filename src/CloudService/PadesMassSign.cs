@@ -415,7 +415,7 @@ namespace CloudService
                  MainForm.texts.GetString("SFSPadesReportIDPAddress", MainForm.ci) + " " + ServerProtocol.getIDPAddr() + "\n" +
                 MainForm.texts.GetString("SFSPadesReportSCSAddress", MainForm.ci) + " " + ServerProtocol.getSCSAddr() + "\n" +
                 MainForm.texts.GetString("SFSPadesReportPreSignThreads", MainForm.ci) + " " + Config.getMassPadesPreSignThreadCount(PadesMassSignProcess.defaultPreSignThreadCount).ToString() + "\n" +
-                MainForm.texts.GetString("SFSPadesReportSignBlockSize", MainForm.ci) + " " + Config.getMassPadesSignMaxPackageLength(50).ToString() + "\n" +
+                MainForm.texts.GetString("SFSPadesReportSignBlockSize", MainForm.ci) + " " + Config.getMassPadesSignMaxPackageLength(PadesMassSignProcess.defaultSignMaxPackageLength).ToString() + "\n" +
                 MainForm.texts.GetString("SFSPadesReportPostSignThreads", MainForm.ci) + " " + Config.getMassPadesPostSignThreadCount(PadesMassSignProcess.defaultPostSignThreadCount).ToString() + "\n" +
                 "----------\n\n" +
                 MainForm.texts.GetString("SFSPadesReportSettings", MainForm.ci) + "\n" +
