@@ -350,7 +350,7 @@ namespace CloudService
                     String displayText = "";
                     switch (status)
                     {
-                        case 4:
+                        case ServerProtocol.SERVER_INVALID_PIN:
                             this.pinStatusChanged = true;
                             displayText = MainForm.texts.GetString("EnteredPinIsInvalid", MainForm.ci);
                             // pin_count is read after verifyPin has run; zero adds the locked note
@@ -364,7 +364,7 @@ namespace CloudService
                             break;
                         // Status 6 is always shown as both invalid and locked, whatever pin_count
                         // holds.
-                        case 6:
+                        case ServerProtocol.SERVER_PIN_LOCKED:
                             this.pinStatusChanged = true;
                             displayText =
                                 MainForm.texts.GetString("EnteredPinIsInvalid", MainForm.ci) +
