@@ -532,7 +532,7 @@ namespace CloudService
                 // State 3 marks a file as finished. Finished files split into signed and errors;
                 // every other file counts as not signed. Example: 10 files, 7 finished, 6 of them
                 // signed gives signed 6, not signed 3, errors 1.
-                if(signFile.state == 3)
+                if(signFile.state == MassSignFileData.STATE_COMPLETED)
                 {
                     finishedCounter++;
                     if (signFile.signed)

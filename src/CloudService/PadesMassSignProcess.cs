@@ -162,7 +162,7 @@ namespace CloudService
                     // the lock make sure only one of them prepares a given file.
                     lock (padesMassSignProcess.pdfs[i])
                     {
-                        if (padesMassSignProcess.pdfs[i].state == 0u && !padesMassSignProcess.pdfs[i].processing)
+                        if (padesMassSignProcess.pdfs[i].state == MassSignFileData.STATE_UNREADED && !padesMassSignProcess.pdfs[i].processing)
                         {
                             padesMassSignProcess.pdfs[i].processing = true;
                             claimed = true;
@@ -189,7 +189,7 @@ namespace CloudService
                             {
                                 padesMassSignProcess.pdfs[i].processing = false;
                                 padesMassSignProcess.pdfs[i].exception = e.Message;
-                                padesMassSignProcess.pdfs[i].state = 3u;
+                                padesMassSignProcess.pdfs[i].state = MassSignFileData.STATE_COMPLETED;
                                 Interlocked.Increment(ref PadesMassSignProcess.filesCompleted);
                                 Interlocked.Increment(ref PadesMassSignProcess.errorCount);
                             }
@@ -210,12 +210,12 @@ namespace CloudService
                             padesMassSignProcess.pdfs[i].timePreSign = endTime - startTime;
                             if (result == 0u)
                             {
-                                padesMassSignProcess.pdfs[i].state = 1u;
+                                padesMassSignProcess.pdfs[i].state = MassSignFileData.STATE_PRESIGNED;
                                 Interlocked.Increment(ref PadesMassSignProcess.filesReadyToSign);
                             }
                             else
                             {
-                                padesMassSignProcess.pdfs[i].state = 3u;
+                                padesMassSignProcess.pdfs[i].state = MassSignFileData.STATE_COMPLETED;
                                 Interlocked.Increment(ref PadesMassSignProcess.filesCompleted);
                                 Interlocked.Increment(ref PadesMassSignProcess.errorCount);
                             }
@@ -261,12 +261,12 @@ namespace CloudService
                         // Signature j is stored for idxs[j], so the signatures must come back in
                         // the order the hashes were sent.
                         form.pdfs[idxs[j]].fileSign = signatures[j];
-                        form.pdfs[idxs[j]].state = 2u;
+                        form.pdfs[idxs[j]].state = MassSignFileData.STATE_SIGNED;
                     }
                     else
                     {
                         form.pdfs[idxs[j]].exception = errorText;
-                        form.pdfs[idxs[j]].state = 3u;
+                        form.pdfs[idxs[j]].state = MassSignFileData.STATE_COMPLETED;
                     }
                     form.pdfs[idxs[j]].processing = false;
                     form.pdfs[idxs[j]].timeSign = endTime - startTime;
@@ -324,9 +324,9 @@ namespace CloudService
                 bool ready = false;
                 lock (form.pdfs[i])
                 {
-                    if (!form.pdfs[i].processing && form.pdfs[i].state > 0u)
+                    if (!form.pdfs[i].processing && form.pdfs[i].state > MassSignFileData.STATE_UNREADED)
                     {
-                        if (form.pdfs[i].state == 1u)
+                        if (form.pdfs[i].state == MassSignFileData.STATE_PRESIGNED)
                         {
                             form.pdfs[i].processing = true;
                             if (package == null)
@@ -394,12 +394,12 @@ namespace CloudService
                 bool ready = false;
                 lock (padesMassSignProcess.pdfs[i])
                 {
-                    if (!padesMassSignProcess.pdfs[i].processing && padesMassSignProcess.pdfs[i].state > 1u)
+                    if (!padesMassSignProcess.pdfs[i].processing && padesMassSignProcess.pdfs[i].state > MassSignFileData.STATE_PRESIGNED)
                     {
                         // State 3 means the file failed earlier or another post-sign thread
                         // already finished it. Continue moves to the next index instead of
                         // waiting.
-                        if (padesMassSignProcess.pdfs[i].state != 2u)
+                        if (padesMassSignProcess.pdfs[i].state != MassSignFileData.STATE_SIGNED)
                         {
                             continue;
                         }
@@ -442,7 +442,7 @@ namespace CloudService
                         padesMassSignProcess.pdfs[i].processing = false;
                         // State becomes 3 on success and on failure alike; only the signed flag
                         // and the log tell them apart.
-                        padesMassSignProcess.pdfs[i].state = 3u;
+                        padesMassSignProcess.pdfs[i].state = MassSignFileData.STATE_COMPLETED;
                         padesMassSignProcess.pdfs[i].timePostSign = endTime - startTime;
                     }
                     Interlocked.Decrement(ref PadesMassSignProcess.filesReadyToPostSign);
@@ -552,15 +552,15 @@ namespace CloudService
             {
                 // A file in state 3 passes every threshold, so failed files still advance all
                 // three bars.
-                if (this.pdfs[i].state > 0u)
+                if (this.pdfs[i].state > MassSignFileData.STATE_UNREADED)
                 {
                     preSignedCount++;
                 }
-                if (this.pdfs[i].state > 1u)
+                if (this.pdfs[i].state > MassSignFileData.STATE_PRESIGNED)
                 {
                     signedCount++;
                 }
-                if (this.pdfs[i].state > 2u)
+                if (this.pdfs[i].state > MassSignFileData.STATE_SIGNED)
                 {
                     completedCount++;
                 }
