@@ -175,9 +175,9 @@ namespace CloudService
                         try
                         {
                             long length = new FileInfo(path).Length;
-                            // 33554432 bytes is 32 MiB; a larger file is finished with an error
+                            // MAX_FILE_LEN is 32 MiB; a larger file is finished with an error
                             // without being read.
-                            if (length > 33554432L)
+                            if (length > MassSignFileData.MAX_FILE_LEN)
                             {
                                 throw new System.Exception("file too long: " + length.ToString() + "bytes");
                             }
