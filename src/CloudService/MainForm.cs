@@ -503,8 +503,7 @@ namespace CloudService
 					parts[2] = "\n";
 					parts[3] = MainForm.texts.GetString("AvaibleCardCount", MainForm.ci);
 					parts[4] = " ";
-					int cardCount = CloudData.cloud_cards.Length;
-					parts[5] = cardCount.ToString();
+					parts[5] = CloudData.cloud_cards.Length.ToString();
 					balloonText = string.Concat(parts);
 				}
 				this.ni.ShowBalloonTip(5000, title, balloonText, ToolTipIcon.Info);
