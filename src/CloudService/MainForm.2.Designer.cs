@@ -263,7 +263,7 @@ namespace cloudService
             this.Text = "CloudCard Connector";
             this.WindowState = System.Windows.Forms.FormWindowState.Minimized;
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.MainForm_FormClosing);
-            this.Shown += new System.EventHandler(this.Form1_Shown);
+            this.Shown += new System.EventHandler(this.MainForm_Shown);
             this.mmenu.ResumeLayout(false);
             this.ResumeLayout(false);
 

@@ -525,7 +525,7 @@ namespace cloudService
             this.Close();
         }
 
-        private void Form1_Shown(object sender, EventArgs e)
+        private void MainForm_Shown(object sender, EventArgs e)
         {
             // The form starts minimized and is hidden at once, leaving only the tray icon.
             this.Hide();

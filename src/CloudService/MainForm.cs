@@ -699,7 +699,7 @@ namespace CloudService
 			// there is skipped because cloud_connected is already false.
 			base.Close();
 		}
-		private void Form1_Shown(object sender, EventArgs e)
+		private void MainForm_Shown(object sender, EventArgs e)
 		{
 			// The form itself stays hidden, and the app is used through the tray icon.
 			base.Hide();
@@ -1556,7 +1556,7 @@ namespace CloudService
 			this.Text = "CloudCard Connector";
 			base.WindowState = FormWindowState.Minimized;
 			base.FormClosing += new FormClosingEventHandler(this.MainForm_FormClosing);
-			base.Shown += new EventHandler(this.Form1_Shown);
+			base.Shown += new EventHandler(this.MainForm_Shown);
 			this.mmenu.ResumeLayout(false);
 			base.ResumeLayout(false);
 		}
