@@ -528,10 +528,10 @@ namespace CloudService
 			string accessToken = null;
 			string refreshToken = null;
 			string cardsData = "";
-			string sha = null;
+			string errorText = null;
 			// The login call fills cloud_token_time_out, which idpTimerRestart then uses to
 			// schedule the refresh.
-			if (ServerProtocol.serverLoginCas5(Config.autoLoginUser, Config.autoLoginOtp, ref accessToken, ref refreshToken, ref CloudData.cloud_token_time_out, ref sha) == 0u)
+			if (ServerProtocol.serverLoginCas5(Config.autoLoginUser, Config.autoLoginOtp, ref accessToken, ref refreshToken, ref CloudData.cloud_token_time_out, ref errorText) == 0u)
 			{
 				CloudData.cloud_username = Config.autoLoginUser;
 				CloudData.cloud_login_time = DateTime.UtcNow;
@@ -574,7 +574,7 @@ namespace CloudService
 			}
 			string accessToken = null;
 			string refreshToken = null;
-			string subject = null;
+			string errorText = null;
 			string otp = "";
 			try
 			{
@@ -586,7 +586,7 @@ namespace CloudService
 				MainForm.PostMessageW(MainForm.mainFormDialog.Handle, 16U, IntPtr.Zero, IntPtr.Zero);
 				return;
 			}
-			if (ServerProtocol.serverLoginCas5Seed(Config.otpAuthClientId, Config.otpAuthClientSecret, Config.otpAuthData.userLogin, otp, ref accessToken, ref refreshToken, ref CloudData.cloud_token_time_out, ref subject) == 0u)
+			if (ServerProtocol.serverLoginCas5Seed(Config.otpAuthClientId, Config.otpAuthClientSecret, Config.otpAuthData.userLogin, otp, ref accessToken, ref refreshToken, ref CloudData.cloud_token_time_out, ref errorText) == 0u)
 			{
 				CloudData.cloud_username = Config.otpAuthData.userLogin;
 				CloudData.cloud_login_time = DateTime.UtcNow;
@@ -684,10 +684,10 @@ namespace CloudService
 				MainForm.log.Log(true, "close pressed", true);
 			}
 			this.ni.Visible = false;
-			string oauth_subject = "";
+			string errorText = "";
 			if (CloudData.cloud_connected)
 			{
-				ServerProtocol.serverLogoutCas5(CloudData.cloud_access_token, CloudData.cloud_refresh_access_token, ref oauth_subject);
+				ServerProtocol.serverLogoutCas5(CloudData.cloud_access_token, CloudData.cloud_refresh_access_token, ref errorText);
 				CloudData.cloud_connected = false;
 			}
 			if (MainForm.optionUnregisterCertsOnDisconnect)
@@ -802,16 +802,16 @@ namespace CloudService
 			{
 				CloudData.cspUnregisterCertificates();
 			}
-			string oauth_subject = "";
+			string errorText = "";
 			if (CloudData.cloud_connected)
 			{
 				if (Config.otpAuth)
 				{
-					ServerProtocol.serverLogoutCas5Seed(Config.otpAuthClientId, Config.otpAuthClientSecret, CloudData.cloud_access_token, CloudData.cloud_refresh_access_token, ref oauth_subject);
+					ServerProtocol.serverLogoutCas5Seed(Config.otpAuthClientId, Config.otpAuthClientSecret, CloudData.cloud_access_token, CloudData.cloud_refresh_access_token, ref errorText);
 				}
 				else
 				{
-					ServerProtocol.serverLogoutCas5(CloudData.cloud_access_token, CloudData.cloud_refresh_access_token, ref oauth_subject);
+					ServerProtocol.serverLogoutCas5(CloudData.cloud_access_token, CloudData.cloud_refresh_access_token, ref errorText);
 				}
 				CloudData.cloud_connected = false;
 			}
@@ -894,12 +894,12 @@ namespace CloudService
 				this.currentDialog = null;
 			}
 			this.timerIDP.Stop();
-			string oauth_subject = "";
+			string errorText = "";
 			// Credentials and cards are cleared under the lock refreshNi takes, so it never sees a
 			// half-cleared session.
 			lock (CloudData.cs)
 			{
-				ServerProtocol.serverLogoutCas5(CloudData.cloud_access_token, CloudData.cloud_refresh_access_token, ref oauth_subject);
+				ServerProtocol.serverLogoutCas5(CloudData.cloud_access_token, CloudData.cloud_refresh_access_token, ref errorText);
 				CloudData.cloud_connected = false;
 				CloudData.cloud_username = null;
 				CloudData.cloud_password = null;
