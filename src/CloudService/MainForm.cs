@@ -527,7 +527,7 @@ namespace CloudService
 			}
 			string accessToken = null;
 			string refreshToken = null;
-			string cardsData = "";
+			string serverErrorCode = "";
 			string errorText = null;
 			// The login call fills cloud_token_time_out, which idpTimerRestart then uses to
 			// schedule the refresh.
@@ -543,7 +543,7 @@ namespace CloudService
 				// message cannot reuse them.
 				Config.autoLoginUser = "";
 				Config.autoLoginOtp = "";
-				ServerProtocol.readAllCards(ref cardsData);
+				ServerProtocol.readAllCards(ref serverErrorCode);
 			}
 			else
 			{
