@@ -131,7 +131,7 @@ namespace CloudService
             {
                 try
                 {
-                    first = mutex.WaitOne(30000);
+                    first = mutex.WaitOne(ServerProtocol.HTTP_TIMEOUT);
                 }
                 catch (AbandonedMutexException)
                 {
