@@ -503,8 +503,7 @@ namespace CloudService
 					parts[2] = "\n";
 					parts[3] = MainForm.texts.GetString("AvaibleCardCount", MainForm.ci);
 					parts[4] = " ";
-					int cardCount = CloudData.cloud_cards.Length;
-					parts[5] = cardCount.ToString();
+					parts[5] = CloudData.cloud_cards.Length.ToString();
 					balloonText = string.Concat(parts);
 				}
 				this.ni.ShowBalloonTip(5000, title, balloonText, ToolTipIcon.Info);
@@ -528,11 +527,11 @@ namespace CloudService
 			}
 			string accessToken = null;
 			string refreshToken = null;
-			string cardsData = "";
-			string sha = null;
+			string serverErrorCode = "";
+			string errorText = null;
 			// The login call fills cloud_token_time_out, which idpTimerRestart then uses to
 			// schedule the refresh.
-			if (ServerProtocol.serverLoginCas5(Config.autoLoginUser, Config.autoLoginOtp, ref accessToken, ref refreshToken, ref CloudData.cloud_token_time_out, ref sha) == 0u)
+			if (ServerProtocol.serverLoginCas5(Config.autoLoginUser, Config.autoLoginOtp, ref accessToken, ref refreshToken, ref CloudData.cloud_token_time_out, ref errorText) == 0u)
 			{
 				CloudData.cloud_username = Config.autoLoginUser;
 				CloudData.cloud_login_time = DateTime.UtcNow;
@@ -544,7 +543,7 @@ namespace CloudService
 				// message cannot reuse them.
 				Config.autoLoginUser = "";
 				Config.autoLoginOtp = "";
-				ServerProtocol.readAllCards(ref cardsData);
+				ServerProtocol.readAllCards(ref serverErrorCode);
 			}
 			else
 			{
@@ -575,7 +574,7 @@ namespace CloudService
 			}
 			string accessToken = null;
 			string refreshToken = null;
-			string subject = null;
+			string errorText = null;
 			string otp = "";
 			try
 			{
@@ -587,7 +586,7 @@ namespace CloudService
 				MainForm.PostMessageW(MainForm.mainFormDialog.Handle, 16U, IntPtr.Zero, IntPtr.Zero);
 				return;
 			}
-			if (ServerProtocol.serverLoginCas5Seed(Config.otpAuthClientId, Config.otpAuthClientSecret, Config.otpAuthData.userLogin, otp, ref accessToken, ref refreshToken, ref CloudData.cloud_token_time_out, ref subject) == 0u)
+			if (ServerProtocol.serverLoginCas5Seed(Config.otpAuthClientId, Config.otpAuthClientSecret, Config.otpAuthData.userLogin, otp, ref accessToken, ref refreshToken, ref CloudData.cloud_token_time_out, ref errorText) == 0u)
 			{
 				CloudData.cloud_username = Config.otpAuthData.userLogin;
 				CloudData.cloud_login_time = DateTime.UtcNow;
@@ -685,10 +684,10 @@ namespace CloudService
 				MainForm.log.Log(true, "close pressed", true);
 			}
 			this.ni.Visible = false;
-			string oauth_subject = "";
+			string errorText = "";
 			if (CloudData.cloud_connected)
 			{
-				ServerProtocol.serverLogoutCas5(CloudData.cloud_access_token, CloudData.cloud_refresh_access_token, ref oauth_subject);
+				ServerProtocol.serverLogoutCas5(CloudData.cloud_access_token, CloudData.cloud_refresh_access_token, ref errorText);
 				CloudData.cloud_connected = false;
 			}
 			if (MainForm.optionUnregisterCertsOnDisconnect)
@@ -700,7 +699,7 @@ namespace CloudService
 			// there is skipped because cloud_connected is already false.
 			base.Close();
 		}
-		private void Form1_Shown(object sender, EventArgs e)
+		private void MainForm_Shown(object sender, EventArgs e)
 		{
 			// The form itself stays hidden, and the app is used through the tray icon.
 			base.Hide();
@@ -803,16 +802,16 @@ namespace CloudService
 			{
 				CloudData.cspUnregisterCertificates();
 			}
-			string oauth_subject = "";
+			string errorText = "";
 			if (CloudData.cloud_connected)
 			{
 				if (Config.otpAuth)
 				{
-					ServerProtocol.serverLogoutCas5Seed(Config.otpAuthClientId, Config.otpAuthClientSecret, CloudData.cloud_access_token, CloudData.cloud_refresh_access_token, ref oauth_subject);
+					ServerProtocol.serverLogoutCas5Seed(Config.otpAuthClientId, Config.otpAuthClientSecret, CloudData.cloud_access_token, CloudData.cloud_refresh_access_token, ref errorText);
 				}
 				else
 				{
-					ServerProtocol.serverLogoutCas5(CloudData.cloud_access_token, CloudData.cloud_refresh_access_token, ref oauth_subject);
+					ServerProtocol.serverLogoutCas5(CloudData.cloud_access_token, CloudData.cloud_refresh_access_token, ref errorText);
 				}
 				CloudData.cloud_connected = false;
 			}
@@ -895,12 +894,12 @@ namespace CloudService
 				this.currentDialog = null;
 			}
 			this.timerIDP.Stop();
-			string oauth_subject = "";
+			string errorText = "";
 			// Credentials and cards are cleared under the lock refreshNi takes, so it never sees a
 			// half-cleared session.
 			lock (CloudData.cs)
 			{
-				ServerProtocol.serverLogoutCas5(CloudData.cloud_access_token, CloudData.cloud_refresh_access_token, ref oauth_subject);
+				ServerProtocol.serverLogoutCas5(CloudData.cloud_access_token, CloudData.cloud_refresh_access_token, ref errorText);
 				CloudData.cloud_connected = false;
 				CloudData.cloud_username = null;
 				CloudData.cloud_password = null;
@@ -1557,7 +1556,7 @@ namespace CloudService
 			this.Text = "CloudCard Connector";
 			base.WindowState = FormWindowState.Minimized;
 			base.FormClosing += new FormClosingEventHandler(this.MainForm_FormClosing);
-			base.Shown += new EventHandler(this.Form1_Shown);
+			base.Shown += new EventHandler(this.MainForm_Shown);
 			this.mmenu.ResumeLayout(false);
 			base.ResumeLayout(false);
 		}

@@ -350,7 +350,7 @@ namespace CloudService
                     String displayText = "";
                     switch (status)
                     {
-                        case 4:
+                        case ServerProtocol.SERVER_INVALID_PIN:
                             this.pinStatusChanged = true;
                             displayText = MainForm.texts.GetString("EnteredPinIsInvalid", MainForm.ci);
                             // pin_count is read after verifyPin has run; zero adds the locked note
@@ -364,7 +364,7 @@ namespace CloudService
                             break;
                         // Status 6 is always shown as both invalid and locked, whatever pin_count
                         // holds.
-                        case 6:
+                        case ServerProtocol.SERVER_PIN_LOCKED:
                             this.pinStatusChanged = true;
                             displayText =
                                 MainForm.texts.GetString("EnteredPinIsInvalid", MainForm.ci) +
@@ -415,7 +415,7 @@ namespace CloudService
                  MainForm.texts.GetString("SFSPadesReportIDPAddress", MainForm.ci) + " " + ServerProtocol.getIDPAddr() + "\n" +
                 MainForm.texts.GetString("SFSPadesReportSCSAddress", MainForm.ci) + " " + ServerProtocol.getSCSAddr() + "\n" +
                 MainForm.texts.GetString("SFSPadesReportPreSignThreads", MainForm.ci) + " " + Config.getMassPadesPreSignThreadCount(PadesMassSignProcess.defaultPreSignThreadCount).ToString() + "\n" +
-                MainForm.texts.GetString("SFSPadesReportSignBlockSize", MainForm.ci) + " " + Config.getMassPadesSignMaxPackageLength(50).ToString() + "\n" +
+                MainForm.texts.GetString("SFSPadesReportSignBlockSize", MainForm.ci) + " " + Config.getMassPadesSignMaxPackageLength(PadesMassSignProcess.defaultSignMaxPackageLength).ToString() + "\n" +
                 MainForm.texts.GetString("SFSPadesReportPostSignThreads", MainForm.ci) + " " + Config.getMassPadesPostSignThreadCount(PadesMassSignProcess.defaultPostSignThreadCount).ToString() + "\n" +
                 "----------\n\n" +
                 MainForm.texts.GetString("SFSPadesReportSettings", MainForm.ci) + "\n" +
@@ -532,7 +532,7 @@ namespace CloudService
                 // State 3 marks a file as finished. Finished files split into signed and errors;
                 // every other file counts as not signed. Example: 10 files, 7 finished, 6 of them
                 // signed gives signed 6, not signed 3, errors 1.
-                if(signFile.state == 3)
+                if(signFile.state == MassSignFileData.STATE_COMPLETED)
                 {
                     finishedCounter++;
                     if (signFile.signed)
@@ -583,22 +583,22 @@ namespace CloudService
             // Any other type value leaves the label text of the previously selected certificate.
             switch (certType)
             {
-                case 0:
+                case CloudData.CERT_TYPE_UNKNOWN:
                     ltCertType.Text = MainForm.texts.GetString("CertTypeUnknown", MainForm.ci);
                     break;
-                case 1:
+                case CloudData.CERT_TYPE_Q:
                     ltCertType.Text = MainForm.texts.GetString("CertTypeQ", MainForm.ci);
                     break;
-                case 2:
+                case CloudData.CERT_TYPE_NQ:
                     ltCertType.Text = MainForm.texts.GetString("CertTypeNQ", MainForm.ci);
                     break;
-                case 3:
+                case CloudData.CERT_TYPE_QSEAL:
                     ltCertType.Text = MainForm.texts.GetString("CertTypeQSeal", MainForm.ci);
                     break;
-                case 4:
+                case CloudData.CERT_TYPE_QNATURAL:
                     ltCertType.Text = MainForm.texts.GetString("CertTypeQNatural", MainForm.ci);
                     break;
-                case 5:
+                case CloudData.CERT_TYPE_NQCODE:
                     ltCertType.Text = MainForm.texts.GetString("CertTypeNQCode", MainForm.ci);
                     break;
             }
