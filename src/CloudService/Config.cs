@@ -164,7 +164,7 @@ namespace CloudService
 
         /// <summary>
         /// Returns the identity provider's address, and the client id and secret that IDPData
-        /// holds encoded by getEndodedClientID.
+        /// holds encoded by getEncodedClientID.
         /// </summary>
         public static string getIdProviderAddress(string addrName, string dataName, ref string clientId, ref string clientSecret)
         {
@@ -228,7 +228,7 @@ namespace CloudService
         /// Encrypts user and key with AES under a key derived from the product name and seals the
         /// result with an HMAC. The output is hex, so it may stand in a URL's user info.
         /// </summary>
-        public static string getEndodedClientID(string productName, string user, string key)
+        public static string getEncodedClientID(string productName, string user, string key)
         {
             using (Aes aes = Aes.Create())
             {
@@ -243,7 +243,7 @@ namespace CloudService
         }
 
         /// <summary>
-        /// Returns false for any text that getEndodedClientID did not make for this product.
+        /// Returns false for any text that getEncodedClientID did not make for this product.
         /// </summary>
         public static bool getDecodedClientID(string productName, string encoded, ref string user, ref string key)
         {

@@ -243,7 +243,7 @@ namespace cloudService
 						proxyUser = Uri.EscapeDataString(tProxyUser.Text);
 
 						if (tProxyPass.Text.Length != 0) {
-							proxyUser += ":" + Config.getEndodedClientID(Application.ProductName, "proxy", tProxyPass.Text);
+							proxyUser += ":" + Config.getEncodedClientID(Application.ProductName, "proxy", tProxyPass.Text);
 						}
 					}
 					

@@ -272,7 +272,7 @@ namespace CloudService
 						if (tProxyPass.Text.Length > 0) {
 							// The password is encoded with the "proxy" tag that the constructor
 							// checks when reading. A password without a user name is dropped.
-							userInfo += ":" + Config.getEndodedClientID(Application.ProductName, "proxy", tProxyPass.Text);
+							userInfo += ":" + Config.getEncodedClientID(Application.ProductName, "proxy", tProxyPass.Text);
 						}
 					}
 					proxyUrl = u.Scheme + "://";

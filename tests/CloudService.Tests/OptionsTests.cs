@@ -183,7 +183,7 @@ namespace CloudService.Tests
                 Assert.False(Control<CheckBox>(form, "cbUseProxy").Checked);
             }
 
-            MainForm.proxyUrl = "http://bob:" + Config.getEndodedClientID("OtherProduct", "proxy", "secret") + "@127.0.0.1:3128";
+            MainForm.proxyUrl = "http://bob:" + Config.getEncodedClientID("OtherProduct", "proxy", "secret") + "@127.0.0.1:3128";
             Assert.Null(ServerProtocol.getConfigProxy());
             using (OptionsForm form = new OptionsForm())
             {

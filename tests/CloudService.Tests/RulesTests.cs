@@ -21,7 +21,7 @@ namespace CloudService.Tests
         [Fact]
         public void ClientIdCodecRoundTripsAndIsUrlSafe()
         {
-            string encoded = Config.getEndodedClientID("CloudService", "proxy", "p@ss:w/rd");
+            string encoded = Config.getEncodedClientID("CloudService", "proxy", "p@ss:w/rd");
             Assert.Matches("^[0-9A-F]+$", encoded);
             string user = null, key = null;
             Assert.True(Config.getDecodedClientID("CloudService", encoded, ref user, ref key));
@@ -32,7 +32,7 @@ namespace CloudService.Tests
         [Fact]
         public void ClientIdCodecRefusesWhatItDidNotEncode()
         {
-            string encoded = Config.getEndodedClientID("CloudService", "client", "secret");
+            string encoded = Config.getEncodedClientID("CloudService", "client", "secret");
             string user = null, key = null;
             Assert.False(Config.getDecodedClientID("OtherProduct", encoded, ref user, ref key));
             Assert.False(Config.getDecodedClientID("CloudService", "plainpassword", ref user, ref key));
