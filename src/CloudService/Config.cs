@@ -108,8 +108,6 @@ namespace CloudService
 
         public static void setShowLoginDialogOnAppRequest(bool value) { setUserFlag("ShowLoginDialogOnAppRequest", value); }
 
-        public static void SetShowLoginDialogOnAppRequest(bool value) { setShowLoginDialogOnAppRequest(value); }
-
         public static bool getShowLoginDialogOnStart() { return getUserFlag("ShowLoginDialogOnStart", false); }
 
         public static void setShowLoginDialogOnStart(bool value) { setUserFlag("ShowLoginDialogOnStart", value); }

@@ -173,7 +173,7 @@ namespace CloudService
 				// Stored both in memory and through Config so the choice outlasts this run.
 				MainForm.optionShowLoginDialogOnAppRequest = false;
 
-				Config.SetShowLoginDialogOnAppRequest(MainForm.optionShowLoginDialogOnAppRequest);
+				Config.setShowLoginDialogOnAppRequest(MainForm.optionShowLoginDialogOnAppRequest);
 
 				Close();
 				return;
