@@ -100,9 +100,9 @@ namespace CloudService
 
         public static void setRememberLastUserName(bool value) { setUserFlag("RememberLastUserName", value); }
 
-        public static string GetLastUserName() { return getUserValue("LastUserName"); }
+        public static string getLastUserName() { return getUserValue("LastUserName"); }
 
-        public static void SetLastUserName(string name) { setUserValue("LastUserName", name); }
+        public static void setLastUserName(string name) { setUserValue("LastUserName", name); }
 
         public static bool getShowLoginDialogOnAppRequest() { return getUserFlag("ShowLoginDialogOnAppRequest", true); }
 

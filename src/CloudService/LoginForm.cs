@@ -226,7 +226,7 @@ namespace CloudService
 
 				if (MainForm.optionRememberLastUserName)
 				{
-					Config.SetLastUserName(tUserName.Text);
+					Config.setLastUserName(tUserName.Text);
 				}
 
 				//Get the cards, their keys and certificates from CAS-5.Cloud SCS for that user
@@ -331,7 +331,7 @@ namespace CloudService
 			//If appropriate, load user name from registry
 			if (MainForm.optionRememberLastUserName)
 			{
-				string last_user_name = Config.GetLastUserName();
+				string last_user_name = Config.getLastUserName();
 				if (last_user_name != null)
 				{
 					tUserName.Text = last_user_name;
