@@ -335,10 +335,10 @@ namespace CloudService {
 						if (bool.Parse(CloudData.jsonGetStringValue(cardStrings[i], "initialized"))) {
 							cd.puk_count = byte.Parse(CloudData.jsonGetStringValue(cardStrings[i], "pukcounter"));
 							cd.pin_count = byte.Parse(CloudData.jsonGetStringValue(cardStrings[i], "pincounter"));
-							cd.tokenFlags |= SoftcardData.TOKEN_INITIALIZED  | SoftcardData.TOKEN_PERSIONALIZED;
+							cd.tokenFlags |= SoftcardData.TOKEN_INITIALIZED  | SoftcardData.TOKEN_PERSONALIZED;
 						}
 					} else {
-						cd.tokenFlags = SoftcardData.TOKEN_LOGIN_NEED_NO | SoftcardData.TOKEN_PERSIONALIZED;
+						cd.tokenFlags = SoftcardData.TOKEN_LOGIN_NEED_NO | SoftcardData.TOKEN_PERSONALIZED;
 					}
 					cd.infPubKeyID = null;
 					cd.infPubKey = null;
@@ -1076,7 +1076,7 @@ namespace CloudService {
 				lock (CloudData.cs) {
 					SoftcardData cd = CloudData.getSoftcardByNr(cardno);
 					if (cd != null) {
-						cd.tokenFlags |= SoftcardData.TOKEN_PERSIONALIZED | SoftcardData.TOKEN_INITIALIZED;
+						cd.tokenFlags |= SoftcardData.TOKEN_PERSONALIZED | SoftcardData.TOKEN_INITIALIZED;
 						cd.pin_count = cd.max_pin_count;
 						cd.puk_count = cd.max_puk_count;
 					}

@@ -50,7 +50,7 @@ namespace CloudService
 		public const int TOKEN_LOGIN_NEED_NO = 0;
 		public const int TOKEN_LOGIN_NEED = 4;
 		public const int TOKEN_INITIALIZED = 8;
-		public const int TOKEN_PERSIONALIZED = 1024;
+		public const int TOKEN_PERSONALIZED = 1024;
 		public const int SCF_INITPIN = 4;
 		public const int SCF_PINLOCAL = 8;
 		public const char PROFILE_QCD = 'Q';
