@@ -33,7 +33,7 @@ namespace CloudService
             // When the low five bits are all set, the tag continues in later bytes. Every tag byte
             // is kept and shifted in 8 bits at a time while bit 7 is set, so 1F 81 01 gives tag
             // 0x1F8101.
-            if ((derBuf[offset] & 0x1F) == 0x1F)      // jest wiecej bajtow
+            if ((derBuf[offset] & Asn1Const.TYPE_MASK) == Asn1Const.TYPE_MASK)      // jest wiecej bajtow
             {
                 derTag = derBuf[offset];
                 do
@@ -213,17 +213,17 @@ namespace CloudService
             // string type, or when the text holds characters the type does not allow.
             switch (stringType)
             {
-                case 0x13: // PRINTABLE_STRING
+                case Asn1Const.TYPE_PRINTABLE_STRING:
                     if (!isPrintableString(txt)) return null;
 
                     return Encoding.ASCII.GetBytes(txt);
 
-                case 0x16: // DER_STRING_IA5_STRING
+                case Asn1Const.TYPE_IA5_STRING:
                     if (!isIA5String(txt)) return null;
 
                     return Encoding.ASCII.GetBytes(txt);
 
-                case 0x0c: // UTF8
+                case Asn1Const.TYPE_UTF8_STRING:
                     return Encoding.UTF8.GetBytes(txt);
 
                 default:
