@@ -51,23 +51,23 @@ namespace CloudService {
         public static string certType2txt(int certType) {
             string txt = "unknown";
             switch(certType) {
-                case 1: {
+                case CloudData.CERT_TYPE_Q: {
                     txt = "qualified";
                     break;
                 }
-                case 2: {
+                case CloudData.CERT_TYPE_NQ: {
                     txt = "non-qualified";
                     break;
                 }
-                case 3: {
+                case CloudData.CERT_TYPE_QSEAL: {
                     txt = "qualified-seal";
                     break;
                 }
-                case 4: {
+                case CloudData.CERT_TYPE_QNATURAL: {
                     txt = "qualified-signature";
                     break;
                 }
-                case 5: {
+                case CloudData.CERT_TYPE_NQCODE: {
                     txt = "code-signing";
                     break;
                 }
