@@ -1620,12 +1620,12 @@ namespace CloudService
         /// takes a pointer, and it is freed only after the dialog closes. cert must stay alive
         /// until then, since its handle is passed directly.
         /// </summary>
-        public static void showCert(X509Certificate2 cert, IntPtr hParrent, string title)
+        public static void showCert(X509Certificate2 cert, IntPtr hParent, string title)
         {
             CRYPTUI_VIEWCERTIFICATE_STRUCT certViewInfo = new CRYPTUI_VIEWCERTIFICATE_STRUCT();
             // dwSize includes the zeroed trailing pointer fields of the structure.
             certViewInfo.dwSize = Marshal.SizeOf(typeof(CRYPTUI_VIEWCERTIFICATE_STRUCT));
-            certViewInfo.hwndParent = hParrent;
+            certViewInfo.hwndParent = hParent;
             certViewInfo.dwFlags = 0x14;
             certViewInfo.szTitle = title;
             certViewInfo.pCertContext = cert.Handle;

@@ -251,13 +251,13 @@ namespace CloudService {
             string[] files = Directory.EnumerateFiles(dirName, "*" + logFileSuffix).ToArray();
             foreach(string file in files) {
                 try {
-                    string fyleName = Path.GetFileName(file);
+                    string fileName = Path.GetFileName(file);
                     // Skips names too short for getLogFileDate to index safely. The limit is 10 +
                     // 7 + 10 + 1 = 28, against 29 for a real log name.
-                    if(fyleName.Length < logFilePrefix.Length + logFileSuffix.Length + 10 + 1) {
+                    if(fileName.Length < logFilePrefix.Length + logFileSuffix.Length + 10 + 1) {
                         continue;
                     }
-                    DateTime logTime = getLogFileDate(fyleName);
+                    DateTime logTime = getLogFileDate(fileName);
                     if(logTime.Equals(DateTime.MinValue)) {
                         continue;
                     }
