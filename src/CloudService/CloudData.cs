@@ -1111,11 +1111,11 @@ namespace CloudService
             try
             {
                 // Invalid UTF-8 sequences decode to replacement characters and do not throw.
-                string newPin64 = Encoding.UTF8.GetString(newPin);
-                if (newPin64.Length >= min_pin_bytes)
+                string pinStr = Encoding.UTF8.GetString(newPin);
+                if (pinStr.Length >= min_pin_bytes)
                 {
                     retVal = true;
-                    foreach (char c in newPin64)
+                    foreach (char c in pinStr)
                         if (c < ' ')
                             retVal = false;
                 }
@@ -1630,19 +1630,19 @@ namespace CloudService
             certViewInfo.szTitle = title;
             certViewInfo.pCertContext = cert.Handle;
 
-            var onStack = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CRYPTUI_VIEWCERTIFICATE_STRUCT)));
-            Marshal.StructureToPtr(certViewInfo, onStack, false);
+            var pCertViewInfo = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CRYPTUI_VIEWCERTIFICATE_STRUCT)));
+            Marshal.StructureToPtr(certViewInfo, pCertViewInfo, false);
 
             int temp = 0;
             try
             {
-                CryptUIDlgViewCertificateW(onStack, ref temp);
+                CryptUIDlgViewCertificateW(pCertViewInfo, ref temp);
             }
             finally
             {
                 // This also frees the native copy of the title.
-                Marshal.DestroyStructure(onStack, typeof(CRYPTUI_VIEWCERTIFICATE_STRUCT));
-                Marshal.FreeHGlobal(onStack);
+                Marshal.DestroyStructure(pCertViewInfo, typeof(CRYPTUI_VIEWCERTIFICATE_STRUCT));
+                Marshal.FreeHGlobal(pCertViewInfo);
             }
         }
 

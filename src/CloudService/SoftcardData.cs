@@ -239,11 +239,11 @@ namespace CloudService
 		/// </summary>
 		public string getCardNoUserFriendly()
 		{
-			StringBuilder names = new StringBuilder(nr);
-			names.Insert(4, ' ');
-			names.Insert(9, ' ');
-			names.Insert(14, ' ');
-			return names.ToString();
+			StringBuilder userFriendlyCardName = new StringBuilder(nr);
+			userFriendlyCardName.Insert(4, ' ');
+			userFriendlyCardName.Insert(9, ' ');
+			userFriendlyCardName.Insert(14, ' ');
+			return userFriendlyCardName.ToString();
 		}
 
 		/// <summary>
@@ -268,9 +268,9 @@ namespace CloudService
 				// convert PEM certificate into an object
 				X509Certificate2 certObj = CloudData.x509CertificatePem2Obj(c);
 				// see if the certificate contains given public key
-				string carg = CloudData.bin2txt(certObj.RawData, true, '\0');
+				string certStr = CloudData.bin2txt(certObj.RawData, true, '\0');
 
-				if (carg.IndexOf(pubKeyStr) != -1)
+				if (certStr.IndexOf(pubKeyStr) != -1)
 					return c;
 			}
 
