@@ -397,7 +397,7 @@ namespace CloudService
         public static int getCertType(X509Certificate2 cert)
         {
             int certType = CERT_TYPE_UNKNOWN;
-            bool qchar = false, natural = false, legal = false, code_signing = false;
+            bool natural = false, legal = false, code_signing = false;
 
             X509ExtensionEnumerator enumeratorKeyUsage = cert.Extensions.GetEnumerator();
             while (enumeratorKeyUsage.MoveNext())
