@@ -1,237 +1,821 @@
 using System;
-using System.Drawing;
 using System.Collections.Generic;
-using System.Text;
+using System.Windows.Forms;
+using System.Net.Mail;
+using System.Runtime.InteropServices;
+using System.Resources;
+using System.IO;
+using System.Web.Script.Serialization;
 using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography;
+using System.Reflection;
+using System.Diagnostics;
+using System.Text;
 
 namespace cloudService
 {
-    public class SoftcardData
+    static class CloudData
     {
-        public static int CARD_NO_LEN = 16;
-        public static int CARD_PERSONALIZATION_CODE_LEN = 12;
-        public static string MINEVEL_ID_PROVIDER_NAME = "Minevel Provider";
-        public static Color newColor = Color.FromArgb(34, 177, 76);
-
-        public string nr;
-        public bool valid;
-        public bool newCard;
-        public char profileType;
-        public string userName;
-        public int tokenFlags;
-        public int max_pin_bytes;
-        public int min_pin_bytes;
-        public byte max_puk_count;
-        public byte puk_count;
-        public byte max_pin_count;
-        public byte pin_count;
-        public byte max_key_count;
-        public string validTo;                  
-
-        public List<string> public_keys;        //keys public part PEM
-        public List<string> certificates;       //certificate part PEM
+        public static object cs    = null;
+        public static object csLoginForm = null;
 
         /// <summary>
-        /// Compares PEM text after trimming the ends and removing every CR and LF, so keys that
-        /// differ only in line endings or wrapping match. Returns the stored string, not the
-        /// argument, so Remove finds the exact list entry. Returns null if there are no keys or
-        /// none matches; a null pubKey throws once keys exist.
+        /// Marked volatile so the flag set on one thread is seen by others without locking.
         /// </summary>
-        public string getPublicKeyOnCard(string pubKey)
-        { 
-            if (public_keys == null) return null;
-            if (public_keys.Count == 0) return null;
+        public static volatile bool           cloud_connected = false;
+        public static string                  cloud_username;
+        public static DateTime                cloud_login_time;
+        public static string                  cloud_password;
+        public static string                  cloud_access_token;
+        public static string                  cloud_refresh_access_token;
+        public static int                     cloud_token_time_out;
+        public static SoftcardData[]          cloud_cards;
 
-            //remove whitespaces                                                                
-            string publicKey = pubKey.Trim();
-            //remove newlines
-            publicKey = publicKey.Replace("\n", String.Empty);
-            //remove carriage return
-            publicKey = publicKey.Replace("\r", String.Empty);
+        public const int CERT_TYPE_UNKNOWN = 0;
+        public const int CERT_TYPE_Q       = 1;
+        public const int CERT_TYPE_NQ      = 2;
+        public const int CERT_TYPE_QSEAL   = 3;
+        public const int CERT_TYPE_QNATURAL = 4;
 
-            for (int i = 0; i < public_keys.Count; i++)
-            {
-                string publicKeyOnCard = public_keys[i].Trim();
-                publicKeyOnCard = publicKeyOnCard.Replace("\n", String.Empty);
-                publicKeyOnCard = publicKeyOnCard.Replace("\r", String.Empty);
+        [DllImport("SimplySignCSP", CharSet = CharSet.Ansi)]
+        static extern public void RegisterCertificate(byte[] id, int idLen, byte[] cert, int certLen);
 
-                if (publicKey == publicKeyOnCard)
-                    return public_keys[i];
-            }
-            return null;
-        }
+        [DllImport("SimplySignCSP", CharSet = CharSet.Ansi)]
+        static extern public void UnregisterCertificate(byte[] cert, int certLen);
 
-        /// <summary>
-        /// Same matching rule as getPublicKeyOnCard, applied to certificate PEM text.
-        /// </summary>
-        public string getCertOnCard(string cert)
+        [DllImport("SimplySignCSP", CharSet = CharSet.Ansi)]
+        static extern public void UnregisterAllCerts();
+
+        // CryptAcquireContext
+        [DllImport("Advapi32", CharSet = CharSet.Ansi)]
+        static extern public bool CryptAcquireContextA(ref IntPtr phProv, string contName, string provName, uint provType, uint flags);
+
+        // CryptReleaseContext
+        [DllImport("Advapi32", CharSet = CharSet.Ansi)]
+        static extern public bool CryptReleaseContext(IntPtr phProv, uint flags);
+
+        [DllImport("Ncrypt", CharSet = CharSet.Unicode)]
+        public static extern UInt32 NCryptFreeObject(IntPtr phProv);
+
+        [DllImport("Ncrypt", CharSet = CharSet.Unicode)]
+        public static extern UInt32 NCryptOpenStorageProvider(ref IntPtr phProv, string provName, uint flags);
+
+        static private string pkcsFileName = "SimplySignPKCS.dll";
+        static private string cspFileName  = "SimplySignCSP.dll";
+        static private string cspName      = "SimplySign CSP";
+        static private string kspFileName  = "SimplySignKSP.dll";
+        static private string kspName      = "SimplySign KSP";
+        static private string cspUnregistered = "U";
+        static private string bit32Suffix = " [32-bit]";
+        static private string bit64Suffix = " [64-bit]";
+
+        // local helpers 
+        static public SoftcardData getSoftcardByNr(string nr)
         {
-            if (certificates == null)
+            if( cloud_cards == null )
                 return null;
 
-            if (certificates.Count == 0)
+            foreach( SoftcardData card in cloud_cards )
+            {
+                if( card.nr == nr )
+                    return card;
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Spaces are removed first; returns null for null, empty or any non-digit character,
+        /// otherwise the digits only.
+        /// </summary>
+        static public string getDigitsFromString(string cardNo)
+        {
+            if( cardNo == null ) return null;
+
+            string card_nr = cardNo.Replace(" ", string.Empty);
+            if( card_nr.Length == 0 )
                 return null;
 
-            //remove whitespaces                                                                
-            string c = cert.Trim();
-            //remove newlines
-            c = c.Replace("\n", String.Empty);
-            //remove carriage return
-            c = c.Replace("\r", String.Empty);
-
-            for (int i = 0; i < certificates.Count; i++)
+            foreach( char c in card_nr )
             {
-                string certOnCard = certificates[i].Trim();
-                certOnCard = certOnCard.Replace("\n", String.Empty);
-                certOnCard = certOnCard.Replace("\r", String.Empty);
-
-                if (c == certOnCard)
-                    return certificates[i];
+                if(!Char.IsDigit(c))
+                    return null;
             }
-            return null;
+
+            return card_nr;
         }
 
         /// <summary>
-        /// Creates the list on first use and skips a key that already matches, so the list holds no
-        /// keys that differ only in whitespace or line breaks.
+        /// Expects exactly one separator character after the BEGIN marker and one before the END
+        /// marker; the base64 text between them may contain line breaks. Returns null when a marker
+        /// is missing or the content does not decode to a certificate.
         /// </summary>
-        public void addPublicKey(string pubKey)
+        static public X509Certificate2 X509CertificatePem2Obj(string pem)
         {
-            if (public_keys == null)
-                public_keys = new List<string>();
-            if ((getPublicKeyOnCard(pubKey)) == null)
-                public_keys.Add(pubKey);
-        }
+            int i = pem.IndexOf(serverProtocol.PEM_CERT_BEGIN);
+            if( i == -1 )
+                return null;
 
-        /// <summary>
-        /// Removes the stored entry that matches, whatever its line endings are; nothing happens if
-        /// no entry matches.
-        /// </summary>
-        public void removePubKey(string pubKey)
-        {
-            string searchedKey = getPublicKeyOnCard(pubKey);
-            if (searchedKey != null)
-                public_keys.Remove(searchedKey);
-        }
+            int j = pem.IndexOf(serverProtocol.PEM_CERT_END);
+            if( j == -1 )
+                return null;
 
-        /// <summary>
-        /// Creates the list on first use and skips a certificate that already matches under the
-        /// whitespace-insensitive comparison.
-        /// </summary>
-        public void addCert(string cert)
-        {
-            if (certificates == null)
-                certificates = new List<string>();
-            if ((getCertOnCard(cert)) == null)
-                certificates.Add(cert);
-        }
-
-        public void removeCert(string cert)
-        {
-            string searchedKey = getCertOnCard(cert);
-            if (searchedKey != null) 
-                certificates.Remove(searchedKey);
-        }
-
-        public string getCardNoUserFriendly()
-        {
-            // Expects nr to hold CARD_NO_LEN (16) characters; a shorter nr makes Insert throw.
-            // Each insert shifts later positions by one, so 4, 9 and 14 give groups of four, e.g.
-            // "1234567812345678" becomes "1234 5678 1234 5678".
-            StringBuilder userFriendlyCardName = new StringBuilder(nr);
-            userFriendlyCardName.Insert(4, ' ');
-            userFriendlyCardName.Insert(9, ' ');
-            userFriendlyCardName.Insert(14, ' ');
-            return userFriendlyCardName.ToString();
-        }
-
-        public string getCertWithPubKey(string pubKey)
-        {
-            if (certificates == null) return null;
-
-            byte [] pkDer = CloudData.PublicKeyPem2Der(pubKey);
-
-            // A key that cannot be converted from PEM to DER matches no certificate.
-            if (pkDer == null) return null;
-
-            // Turns the DER bytes into a string so that IndexOf can search for the key's bytes
-            // inside the certificate's raw bytes; a match anywhere in the certificate counts as
-            // pairing.
-            string pk = CloudData.bin2txt(pkDer, '\0');
-
-            foreach (string cert in certificates)
+            byte[] der = null;
+            try
             {
-                X509Certificate2 x509Cert = CloudData.X509CertificatePem2Obj(cert);
-
-                string x509CertDer = CloudData.bin2txt(x509Cert.RawData, '\0');
-
-                // A certificate whose DER contains the key's DER sequence is taken as the key's
-                // certificate; the first such certificate in list order is returned.
-                if (x509CertDer.IndexOf(pk) != -1) //key match
-                    return cert; 
+                // Start skips the marker plus one char; the length drops one more char before the
+                // END marker, so "BEGIN\nXXXX\nEND" yields "XXXX".
+                der  = Convert.FromBase64String(pem.Substring(i+serverProtocol.PEM_CERT_BEGIN.Length+1, j-(i+serverProtocol.PEM_CERT_BEGIN.Length+2)));
             }
-            return null;
+            catch(Exception)
+            {
+                return null;
+            }
+
+            X509Certificate2 cert = null;
+            try
+            {
+                cert = new X509Certificate2(der);
+            }
+            catch(Exception)
+            {
+                return null;
+            }
+
+            return cert;
         }
 
-        public string getPubKeyByCert(X509Certificate2 cert)
+        static public string X509CertificateDer2Pem(byte[] der)
         {
-            if (public_keys == null) return null; //no keys
+            return serverProtocol.PEM_CERT_BEGIN + "\n" + Convert.ToBase64String(der, Base64FormattingOptions.InsertLineBreaks) + "\n" + serverProtocol.PEM_CERT_END;
+        }
 
-            // Only the hex of the certificate's key value is searched for in the hex of each stored
-            // key's DER, so a stored key matches if that text appears anywhere in it. Base64 would
-            // match only when the key starts at a multiple of 3 bytes in the DER.
-            string certPubKey = CloudData.bin2txt(cert.GetPublicKey(), '\0');
+        static public string getCertSubject(X509Certificate2 cert)
+        {
+            if( cert == null )
+                return null;
 
-            foreach (string pubKeySoftcard in public_keys)
+            return cert.GetNameInfo(X509NameType.SimpleName, false);
+        }
+
+        static public string getCertIssuer(X509Certificate2 cert)
+        {
+            if( cert == null )
+                return null;
+
+            return cert.GetNameInfo(X509NameType.SimpleName, true);
+        }
+
+        /// <summary>
+        /// GetSerialNumber returns the bytes least significant first, so they are reversed to show
+        /// the serial in the usual big-endian order, separated by spaces.
+        /// </summary>
+        static public string getCertSerialNo(X509Certificate2 cert)
+        {
+            if( cert == null )
+                return null;
+
+            byte[] bin_serial_no = cert.GetSerialNumber();
+
+            byte[] bin_serial_no_reversed = new byte[bin_serial_no.Length];
+
+            for( int i=0; i<bin_serial_no.Length; ++i )
             {
-                byte[] pkDer = CloudData.PublicKeyPem2Der(pubKeySoftcard);
-                if (pkDer != null && CloudData.bin2txt(pkDer, '\0').IndexOf(certPubKey) != -1)
+                bin_serial_no_reversed[i] = bin_serial_no[bin_serial_no.Length-i-1];
+            }
+
+            return bin2txt(bin_serial_no_reversed, ' ');
+        }
+
+        static public string getCertValidity(X509Certificate2 cert)
+        {
+            if( cert == null )
+                return null;
+
+            string validity = cert.NotBefore.ToShortDateString() + " - " + cert.NotAfter.ToShortDateString();
+
+            // The checks are ordered: expired first, then not yet valid, then expiring within 30
+            // days, so at most one note is appended.
+            if( cert.NotAfter.CompareTo(DateTime.Now) < 0 )
+            {
+                validity += " " + MainForm.texts.GetString("CertValidityExpired", MainForm.ci);
+            }
+            else if( cert.NotBefore.CompareTo(DateTime.Now) > 0 )
+            {
+                validity += " " + MainForm.texts.GetString("CertValidityNotValidYet", MainForm.ci);
+            }
+            else if( cert.NotAfter.CompareTo(DateTime.Now.Add(new TimeSpan(30, 0, 0, 0))) < 0 )
+            {
+                validity += " " + MainForm.texts.GetString("CertValidityExpiresSoon", MainForm.ci);
+            }
+
+            return validity;
+        }
+
+        static public string getCertPublicKeyInfo(X509Certificate2 cert)
+        {
+            if( cert == null )
+                return null;
+
+            string info = cert.PublicKey.Oid.FriendlyName;
+
+            if( info == "RSA" )
+            {
+                // Key size is only added for RSA; other algorithms show just the friendly name.
+                info += ", " + cert.PublicKey.Key.KeySize.ToString() + " " + MainForm.texts.GetString("bits", MainForm.ci);
+            }
+
+            return info;
+        }
+
+        /// <summary>
+        /// Returns one of the CERT_TYPE_* values. The qualified subtypes are only reported when the
+        /// chain root matched one of the two listed thumbprints; any exception while building the
+        /// chain leaves CERT_TYPE_UNKNOWN.
+        /// </summary>
+        static public int getCertType(X509Certificate2 cert)
+        {
+            int result_cert_type = CERT_TYPE_UNKNOWN;
+            bool is_qseal   = false;
+            bool is_qnatural = false;
+
+            string id_eu_qc_type_qseal_txt   = "060704008E46010602";
+            string id_eu_qc_type_qnatural_txt = "060704008E46010601";
+
+            // Only the first extension with the qcStatements OID is inspected; each branch breaks
+            // out of the loop, so a later extension with the same OID is never looked at.
+            X509ExtensionEnumerator ee = cert.Extensions.GetEnumerator();
+            while( ee.MoveNext() )
+            {
+                X509Extension extension = ee.Current;
+                if( extension.Oid.Value == "1.3.6.1.5.5.7.1.3" )
                 {
-                    //key match
-                    return pubKeySoftcard;
+                    // With '\0' as separator bin2txt gives unbroken uppercase hex, so the
+                    // statement identifiers can be matched as plain substrings of the extension
+                    // bytes.
+                    string etxt = CloudData.bin2txt(extension.RawData, '\0');
+                    // The natural-person identifier is checked before the seal identifier, so a
+                    // statement holding both is classified as natural.
+                    if(etxt.IndexOf(id_eu_qc_type_qnatural_txt) > 0 )
+                    {
+                        is_qnatural = true;
+                        break;
+                    }
+                    else if(etxt.IndexOf(id_eu_qc_type_qseal_txt) > 0 )
+                    {
+                        is_qseal = true;
+                        break;
+                    }
+                    else
+                    {
+                        break;
+                    }
                 }
             }
+
+            try
+            {
+                X509Chain certChain = new X509Chain();
+                // Revocation is not checked, so building the chain needs no network access to CRL
+                // or OCSP endpoints.
+                certChain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+                certChain.Build(cert);
+
+                bool chainStatusOk = true;
+
+                // Only Cyclic and PartialChain make the chain unusable here; other statuses such
+                // as an expired or untrusted root still let the root thumbprint be compared.
+                foreach( X509ChainStatus chainStatus in certChain.ChainStatus )
+                {
+                    X509ChainStatusFlags cs = chainStatus.Status;
+                    if( (cs == X509ChainStatusFlags.Cyclic) || (cs == X509ChainStatusFlags.PartialChain) )
+                    {
+                        chainStatusOk = false;
+                    }
+                }
+                if( chainStatusOk )
+                {
+                    // The last chain element is the root; its SHA-1 thumbprint is compared
+                    // case-insensitively against fixed values.
+                    if(string.Compare(certChain.ChainElements[certChain.ChainElements.Count-1].Certificate.GetCertHashString(), "a9516fa811535e7345881571066c770cf97f6695", true) == 0 )
+                    {
+                        result_cert_type = CERT_TYPE_Q;
+                    }
+                    else if(string.Compare(certChain.ChainElements[certChain.ChainElements.Count-1].Certificate.GetCertHashString(), "89cec4842faf401b48d0f21d8043e9a63e7c02d5", true) == 0 )
+                    {
+                        result_cert_type = CERT_TYPE_Q;
+                    }
+                    else
+                    {
+                        result_cert_type = CERT_TYPE_NQ;
+                    }
+                }
+            }
+            catch { }
+
+            // The subtype found in the extension only refines a qualified result; a non-qualified
+            // chain stays CERT_TYPE_NQ even if the statement is present.
+            if(result_cert_type==CERT_TYPE_Q)
+            {
+                if(is_qnatural)
+                {
+                    result_cert_type = CERT_TYPE_QNATURAL;
+                }
+                else if(is_qseal)
+                {
+                    result_cert_type = CERT_TYPE_QSEAL;
+                }
+            }
+
+            return result_cert_type;
+        }
+
+        static public string PKCS10Der2Pem(byte[] der)
+        {
+            return serverProtocol.PEM_CERT_REQ_BEGIN + "\n" + Convert.ToBase64String(der, Base64FormattingOptions.InsertLineBreaks) + "\n" + serverProtocol.PEM_CERT_REQ_END;
+        }
+
+        /// <summary>
+        /// Converts bytes to uppercase hex. With a separator every byte takes three chars,
+        /// including a trailing separator after the last byte, e.g. {0x0A, 0xFF} with ' ' gives "0A
+        /// FF ", with '\0' gives "0AFF".
+        /// </summary>
+        static public string bin2txt(byte[] bin, char spaceChar)
+        {
+            char[] cs;
+            int i, j;
+
+            if(spaceChar == '\0' )
+                cs = new char[bin.Length*2];
+            else
+                cs = new char[bin.Length*3];
+
+            for( i=0, j=0; i<bin.Length; ++i )
+            {
+                // Nibble 10 gives 10+48 = 58 (':'), and adding 7 moves it to 65 ('A'), so values
+                // 10..15 map to 'A'..'F'.
+                cs[j] = (Char)(bin[i]/16 + 48);
+                if( cs[j] > '9' )
+                    cs[j] += (char)7;
+                j++;
+
+                cs[j] = (Char)(bin[i]%16 + 48);
+                if( cs[j] > '9' )
+                    cs[j] += (char)7;
+                j++;
+
+                if(spaceChar != '\0' )
+                {
+                    cs[j] = spaceChar;
+                    j++;
+                }
+            }
+
+            return new string(cs);
+        }
+
+        /// <summary>
+        /// Hex digits of either case are accepted and normalised to uppercase; ' ', '-', ',' and
+        /// ';' are skipped as separators. Any other character makes the result null.
+        /// </summary>
+        static public byte[] txt2bin(string txt, bool acceptNonParityString)
+        {
+            char[] cs = new char[txt.Length];
+            byte[] bin = null;
+
+            int i, j;
+            for( i=0, j=0; i<txt.Length; ++i )
+            {
+                switch(txt[i])
+                {
+                    case '0':
+                    case '1':
+                    case '2':
+                    case '3':
+                    case '4':
+                    case '5':
+                    case '6':
+                    case '7':
+                    case '8':
+                    case '9':
+                        cs[j] = txt[i];
+                        j++;
+                        break;
+                    case 'A':
+                    case 'a':
+                        cs[j] = 'A';
+                        j++;
+                        break;
+                    case 'B':
+                    case 'b':
+                        cs[j] = 'B';
+                        j++;
+                        break;
+                    case 'C':
+                    case 'c':
+                        cs[j] = 'C';
+                        j++;
+                        break;
+                    case 'D':
+                    case 'd':
+                        cs[j] = 'D';
+                        j++;
+                        break;
+                    case 'E':
+                    case 'e':
+                        cs[j] = 'E';
+                        j++;
+                        break;
+                    case 'F':
+                    case 'f':
+                        cs[j] = 'F';
+                        j++;
+                        break;
+                    case ' ':
+                    case '-':
+                    case ',':
+                    case ';':
+                        break;
+                    default:
+                        return bin;
+                }
+            }
+
+            // An odd digit count is rejected unless acceptNonParityString is set, in which case a
+            // leading '0' is added, e.g. "ABC" becomes 0x0A, 0xBC.
+            if(j % 2 == 1)
+            {
+                if(!acceptNonParityString)
+                {
+                    return null;
+                }
+                char[] q = new char[j+1];
+                q[0] = '0';
+                Array.Copy(cs, 0, q, 1, j);
+                cs = q;
+                j++;
+            }
+
+            // An input with no hex digits yields an empty array, not null.
+            bin = new byte[j/2];
+            for( i=0; i<bin.Length; ++i )
+            {
+                if(cs[i*2] >= '0' && cs[i*2] <= '9')
+                {
+                    bin[i]  = (byte)((cs[i*2]-48) << 4);
+                }
+                else
+                {
+                    bin[i]  = (byte)((cs[i*2]-65+10) << 4);
+                }
+
+                if(cs[i*2+1] >= '0' && cs[i*2+1] <= '9')
+                {
+                    bin[i] += (byte)(cs[i*2+1]-48);
+                }
+                else
+                {
+                    bin[i] += (byte)(cs[i*2+1]-65+10);
+                }
+            }
+
+            return bin;
+        }
+
+        /// <summary>
+        /// The container id is the 20-byte SHA-1 hash of the RSA modulus. Keys whose algorithm OID
+        /// is not RSA, and any decoding failure, give null.
+        /// </summary>
+        static public byte[] PublicKey2ContainerName(PublicKey key)
+        {
+            if( key == null ) return null;
+            
+            try
+            {
+                if(key.EncodedKeyValue.Oid.Value == "1.2.840.113549.1.1.1")
+                {
+                    PKCS1RSAPublicKey rsaPublicKey = PKCS1Utils.decodeRSAPublicKey(Asn1TLV.decodeTLV(key.EncodedKeyValue.RawData));
+                    byte[] hash = new SHA1CryptoServiceProvider().ComputeHash(rsaPublicKey.n);
+                    return hash;
+                }
+            }
+            catch(Exception)
+            {
+                return null;
+            }
+
             return null;
         }
-    }
 
-    #region CloudAPI
-    /// <summary>
-    /// Values for the ASN.1 identifier octet: the class and constructed flags are ORed onto a
-    /// universal tag number taken from the low five bits.
-    /// </summary>
-    public static class Asn1Const //ASN1 const
-    {
-	    //Bits 8 and 7 (TYPE_FLAG) indicate the class tag
-        public const byte TYPE_FLAG_CONSTRUCTED = (byte)(1 << 5); //Constructed tag                                        
-        public const byte TYPE_FLAG_APPLICATION = (byte)(1 << 6); //Application tag
-        public const byte TYPE_FLAG_CONTEXT_SPECIFIC = (byte)(1 << 7); //Context-specific tag
-        public const byte TYPE_FLAG_PRIVATE = (byte)((1 << 7) | (1 << 6)); // Private class tag
-        public const byte TYPE_MASK = (byte)31;
+        static public byte[] PublicKeyPem2Der(string pem)
+        {
+            int i = pem.IndexOf(serverProtocol.PEM_PUBKEY_BEGIN);
+            if( i == -1 )
+                return null;
 
-        public const byte TYPE_BOOLEAN = (byte)1;
-        public const byte TYPE_INTEGER = (byte)2;
-        public const byte TYPE_BIT_STRING = (byte)3;
-        public const byte TYPE_OCTET_STRING = (byte)4;
-        public const byte TYPE_NULL = (byte)5;
-        public const byte TYPE_OBJECT_IDENTIFIER = (byte)6;
-        public const byte TYPE_REAL = (byte)9;
-        public const byte TYPE_ENUMERATED = (byte)10;
-        public const byte TYPE_UTF8_STRING = (byte)12;
-        public const byte TYPE_SEQUENCE = (byte)16; //SEQUENCE and SEQUENCE OF
-        public const byte TYPE_SET = (byte)17; //SET and SET OF
-        public const byte TYPE_NUMERIC_STRING = (byte)18;
-        public const byte TYPE_PRINTABLE_STRING = (byte)19; //SIZE[1..X]
-        public const byte TYPE_TELETEX_STRING = (byte)20;
-        public const byte TYPE_VIDEOTEX_STRING = (byte)21;
-        public const byte TYPE_IA5_STRING = (byte)22;
-        public const byte TYPE_UTC_TIME = (byte)23;
-        public const byte TYPE_GENERALIZED_TIME = (byte)24;
-        public const byte TYPE_GRAPHIC_STRING = (byte)25;
-        public const byte TYPE_VISIBLE_STRING = (byte)26;
-        public const byte TYPE_GENERAL_STRING = (byte)27;
-        public const byte TYPE_UNIVERSAL_STRING = (byte)28;
-        public const byte TYPE_BMP_STRING = (byte)30;
+            int j = pem.IndexOf(serverProtocol.PEM_PUBKEY_END);
+            if( j == -1 )
+                return null;
+            
+            byte[] der = null;
+            try
+            {
+                // Same offsets as in X509CertificatePem2Obj: one separator char after the BEGIN
+                // marker and one before the END marker are dropped.
+                der  = Convert.FromBase64String(pem.Substring(i+serverProtocol.PEM_PUBKEY_BEGIN.Length+1, j-(i+serverProtocol.PEM_PUBKEY_BEGIN.Length+2)));
+            }
+            catch(Exception)
+            {
+                return null;
+            }
+
+            return der;
+        }
+
+        static public void cspUnregisterCertificates()
+        {
+            try
+            {
+                UnregisterAllCerts();
+            }
+            catch { }
+        }
+
+        /// <summary>
+        /// Any exception, including a failure to load the native library, is swallowed, so
+        /// registration failures are silent.
+        /// </summary>
+        static public void cspRegisterCertificate(X509Certificate2 cert, byte[] id)
+        {
+            try
+            {
+                RegisterCertificate(id, id.Length, cert.RawData, cert.RawData.Length);
+            }
+            catch { }
+        }
+
+        static public void cspRegisterCertificate(string certPem)
+        {
+            X509Certificate2 cert = null;
+            try
+            {
+                cert = CloudData.X509CertificatePem2Obj(certPem);
+            }
+            catch( Exception )
+            {
+                return;
+            }
+            if( cert == null )
+                return;
+            
+            // The certificate is registered under the hash of its public key, so it is only
+            // registered when the key is RSA.
+            byte[] id = CloudData.PublicKey2ContainerName(cert.PublicKey);
+            if( id == null )
+                return;
+            
+            cspRegisterCertificate(cert, id);
+        }
+
+        static public void cspUnregisterCertificate(string certPem)
+        {
+            X509Certificate2 cert = null;
+            try
+            {
+                cert = CloudData.X509CertificatePem2Obj(certPem);
+            }
+            catch( Exception )
+            {
+                return;
+            }
+            if( cert == null )
+                return;
+
+            UnregisterCertificate(cert.RawData, cert.RawData.Length);
+        }
+
+        /// <summary>
+        /// Returns the lowercase hex SHA-1 of the DER bytes (40 chars). The body is taken between
+        /// the first "-\n" and the next "\n-", so the PEM must use "\n" line breaks; anything else
+        /// gives null.
+        /// </summary>
+        public static string getPemFingerprint(string pem)
+        {
+            try
+            {
+                string val = pem.Substring(pem.IndexOf("-\n")+2);
+                val = val.Substring(0, val.IndexOf("\n-"));
+                val = val.Replace("\n", string.Empty);
+                byte[] der = Convert.FromBase64String(val);
+                return bin2txt(new SHA1CryptoServiceProvider().ComputeHash(der), '\0').ToLower();
+            }
+            catch( Exception )
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Each entry is {file name with bitness suffix, version}. A file that cannot be read is
+        /// left out rather than reported.
+        /// </summary>
+        static public string[][] getFilesVersions()
+        {
+            List<string[]> versions = new List<string[]>();
+
+            // SimplySignDesktop application version
+            if( Environment.Is64BitProcess )
+            {
+                versions.Add(new string[]{Assembly.GetExecutingAssembly().GetName().Name+".exe"+bit64Suffix, Assembly.GetExecutingAssembly().GetName().Version.ToString()});
+            }
+            else
+            {
+                versions.Add(new string[]{Assembly.GetExecutingAssembly().GetName().Name+".exe"+bit32Suffix, Assembly.GetExecutingAssembly().GetName().Version.ToString()});
+            }
+
+            // SimplySign PKCS#11 libs version(s)
+            if( Environment.Is64BitProcess )
+            {
+                // 64bit
+                try
+                {
+                    FileVersionInfo vi = FileVersionInfo.GetVersionInfo(Environment.SystemDirectory + Path.DirectorySeparatorChar + pkcsFileName);
+                    versions.Add(new string[]{pkcsFileName+bit64Suffix, vi.FileVersion});
+                }
+                catch {}
+
+                try
+                {
+                    FileVersionInfo vi = FileVersionInfo.GetVersionInfo(Environment.SystemDirectory + Path.DirectorySeparatorChar + cspFileName);
+                    IntPtr cp = IntPtr.Zero;
+                    // The CSP and KSP are also opened by name; when that fails the version is
+                    // still listed, with the "U" suffix appended.
+                    if( CryptAcquireContextA(ref cp, null, cspName, 1, 0xF0000000))
+                    {
+                        // The context is released right away; it is only acquired to see whether
+                        // the provider can be loaded.
+                        CryptReleaseContext(cp, 0);
+                        versions.Add(new string[]{cspFileName+bit64Suffix, vi.FileVersion});
+                    }
+                    else
+                    {
+                        versions.Add(new string[]{cspFileName+bit64Suffix, vi.FileVersion+cspUnregistered});
+                    }
+                }
+                catch {}
+
+                try
+                {
+                    FileVersionInfo vi = FileVersionInfo.GetVersionInfo(Environment.SystemDirectory + Path.DirectorySeparatorChar + kspFileName);
+                    IntPtr pp = IntPtr.Zero;
+                    if (NCryptOpenStorageProvider(ref pp, kspName, 0) == 0)
+                    {
+                        NCryptFreeObject(pp);
+                        versions.Add(new string[]{kspFileName+bit64Suffix, vi.FileVersion});
+                    }
+                    else
+                    {
+                        versions.Add(new string[] { kspFileName + bit64Suffix, vi.FileVersion + cspUnregistered });
+                    }
+                }
+                catch { }
+
+                // 32bit
+                try
+                {
+                    // The 32-bit copies in a 64-bit process are listed by file version only,
+                    // without the registration probe.
+                    FileVersionInfo vi = FileVersionInfo.GetVersionInfo(Environment.GetFolderPath(Environment.SpecialFolder.SystemX86) + Path.DirectorySeparatorChar + pkcsFileName);
+                    versions.Add(new string[]{pkcsFileName+bit32Suffix, vi.FileVersion});
+                }
+                catch {}
+
+                try
+                {
+                    FileVersionInfo vi = FileVersionInfo.GetVersionInfo(Environment.GetFolderPath(Environment.SpecialFolder.SystemX86) + Path.DirectorySeparatorChar + cspFileName);
+                    versions.Add(new string[]{cspFileName+bit32Suffix, vi.FileVersion});
+                }
+                catch {}
+
+                try
+                {
+                    FileVersionInfo vi = FileVersionInfo.GetVersionInfo(Environment.GetFolderPath(Environment.SpecialFolder.SystemX86) + Path.DirectorySeparatorChar + kspFileName);
+                    versions.Add(new string[] { kspFileName + bit32Suffix, vi.FileVersion });
+                }
+                catch { }
+            }
+            else
+            {
+                // 32bit
+                try
+                {
+                    // In a 32-bit process the names carry no bitness suffix.
+                    FileVersionInfo vi = FileVersionInfo.GetVersionInfo(Environment.SystemDirectory + Path.DirectorySeparatorChar + pkcsFileName);
+                    versions.Add(new string[]{pkcsFileName, vi.FileVersion});
+                }
+                catch {}
+
+                try
+                {
+                    FileVersionInfo vi = FileVersionInfo.GetVersionInfo(Environment.SystemDirectory + Path.DirectorySeparatorChar + cspFileName);
+                    IntPtr cp = IntPtr.Zero;
+                    if( CryptAcquireContextA(ref cp, null, cspName, 1, 0xF0000000) )
+                    {
+                        CryptReleaseContext(cp, 0);
+                        versions.Add(new string[]{cspFileName, vi.FileVersion});
+                    }
+                    else
+                    {
+                        versions.Add(new string[]{cspFileName, vi.FileVersion+cspUnregistered});
+                    }
+                }
+                catch {}
+
+                try
+                {
+                    FileVersionInfo vi = FileVersionInfo.GetVersionInfo(Environment.SystemDirectory + Path.DirectorySeparatorChar + kspFileName);
+                    IntPtr pp = IntPtr.Zero;
+                    if (NCryptOpenStorageProvider(ref pp, kspName, 0) == 0)
+                    {
+                        NCryptFreeObject(pp);
+                        versions.Add(new string[] { kspFileName, vi.FileVersion });
+                    }
+                    else
+                    {
+                        versions.Add(new string[] { kspFileName, vi.FileVersion + cspUnregistered });
+                    }
+                }
+                catch { }
+            }
+
+
+            return versions.ToArray();
+        }
+
+
+        public static bool isValidEmail(string email)
+        {
+            try
+            {
+                MailAddress m = new MailAddress(email);
+                // Requiring the parsed address to equal the input rejects strings MailAddress
+                // accepts but reformats, such as ones with a display name in angle brackets.
+                return m.Address == email;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Inserts a space before the last three and the last six characters, e.g. "1234567"
+        /// becomes "1 234 567". Longer values get no further separators.
+        /// </summary>
+        public static string formatValue(string val)
+        {
+            string result = val;
+
+            if( result.Length > 6)
+            {
+                result = result.Insert(result.Length-6, " ");
+            }
+
+            if( result.Length > 3)
+            {
+                result = result.Insert(result.Length-3, " ");
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// The PIN arrives as hex text. The maximum is checked against the byte count, the minimum
+        /// against the number of characters after UTF-8 decoding, e.g. "313233" is 3 bytes and 3
+        /// characters. An odd digit count or a non-hex character makes it invalid.
+        /// </summary>
+        public static bool isPinFormatValid(string hexedPin, int max_pin_bytes, int min_pin_bytes)
+        {
+            bool pinFormatValid = false;
+
+            if( hexedPin != null )
+            {
+                byte[] pinBytes = txt2bin(hexedPin, false);
+                if(pinBytes != null && pinBytes.Length <= max_pin_bytes)
+                {
+                    try
+                    {
+                        string pinStr = System.Text.UTF8Encoding.UTF8.GetString(pinBytes);
+                        if( pinStr.Length >= min_pin_bytes )
+                        {
+                            pinFormatValid = true;
+                        }
+                    }
+                    catch {}
+                }
+            }
+
+            return pinFormatValid;
+        }
     }
-    #endregion
 }

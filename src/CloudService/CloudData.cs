@@ -397,7 +397,7 @@ namespace CloudService
         public static int getCertType(X509Certificate2 cert)
         {
             int certType = CERT_TYPE_UNKNOWN;
-            bool qchar = false, natural = false, legal = false, code_signing = false;
+            bool natural = false, legal = false, code_signing = false;
 
             X509ExtensionEnumerator enumeratorKeyUsage = cert.Extensions.GetEnumerator();
             while (enumeratorKeyUsage.MoveNext())
@@ -1111,11 +1111,11 @@ namespace CloudService
             try
             {
                 // Invalid UTF-8 sequences decode to replacement characters and do not throw.
-                string newPin64 = Encoding.UTF8.GetString(newPin);
-                if (newPin64.Length >= min_pin_bytes)
+                string pinStr = Encoding.UTF8.GetString(newPin);
+                if (pinStr.Length >= min_pin_bytes)
                 {
                     retVal = true;
-                    foreach (char c in newPin64)
+                    foreach (char c in pinStr)
                         if (c < ' ')
                             retVal = false;
                 }
@@ -1620,29 +1620,29 @@ namespace CloudService
         /// takes a pointer, and it is freed only after the dialog closes. cert must stay alive
         /// until then, since its handle is passed directly.
         /// </summary>
-        public static void showCert(X509Certificate2 cert, IntPtr hParrent, string title)
+        public static void showCert(X509Certificate2 cert, IntPtr hParent, string title)
         {
             CRYPTUI_VIEWCERTIFICATE_STRUCT certViewInfo = new CRYPTUI_VIEWCERTIFICATE_STRUCT();
             // dwSize includes the zeroed trailing pointer fields of the structure.
             certViewInfo.dwSize = Marshal.SizeOf(typeof(CRYPTUI_VIEWCERTIFICATE_STRUCT));
-            certViewInfo.hwndParent = hParrent;
+            certViewInfo.hwndParent = hParent;
             certViewInfo.dwFlags = 0x14;
             certViewInfo.szTitle = title;
             certViewInfo.pCertContext = cert.Handle;
 
-            var onStack = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CRYPTUI_VIEWCERTIFICATE_STRUCT)));
-            Marshal.StructureToPtr(certViewInfo, onStack, false);
+            var pCertViewInfo = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CRYPTUI_VIEWCERTIFICATE_STRUCT)));
+            Marshal.StructureToPtr(certViewInfo, pCertViewInfo, false);
 
             int temp = 0;
             try
             {
-                CryptUIDlgViewCertificateW(onStack, ref temp);
+                CryptUIDlgViewCertificateW(pCertViewInfo, ref temp);
             }
             finally
             {
                 // This also frees the native copy of the title.
-                Marshal.DestroyStructure(onStack, typeof(CRYPTUI_VIEWCERTIFICATE_STRUCT));
-                Marshal.FreeHGlobal(onStack);
+                Marshal.DestroyStructure(pCertViewInfo, typeof(CRYPTUI_VIEWCERTIFICATE_STRUCT));
+                Marshal.FreeHGlobal(pCertViewInfo);
             }
         }
 
