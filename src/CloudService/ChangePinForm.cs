@@ -468,14 +468,14 @@ namespace CloudService
                     rv = CloudService.ServerProtocol.changePuk(true, localCards[cbCardList.SelectedIndex].nr, encoded_pin, new_encoded_pin, ref newstatus);
                     switch (rv)
                     {
-                        case 5:
+                        case ServerProtocol.SERVER_INVALID_PUK:
                             msg = MainForm.texts.GetString("EnteredPukIsInvalid", MainForm.ci);
                             // The counter is read after the call, and the lock notice is added
                             // only when it is zero.
                             if (localCards[cbCardList.SelectedIndex].puk_count == 0)
                                 msg += "\n\n" + MainForm.texts.GetString("PukHasBeenLocked", MainForm.ci);
                             break;
-                        case 7:
+                        case ServerProtocol.SERVER_PUK_LOCKED:
                             msg = MainForm.texts.GetString("EnteredPukIsInvalid", MainForm.ci) + "\n\n" + MainForm.texts.GetString("PukHasBeenLocked", MainForm.ci);
                             break;
                         default:
@@ -484,7 +484,7 @@ namespace CloudService
                             msg = MainForm.texts.GetString("ServerOpError", MainForm.ci).Replace("\\n", "\n") + " " + newstatus;
                             break;
                         // Placing default before case 0 has no effect on matching.
-                        case 0:
+                        case ServerProtocol.SERVER_OK:
                             msg = MainForm.texts.GetString("ChangePukOk", MainForm.ci);
                             break;
                     }
@@ -493,18 +493,18 @@ namespace CloudService
                     rv = CloudService.ServerProtocol.resetPin(true, localCards[cbCardList.SelectedIndex].nr, encoded_pin, new_encoded_pin, ref newstatus);
                     switch (rv)
                     {
-                        case 5:
+                        case ServerProtocol.SERVER_INVALID_PUK:
                             msg = MainForm.texts.GetString("EnteredPukIsInvalid", MainForm.ci);
                             if (localCards[cbCardList.SelectedIndex].puk_count == 0)
                                 msg += "\n\n" + MainForm.texts.GetString("PukHasBeenLocked", MainForm.ci);
                             break;
-                        case 7:
+                        case ServerProtocol.SERVER_PUK_LOCKED:
                             msg = MainForm.texts.GetString("EnteredPukIsInvalid", MainForm.ci) + "\n\n" + MainForm.texts.GetString("PukHasBeenLocked", MainForm.ci);
                             break;
                         default:
                             msg = MainForm.texts.GetString("ServerOpError", MainForm.ci).Replace("\\n", "\n") + " " + newstatus;
                             break;
-                        case 0:
+                        case ServerProtocol.SERVER_OK:
                             msg = MainForm.texts.GetString("ResetPinOk", MainForm.ci);
                             break;
                     }
@@ -515,18 +515,18 @@ namespace CloudService
                     {
                         // PIN codes differ from PUK codes: 4 is a wrong PIN and 6 is a wrong PIN
                         // that is now locked.
-                        case 4:
+                        case ServerProtocol.SERVER_INVALID_PIN:
                             msg = MainForm.texts.GetString("EnteredPinIsInvalid", MainForm.ci);
                             if (localCards[cbCardList.SelectedIndex].pin_count == 0)
                                 msg += "\n\n" + MainForm.texts.GetString("PinHasBeenLocked", MainForm.ci);
                             break;
-                        case 6:
+                        case ServerProtocol.SERVER_PIN_LOCKED:
                             msg = MainForm.texts.GetString("EnteredPinIsInvalid", MainForm.ci) + "\n\n" + MainForm.texts.GetString("PinHasBeenLocked", MainForm.ci);
                             break;
                         default:
                             msg = MainForm.texts.GetString("ServerOpError", MainForm.ci).Replace("\\n", "\n") + " " + newstatus;
                             break;
-                        case 0:
+                        case ServerProtocol.SERVER_OK:
                             msg = MainForm.texts.GetString("ChangePinOk", MainForm.ci);
                             break;
                     }
@@ -535,7 +535,7 @@ namespace CloudService
             // The cursor is restored before any message box so the box is not shown with the wait
             // cursor.
             Cursor.Current = Cursors.Arrow;
-            if (rv == 0)
+            if (rv == ServerProtocol.SERVER_OK)
             {
                 MessageBox.Show(msg, MainForm.texts.GetString("AppName", MainForm.ci),
                     MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -548,7 +548,7 @@ namespace CloudService
                 MessageBox.Show(msg, MainForm.texts.GetString("AppName", MainForm.ci),
                     MessageBoxButtons.OK, MessageBoxIcon.Error);
                 // 14 closes the dialog with No instead of letting the user retry.
-                if (rv == 14)
+                if (rv == ServerProtocol.SERVER_TICKET_TIME_OUT)
                 {
                     DialogResult = DialogResult.No;
                     Close();

@@ -225,7 +225,7 @@ namespace CloudService
 
             switch (err)
             {
-                case 4:
+                case ServerProtocol.SERVER_INVALID_PIN:
                     msgText = MainForm.texts.GetString("EnteredPinIsInvalid", MainForm.ci);
                     pinStatusChanged = true;
                     // This reads card.pin_count as it stands after the request; the lock text and
@@ -239,7 +239,7 @@ namespace CloudService
                     msgIcon = MessageBoxIcon.Error;
                     break;
 
-                case 6:
+                case ServerProtocol.SERVER_PIN_LOCKED:
                     // Code 6 always reports a locked PIN, whatever pin_count says, and clears the
                     // field.
                     msgText = MainForm.texts.GetString("EnteredPinIsInvalid", MainForm.ci) + "\n\n" + MainForm.texts.GetString("PinHasBeenLocked", MainForm.ci);
@@ -248,7 +248,7 @@ namespace CloudService
                     msgIcon = MessageBoxIcon.Error;
                     break;
 
-                case 0:
+                case ServerProtocol.SERVER_OK:
                     msgText = MainForm.texts.GetString("CertDeleted", MainForm.ci);
                     done = true;
                     break;
@@ -264,7 +264,7 @@ namespace CloudService
 
             // operation cancelled
 
-            if (err == 14)
+            if (err == ServerProtocol.SERVER_TICKET_TIME_OUT)
             {
                 // Code 14 has no case in the switch, so the user first sees the server-error text
                 // and then the dialog closes with No instead of returning to the form.

@@ -177,13 +177,13 @@ namespace CloudService {
             // With an empty list, copRet stays 0.
             foreach(string pubKey in pkList) {
                 copRet = ServerProtocol.deleteKeyPair(true, cards[cbCardList.SelectedIndex].nr, encPin, pubKey, ref rVal);
-                if(copRet != 0) {
+                if(copRet != ServerProtocol.SERVER_OK) {
                     break;
                 }
             }
             Cursor.Current = Cursors.Arrow;
             switch(copRet) {
-                case 4: { //Nieprawidlowy pin
+                case ServerProtocol.SERVER_INVALID_PIN: { //Nieprawidlowy pin
                     icon = MessageBoxIcon.Error;
                     message = MainForm.texts.GetString("EnteredPinIsInvalid", MainForm.ci);
                     pinChanged = true;
@@ -197,7 +197,7 @@ namespace CloudService {
                     break;
                 }
                 // Reports the PIN as locked without checking pin_count.
-                case 6: {
+                case ServerProtocol.SERVER_PIN_LOCKED: {
                     icon = MessageBoxIcon.Error;
                     message = MainForm.texts.GetString("EnteredPinIsInvalid", MainForm.ci) + "\n\n" + MainForm.texts.GetString("PinHasBeenLocked", MainForm.ci);
                     pinChanged = true;
@@ -212,7 +212,7 @@ namespace CloudService {
                     message = MainForm.texts.GetString("ServerOpError", MainForm.ci).Replace("\\n", "\n") + " " + rVal;
                     break;
                 }
-                case 0: {
+                case ServerProtocol.SERVER_OK: {
                     message = MainForm.texts.GetString("PKCS10DeleteKeyOk", MainForm.ci);
                     deleted = true;
                     break;
@@ -221,7 +221,7 @@ namespace CloudService {
 
             MessageBox.Show(message, MainForm.texts.GetString("AppName", MainForm.ci), MessageBoxButtons.OK, icon);
 
-            if(copRet == 14) {
+            if(copRet == ServerProtocol.SERVER_TICKET_TIME_OUT) {
                 DialogResult = System.Windows.Forms.DialogResult.No;
                 Close();
             } else if(deleted) {

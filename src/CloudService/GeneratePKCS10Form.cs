@@ -176,14 +176,14 @@ namespace CloudService
             byte[] der = null;
             Cursor.Current = Cursors.WaitCursor;
             uint copRet = ServerProtocol.generateKeyPair(true, card.nr, encPin, "RSA", "2048", ref pubKey, ref rVal);
-            if (copRet == 0)
+            if (copRet == ServerProtocol.SERVER_OK)
             {
                 // The card now holds a new key, whatever happens to the request.
                 cardChanged = true;
                 der = buildRequest(commonName, tOrganization.Text.Trim(), country, email, CloudData.publicKeyPem2Der(pubKey), delegate(byte[] hash)
                 {
                     copRet = ServerProtocol.signKey(true, card.nr, encPin, "SHA256", CloudData.bin2txt(hash, false, '\0'), pubKey, ref signature, ref rVal);
-                    return (copRet == 0) ? CloudData.txt2bin(signature, false) : null;
+                    return (copRet == ServerProtocol.SERVER_OK) ? CloudData.txt2bin(signature, false) : null;
                 });
             }
             Cursor.Current = Cursors.Arrow;
@@ -193,7 +193,7 @@ namespace CloudService
             string message;
             switch (copRet)
             {
-                case 0:
+                case ServerProtocol.SERVER_OK:
                 {
                     try
                     {
@@ -208,7 +208,7 @@ namespace CloudService
                     }
                     break;
                 }
-                case 4: //Nieprawidlowy pin
+                case ServerProtocol.SERVER_INVALID_PIN: //Nieprawidlowy pin
                 {
                     message = MainForm.texts.GetString("EnteredPinIsInvalid", MainForm.ci);
                     cardChanged = true;
@@ -216,7 +216,7 @@ namespace CloudService
                         message += "\n\n" + MainForm.texts.GetString("PinHasBeenLocked", MainForm.ci);
                     break;
                 }
-                case 6:
+                case ServerProtocol.SERVER_PIN_LOCKED:
                 {
                     message = MainForm.texts.GetString("EnteredPinIsInvalid", MainForm.ci) + "\n\n" + MainForm.texts.GetString("PinHasBeenLocked", MainForm.ci);
                     cardChanged = true;
@@ -232,7 +232,7 @@ namespace CloudService
 
             MessageBox.Show(message, MainForm.texts.GetString("AppName", MainForm.ci), MessageBoxButtons.OK, icon);
 
-            if (copRet == 14)
+            if (copRet == ServerProtocol.SERVER_TICKET_TIME_OUT)
             {
                 DialogResult = DialogResult.No;
                 Close();

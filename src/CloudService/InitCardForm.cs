@@ -92,14 +92,14 @@ namespace CloudService
           operationResult = ServerProtocol.initCard(true, localCards[cbCardList.SelectedIndex].nr, puk, pin, ref keygenointernalerrorstr);
             Cursor.Current = Cursors.Arrow;
 
-            if (operationResult != 0)
+            if (operationResult != ServerProtocol.SERVER_OK)
             {
               // Resource texts hold a literal backslash-n, which is turned into a real line break
               // here.
               MessageBox.Show(MainForm.texts.GetString("ServerOpError", MainForm.ci).Replace("\\n", "\n") + " " + keygenointernalerrorstr, MainForm.texts.GetString("AppName", MainForm.ci), MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 // Only result 14 closes the dialog, with DialogResult.No; any other failure keeps
                 // it open so the user can retry.
-                if (operationResult == 14)
+                if (operationResult == ServerProtocol.SERVER_TICKET_TIME_OUT)
                 {
                   DialogResult = DialogResult.No;
                   Close();

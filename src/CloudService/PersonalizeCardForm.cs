@@ -155,13 +155,13 @@ namespace CloudService
 
 			Cursor.Current = Cursors.Arrow;
 
-			if (retVal != 0)
+			if (retVal != ServerProtocol.SERVER_OK)
 			{
 				string msg = "";
 
 				// Codes 9 and 13 get the invalid-activation-code text; every other non-zero code
 				// shows the generic error plus the server's own message.
-				if (retVal == 9 || retVal == 13)
+				if (retVal == ServerProtocol.SERVER_NO_OBJECTS || retVal == ServerProtocol.SERVER_CODE_NOT_FOUND)
 					msg = MainForm.texts.GetString("NewCardInvalidCode", MainForm.ci);
 				else
 					msg = MainForm.texts.GetString("ServerOpError", MainForm.ci).Replace("\\n", "\n") + " " + serverMessage;
@@ -170,7 +170,7 @@ namespace CloudService
 
 				// Only code 14 closes the dialog, with DialogResult.No; other failures keep it
 				// open so the user can correct the input.
-				if (retVal == 14)
+				if (retVal == ServerProtocol.SERVER_TICKET_TIME_OUT)
 				{
 					this.DialogResult = System.Windows.Forms.DialogResult.No;
 					Close ();
@@ -190,7 +190,7 @@ namespace CloudService
 			// A zero return is taken to mean CloudData.cloud_cards now holds the reloaded list;
 			// any entry with the new number is flagged newCard and picks the "card available"
 			// message.
-			if (ServerProtocol.readAllCards (ref serverMessage) == 0)
+			if (ServerProtocol.readAllCards (ref serverMessage) == ServerProtocol.SERVER_OK)
 			{
 				for (int i = 0; i < CloudData.cloud_cards.Length; ++i)
 				{

@@ -272,14 +272,14 @@ namespace CloudService
             Cursor.Current=Cursors.Arrow;
 
             // raport błędów zapisu certyfikatu
-            if(retCode!=0)
+            if(retCode!=ServerProtocol.SERVER_OK)
             {
                 // The resource text holds literal backslash-n pairs, which are turned into line
                 // breaks here. The server's error text follows after a space.
                 MessageBox.Show(MainForm.texts.GetString("ServerOpError", MainForm.ci).Replace("\\n", "\n")+" "+errStr, MainForm.texts.GetString("AppName", MainForm.ci), MessageBoxButtons.OK, MessageBoxIcon.Error);
                 // Only code 14 closes the dialog, with the result No. Any other failure keeps it
                 // open so OK can be pressed again with the same certificate.
-                if(retCode==14)
+                if(retCode==ServerProtocol.SERVER_TICKET_TIME_OUT)
                 {
                     // specyficzny kod zwracany dialogowi głównemu, że nie ma uprawnień do przesłania certyfikatu
                     DialogResult=DialogResult.No;
