@@ -68,22 +68,22 @@ namespace CloudService
             // A type outside 0 to 5 leaves the label with whatever text it already had.
             switch (certType)
             {
-                case 0:
+                case CloudData.CERT_TYPE_UNKNOWN:
                     ltCertType.Text = MainForm.texts.GetString("CertTypeUnknown", MainForm.ci);
                     break;
-                case 1:
+                case CloudData.CERT_TYPE_Q:
                     ltCertType.Text = MainForm.texts.GetString("CertTypeQ", MainForm.ci);
                     break;
-                case 2:
+                case CloudData.CERT_TYPE_NQ:
                     ltCertType.Text = MainForm.texts.GetString("CertTypeNQ", MainForm.ci);
                     break;
-                case 3:
+                case CloudData.CERT_TYPE_QSEAL:
                     ltCertType.Text = MainForm.texts.GetString("CertTypeQSeal", MainForm.ci);
                     break;
-                case 4:
+                case CloudData.CERT_TYPE_QNATURAL:
                     ltCertType.Text = MainForm.texts.GetString("CertTypeQNatural", MainForm.ci);
                     break;
-                case 5:
+                case CloudData.CERT_TYPE_NQCODE:
                     ltCertType.Text = MainForm.texts.GetString("CertTypeNQCode", MainForm.ci);
                     break;
             }

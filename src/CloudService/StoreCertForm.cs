@@ -172,12 +172,12 @@ namespace CloudService
             // Type codes outside 0 to 5 leave the type label empty.
             switch(CloudData.getCertType(certificate))
             {
-                case 0: ltCertType.Text = MainForm.texts.GetString("CertTypeUnknown", MainForm.ci);  break;
-                case 1: ltCertType.Text = MainForm.texts.GetString("CertTypeQ", MainForm.ci);        break;
-                case 2: ltCertType.Text = MainForm.texts.GetString("CertTypeNQ", MainForm.ci);       break;
-                case 3: ltCertType.Text = MainForm.texts.GetString("CertTypeQSeal", MainForm.ci);    break;
-                case 4: ltCertType.Text = MainForm.texts.GetString("CertTypeQNatural", MainForm.ci); break;
-                case 5: ltCertType.Text = MainForm.texts.GetString("CertTypeNQCode", MainForm.ci);   break;
+                case CloudData.CERT_TYPE_UNKNOWN:  ltCertType.Text = MainForm.texts.GetString("CertTypeUnknown", MainForm.ci);  break;
+                case CloudData.CERT_TYPE_Q:        ltCertType.Text = MainForm.texts.GetString("CertTypeQ", MainForm.ci);        break;
+                case CloudData.CERT_TYPE_NQ:       ltCertType.Text = MainForm.texts.GetString("CertTypeNQ", MainForm.ci);       break;
+                case CloudData.CERT_TYPE_QSEAL:    ltCertType.Text = MainForm.texts.GetString("CertTypeQSeal", MainForm.ci);    break;
+                case CloudData.CERT_TYPE_QNATURAL: ltCertType.Text = MainForm.texts.GetString("CertTypeQNatural", MainForm.ci); break;
+                case CloudData.CERT_TYPE_NQCODE:   ltCertType.Text = MainForm.texts.GetString("CertTypeNQCode", MainForm.ci);   break;
             }
             ltCertSerialNo.Text= CloudData.getCertSerialNo(certificate, true);
             ltIssuer.Text      =CloudData.getCertIssuer(certificate);
