@@ -70,11 +70,11 @@ namespace CloudService
 				return;
 			}
 
-			if (cardNo.Length != 16)
+			if (cardNo.Length != SoftcardData.CARD_NO_LEN)
 			{
                 // Message is P1 + actual length + P2 + expected length, e.g. 15 digits gives P1 +
                 // "15" + P2 + "16"; "\\n" in the resources becomes a line break.
-                MessageBox.Show(MainForm.texts.GetString("NewCardNoInvalidLenP1", MainForm.ci).Replace("\\n", "\n") + cardNo.Length.ToString() + MainForm.texts.GetString("NewCardNoInvalidLenP2", MainForm.ci).Replace("\\n", "\n") + (16).ToString(), MainForm.texts.GetString("AppName", MainForm.ci), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(MainForm.texts.GetString("NewCardNoInvalidLenP1", MainForm.ci).Replace("\\n", "\n") + cardNo.Length.ToString() + MainForm.texts.GetString("NewCardNoInvalidLenP2", MainForm.ci).Replace("\\n", "\n") + SoftcardData.CARD_NO_LEN.ToString(), MainForm.texts.GetString("AppName", MainForm.ci), MessageBoxButtons.OK, MessageBoxIcon.Error);
 				tCardNo.Focus ();
 
 				return;
@@ -116,9 +116,9 @@ namespace CloudService
 				return;
 			}
 
-			if (personalizationCode.Length != 12)
+			if (personalizationCode.Length != SoftcardData.CARD_PERSONALIZATION_CODE_LEN)
 			{
-                MessageBox.Show(MainForm.texts.GetString("NewCardCodeInvalidLenP1", MainForm.ci).Replace("\\n", "\n") + personalizationCode.Length.ToString() + MainForm.texts.GetString("NewCardNoInvalidLenP2", MainForm.ci).Replace("\\n", "\n") + (12).ToString(), MainForm.texts.GetString("AppName", MainForm.ci), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(MainForm.texts.GetString("NewCardCodeInvalidLenP1", MainForm.ci).Replace("\\n", "\n") + personalizationCode.Length.ToString() + MainForm.texts.GetString("NewCardNoInvalidLenP2", MainForm.ci).Replace("\\n", "\n") + SoftcardData.CARD_PERSONALIZATION_CODE_LEN.ToString(), MainForm.texts.GetString("AppName", MainForm.ci), MessageBoxButtons.OK, MessageBoxIcon.Error);
 				tPersonalizationCode.Focus ();
 
 				return;
