@@ -127,7 +127,7 @@ namespace CloudService
         private void refreshUi() {
             // Stays true only when the relevant counter is zero. It decides whether the inputs are
             // disabled, not whether the form closes.
-            bool mustCloseDialog = true;
+            bool codeLocked = true;
 
             this.Text = MainForm.texts.GetString("AppName", MainForm.ci);
             lCardNo.Text = MainForm.texts.GetString("CardNo", MainForm.ci);
@@ -169,7 +169,7 @@ namespace CloudService
                     }
                     else
                     {
-                        mustCloseDialog = false;
+                        codeLocked = false;
 
                         lPinPukLocked.Text = MainForm.texts.GetString("AttemptsLeft", MainForm.ci) + localCards[cbCardList.SelectedIndex].puk_count.ToString();
 
@@ -198,7 +198,7 @@ namespace CloudService
                     }
                     else
                     {
-                        mustCloseDialog = false;
+                        codeLocked = false;
 
                         lPinPukLocked.Text = MainForm.texts.GetString("AttemptsLeft", MainForm.ci) + localCards[cbCardList.SelectedIndex].puk_count.ToString();
 
@@ -222,7 +222,7 @@ namespace CloudService
                     }
                     else
                     {
-                        mustCloseDialog = false;
+                        codeLocked = false;
 
                         lPinPukLocked.Text = MainForm.texts.GetString("AttemptsLeft", MainForm.ci) + localCards[cbCardList.SelectedIndex].pin_count.ToString();
 
@@ -240,7 +240,7 @@ namespace CloudService
 
             // When locked, the typed codes are cleared and all inputs and OK are disabled, so
             // nothing can be sent for this card.
-            if (mustCloseDialog)
+            if (codeLocked)
             {
                 tPuk.Text = "";
                 tPin.Text = "";
