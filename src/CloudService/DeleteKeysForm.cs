@@ -10,7 +10,7 @@ namespace CloudService {
         /// Set after a wrong-PIN reply, so that Cancel still returns OK and reports that the card's
         /// state has changed.
         /// </summary>
-        bool pinChanged;
+        bool pinStatusChanged;
 
         /// <summary>
         /// Each card is added to the list in array order, so the combo index is also the index into
@@ -20,7 +20,7 @@ namespace CloudService {
         public DeleteKeysForm(SoftcardData[] cardList) {
             InitializeComponent();
             cards = cardList;
-            pinChanged = false;
+            pinStatusChanged = false;
             foreach(SoftcardData scard in cards) {
                 string cNum = scard.getCardNoUserFriendly();
                 if(scard.userName != null) {
@@ -96,7 +96,7 @@ namespace CloudService {
         }
 
         private void bCancel_Click(object sender, EventArgs e) {
-            if(pinChanged) {
+            if(pinStatusChanged) {
                 DialogResult = System.Windows.Forms.DialogResult.OK;
             }
             Close();
@@ -186,7 +186,7 @@ namespace CloudService {
                 case ServerProtocol.SERVER_INVALID_PIN: { //Nieprawidlowy pin
                     icon = MessageBoxIcon.Error;
                     message = MainForm.texts.GetString("EnteredPinIsInvalid", MainForm.ci);
-                    pinChanged = true;
+                    pinStatusChanged = true;
                     if(cards[cbCardList.SelectedIndex].pin_count==0) {
                         message += "\n\n" + MainForm.texts.GetString("PinHasBeenLocked", MainForm.ci);
                         tPin.Text = "";
@@ -200,7 +200,7 @@ namespace CloudService {
                 case ServerProtocol.SERVER_PIN_LOCKED: {
                     icon = MessageBoxIcon.Error;
                     message = MainForm.texts.GetString("EnteredPinIsInvalid", MainForm.ci) + "\n\n" + MainForm.texts.GetString("PinHasBeenLocked", MainForm.ci);
-                    pinChanged = true;
+                    pinStatusChanged = true;
                     tPin.Text = "";
                     bCancel.Focus();
                     break;
