@@ -84,19 +84,19 @@ namespace CloudService
           if (puk.Length > 2*localCards[cbCardList.SelectedIndex].max_pin_bytes) { MessageBox.Show(MainForm.texts.GetString("PukTooLong", MainForm.ci), MainForm.texts.GetString("AppName", MainForm.ci), MessageBoxButtons.OK, MessageBoxIcon.Hand); tPuk.Focus(); return; }
           if (pin.Length > 2 * localCards[cbCardList.SelectedIndex].max_pin_bytes) { MessageBox.Show(MainForm.texts.GetString("PinTooLong", MainForm.ci), MainForm.texts.GetString("AppName", MainForm.ci), MessageBoxButtons.OK, MessageBoxIcon.Hand); tPin.Focus(); return; }
 
-          String keygenointernalerrorstr = "";
+          String serverError = "";
 
           Cursor.Current = Cursors.WaitCursor;
 
           uint operationResult = 0;
-          operationResult = ServerProtocol.initCard(true, localCards[cbCardList.SelectedIndex].nr, puk, pin, ref keygenointernalerrorstr);
+          operationResult = ServerProtocol.initCard(true, localCards[cbCardList.SelectedIndex].nr, puk, pin, ref serverError);
             Cursor.Current = Cursors.Arrow;
 
             if (operationResult != ServerProtocol.SERVER_OK)
             {
               // Resource texts hold a literal backslash-n, which is turned into a real line break
               // here.
-              MessageBox.Show(MainForm.texts.GetString("ServerOpError", MainForm.ci).Replace("\\n", "\n") + " " + keygenointernalerrorstr, MainForm.texts.GetString("AppName", MainForm.ci), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+              MessageBox.Show(MainForm.texts.GetString("ServerOpError", MainForm.ci).Replace("\\n", "\n") + " " + serverError, MainForm.texts.GetString("AppName", MainForm.ci), MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 // Only result 14 closes the dialog, with DialogResult.No; any other failure keeps
                 // it open so the user can retry.
                 if (operationResult == ServerProtocol.SERVER_TICKET_TIME_OUT)
@@ -110,8 +110,8 @@ namespace CloudService
             {
               // After a successful init, keys and certificates are re-read from the server before
               // certificates without keys are dropped; their results are not checked.
-              ServerProtocol.listPubKeys(true, localCards[cbCardList.SelectedIndex].nr, ref keygenointernalerrorstr);
-              ServerProtocol.listCertificates(true, localCards[cbCardList.SelectedIndex].nr, localCards[cbCardList.SelectedIndex].profileType, ref keygenointernalerrorstr);
+              ServerProtocol.listPubKeys(true, localCards[cbCardList.SelectedIndex].nr, ref serverError);
+              ServerProtocol.listCertificates(true, localCards[cbCardList.SelectedIndex].nr, localCards[cbCardList.SelectedIndex].profileType, ref serverError);
               localCards[cbCardList.SelectedIndex].removeKeylessCerts();
               MessageBox.Show(MainForm.texts.GetString("CardinitializationOk", MainForm.ci), MainForm.texts.GetString("AppName", MainForm.ci), MessageBoxButtons.OK, MessageBoxIcon.Information);
               DialogResult = DialogResult.OK;
