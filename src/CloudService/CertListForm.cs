@@ -192,10 +192,9 @@ namespace CloudService
     {
       if (e.Button != MouseButtons.Right) return;
 
-      int index = this.lbCertList.IndexFromPoint(e.X, e.Y);
       // Off any item this gives -1, which clears the selection, so pmCertMenu_Opening cancels the
       // menu.
-      lbCertList.SelectedIndex = index;
+      lbCertList.SelectedIndex = this.lbCertList.IndexFromPoint(e.X, e.Y);
     }
 
     /// <summary>

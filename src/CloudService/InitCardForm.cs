@@ -88,8 +88,7 @@ namespace CloudService
 
           Cursor.Current = Cursors.WaitCursor;
 
-          uint operationResult = 0;
-          operationResult = ServerProtocol.initCard(true, localCards[cbCardList.SelectedIndex].nr, puk, pin, ref serverError);
+          uint operationResult = ServerProtocol.initCard(true, localCards[cbCardList.SelectedIndex].nr, puk, pin, ref serverError);
             Cursor.Current = Cursors.Arrow;
 
             if (operationResult != ServerProtocol.SERVER_OK)
