@@ -175,14 +175,14 @@ namespace CloudService
             string signature = "";
             byte[] der = null;
             Cursor.Current = Cursors.WaitCursor;
-            uint copRet = ServerProtocol.generateKeyPair(true, card.nr, encPin, "RSA", "2048", ref pubKey, ref rVal);
+            uint copRet = ServerProtocol.generateKeyPair(true, card.nr, encPin, ServerProtocol.KEY_TYPE_RSA, "2048", ref pubKey, ref rVal);
             if (copRet == ServerProtocol.SERVER_OK)
             {
                 // The card now holds a new key, whatever happens to the request.
                 cardChanged = true;
                 der = buildRequest(commonName, tOrganization.Text.Trim(), country, email, CloudData.publicKeyPem2Der(pubKey), delegate(byte[] hash)
                 {
-                    copRet = ServerProtocol.signKey(true, card.nr, encPin, "SHA256", CloudData.bin2txt(hash, false, '\0'), pubKey, ref signature, ref rVal);
+                    copRet = ServerProtocol.signKey(true, card.nr, encPin, ServerProtocol.HASH_ALG_SHA256, CloudData.bin2txt(hash, false, '\0'), pubKey, ref signature, ref rVal);
                     return (copRet == ServerProtocol.SERVER_OK) ? CloudData.txt2bin(signature, false) : null;
                 });
             }
