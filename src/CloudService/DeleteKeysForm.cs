@@ -10,7 +10,7 @@ namespace CloudService {
         /// Set after a wrong-PIN reply, so that Cancel still returns OK and reports that the card's
         /// state has changed.
         /// </summary>
-        bool pinChanged;
+        bool pinStatusChanged;
 
         /// <summary>
         /// Each card is added to the list in array order, so the combo index is also the index into
@@ -20,7 +20,7 @@ namespace CloudService {
         public DeleteKeysForm(SoftcardData[] cardList) {
             InitializeComponent();
             cards = cardList;
-            pinChanged = false;
+            pinStatusChanged = false;
             foreach(SoftcardData scard in cards) {
                 string cNum = scard.getCardNoUserFriendly();
                 if(scard.userName != null) {
@@ -96,7 +96,7 @@ namespace CloudService {
         }
 
         private void bCancel_Click(object sender, EventArgs e) {
-            if(pinChanged) {
+            if(pinStatusChanged) {
                 DialogResult = System.Windows.Forms.DialogResult.OK;
             }
             Close();
@@ -177,16 +177,16 @@ namespace CloudService {
             // With an empty list, copRet stays 0.
             foreach(string pubKey in pkList) {
                 copRet = ServerProtocol.deleteKeyPair(true, cards[cbCardList.SelectedIndex].nr, encPin, pubKey, ref rVal);
-                if(copRet != 0) {
+                if(copRet != ServerProtocol.SERVER_OK) {
                     break;
                 }
             }
             Cursor.Current = Cursors.Arrow;
             switch(copRet) {
-                case 4: { //Nieprawidlowy pin
+                case ServerProtocol.SERVER_INVALID_PIN: { //Nieprawidlowy pin
                     icon = MessageBoxIcon.Error;
                     message = MainForm.texts.GetString("EnteredPinIsInvalid", MainForm.ci);
-                    pinChanged = true;
+                    pinStatusChanged = true;
                     if(cards[cbCardList.SelectedIndex].pin_count==0) {
                         message += "\n\n" + MainForm.texts.GetString("PinHasBeenLocked", MainForm.ci);
                         tPin.Text = "";
@@ -197,10 +197,10 @@ namespace CloudService {
                     break;
                 }
                 // Reports the PIN as locked without checking pin_count.
-                case 6: {
+                case ServerProtocol.SERVER_PIN_LOCKED: {
                     icon = MessageBoxIcon.Error;
                     message = MainForm.texts.GetString("EnteredPinIsInvalid", MainForm.ci) + "\n\n" + MainForm.texts.GetString("PinHasBeenLocked", MainForm.ci);
-                    pinChanged = true;
+                    pinStatusChanged = true;
                     tPin.Text = "";
                     bCancel.Focus();
                     break;
@@ -212,7 +212,7 @@ namespace CloudService {
                     message = MainForm.texts.GetString("ServerOpError", MainForm.ci).Replace("\\n", "\n") + " " + rVal;
                     break;
                 }
-                case 0: {
+                case ServerProtocol.SERVER_OK: {
                     message = MainForm.texts.GetString("PKCS10DeleteKeyOk", MainForm.ci);
                     deleted = true;
                     break;
@@ -221,7 +221,7 @@ namespace CloudService {
 
             MessageBox.Show(message, MainForm.texts.GetString("AppName", MainForm.ci), MessageBoxButtons.OK, icon);
 
-            if(copRet == 14) {
+            if(copRet == ServerProtocol.SERVER_TICKET_TIME_OUT) {
                 DialogResult = System.Windows.Forms.DialogResult.No;
                 Close();
             } else if(deleted) {

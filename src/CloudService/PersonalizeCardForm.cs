@@ -70,11 +70,11 @@ namespace CloudService
 				return;
 			}
 
-			if (cardNo.Length != 16)
+			if (cardNo.Length != SoftcardData.CARD_NO_LEN)
 			{
                 // Message is P1 + actual length + P2 + expected length, e.g. 15 digits gives P1 +
                 // "15" + P2 + "16"; "\\n" in the resources becomes a line break.
-                MessageBox.Show(MainForm.texts.GetString("NewCardNoInvalidLenP1", MainForm.ci).Replace("\\n", "\n") + cardNo.Length.ToString() + MainForm.texts.GetString("NewCardNoInvalidLenP2", MainForm.ci).Replace("\\n", "\n") + (16).ToString(), MainForm.texts.GetString("AppName", MainForm.ci), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(MainForm.texts.GetString("NewCardNoInvalidLenP1", MainForm.ci).Replace("\\n", "\n") + cardNo.Length.ToString() + MainForm.texts.GetString("NewCardNoInvalidLenP2", MainForm.ci).Replace("\\n", "\n") + SoftcardData.CARD_NO_LEN.ToString(), MainForm.texts.GetString("AppName", MainForm.ci), MessageBoxButtons.OK, MessageBoxIcon.Error);
 				tCardNo.Focus ();
 
 				return;
@@ -116,9 +116,9 @@ namespace CloudService
 				return;
 			}
 
-			if (personalizationCode.Length != 12)
+			if (personalizationCode.Length != SoftcardData.CARD_PERSONALIZATION_CODE_LEN)
 			{
-                MessageBox.Show(MainForm.texts.GetString("NewCardCodeInvalidLenP1", MainForm.ci).Replace("\\n", "\n") + personalizationCode.Length.ToString() + MainForm.texts.GetString("NewCardNoInvalidLenP2", MainForm.ci).Replace("\\n", "\n") + (12).ToString(), MainForm.texts.GetString("AppName", MainForm.ci), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(MainForm.texts.GetString("NewCardCodeInvalidLenP1", MainForm.ci).Replace("\\n", "\n") + personalizationCode.Length.ToString() + MainForm.texts.GetString("NewCardNoInvalidLenP2", MainForm.ci).Replace("\\n", "\n") + SoftcardData.CARD_PERSONALIZATION_CODE_LEN.ToString(), MainForm.texts.GetString("AppName", MainForm.ci), MessageBoxButtons.OK, MessageBoxIcon.Error);
 				tPersonalizationCode.Focus ();
 
 				return;
@@ -155,13 +155,13 @@ namespace CloudService
 
 			Cursor.Current = Cursors.Arrow;
 
-			if (retVal != 0)
+			if (retVal != ServerProtocol.SERVER_OK)
 			{
 				string msg = "";
 
 				// Codes 9 and 13 get the invalid-activation-code text; every other non-zero code
 				// shows the generic error plus the server's own message.
-				if (retVal == 9 || retVal == 13)
+				if (retVal == ServerProtocol.SERVER_NO_OBJECTS || retVal == ServerProtocol.SERVER_CODE_NOT_FOUND)
 					msg = MainForm.texts.GetString("NewCardInvalidCode", MainForm.ci);
 				else
 					msg = MainForm.texts.GetString("ServerOpError", MainForm.ci).Replace("\\n", "\n") + " " + serverMessage;
@@ -170,7 +170,7 @@ namespace CloudService
 
 				// Only code 14 closes the dialog, with DialogResult.No; other failures keep it
 				// open so the user can correct the input.
-				if (retVal == 14)
+				if (retVal == ServerProtocol.SERVER_TICKET_TIME_OUT)
 				{
 					this.DialogResult = System.Windows.Forms.DialogResult.No;
 					Close ();
@@ -190,7 +190,7 @@ namespace CloudService
 			// A zero return is taken to mean CloudData.cloud_cards now holds the reloaded list;
 			// any entry with the new number is flagged newCard and picks the "card available"
 			// message.
-			if (ServerProtocol.readAllCards (ref serverMessage) == 0)
+			if (ServerProtocol.readAllCards (ref serverMessage) == ServerProtocol.SERVER_OK)
 			{
 				for (int i = 0; i < CloudData.cloud_cards.Length; ++i)
 				{
