@@ -505,7 +505,7 @@ namespace CloudService
 							}
 							break;
 					}
-					if ((cd.tokenFlags & SoftcardData.TOKEN_PERSIONALIZED) != 0)
+					if ((cd.tokenFlags & SoftcardData.TOKEN_PERSONALIZED) != 0)
 					{
 						presult = PIPE_RESPONSE_ALREADY_EXIST;
 						goto l_initCard;

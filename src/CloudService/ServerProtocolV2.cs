@@ -599,7 +599,7 @@ namespace CloudService
                     // Every listed card starts with flag 1024. Cards that need a PIN also get
                     // SCF_INITPIN and SCF_PINLOCAL, and listCertificates refines these flags
                     // later.
-                    card.tokenFlags = SoftcardData.TOKEN_PERSIONALIZED;
+                    card.tokenFlags = SoftcardData.TOKEN_PERSONALIZED;
                     if (pinRequired)
                         card.tokenFlags |= SoftcardData.SCF_INITPIN | SoftcardData.SCF_PINLOCAL;
                 }
@@ -838,11 +838,11 @@ namespace CloudService
                                     throw new Exception("invalid 'pinCounter'");
                                 card.pin_count = (byte)tmp;
 
-                                card.tokenFlags |= SoftcardData.SCF_PINLOCAL | SoftcardData.TOKEN_PERSIONALIZED;
+                                card.tokenFlags |= SoftcardData.SCF_PINLOCAL | SoftcardData.TOKEN_PERSONALIZED;
                             }
                         }
                         else
-                            card.tokenFlags = SoftcardData.TOKEN_PERSIONALIZED;
+                            card.tokenFlags = SoftcardData.TOKEN_PERSONALIZED;
 
                         string p = cardno;
                         if (pinRequired)
@@ -1719,7 +1719,7 @@ namespace CloudService
                     {
                         // These are the same two flags listCertificates sets for an initialized
                         // PIN card, so the local state matches without a re-list.
-                        card.tokenFlags |= SoftcardData.SCF_PINLOCAL | SoftcardData.TOKEN_PERSIONALIZED;
+                        card.tokenFlags |= SoftcardData.SCF_PINLOCAL | SoftcardData.TOKEN_PERSONALIZED;
                         card.pin_count = card.max_pin_count;
                         card.puk_count = card.max_puk_count;
                     }
