@@ -191,9 +191,9 @@ namespace CloudService
                 // Flag 4 without flag 1024 is the state shown as not initialized yet. With both
                 // set, PUK and PIN counters are shown. Without flag 4, only the certificate count
                 // is shown.
-                if ((sCards[e.Index].tokenFlags & 4) == 4)
+                if ((sCards[e.Index].tokenFlags & SoftcardData.TOKEN_LOGIN_NEED) == SoftcardData.TOKEN_LOGIN_NEED)
                 {
-                    if ((sCards[e.Index].tokenFlags & 1024) == 1024)
+                    if ((sCards[e.Index].tokenFlags & SoftcardData.TOKEN_PERSONALIZED) == SoftcardData.TOKEN_PERSONALIZED)
                     {
                         sText = sText + "\n" + MainForm.texts.GetString("CertAmount", MainForm.ci) + "\n";
                         sText = sText + MainForm.texts.GetString("PukStatus", MainForm.ci) + "\n" + MainForm.texts.GetString("PinStatus", MainForm.ci);
@@ -256,9 +256,9 @@ namespace CloudService
 
             if (sCards[e.Index].valid)
             {
-                if ((sCards[e.Index].tokenFlags & 4) == 4)
+                if ((sCards[e.Index].tokenFlags & SoftcardData.TOKEN_LOGIN_NEED) == SoftcardData.TOKEN_LOGIN_NEED)
                 {
-                    if ((sCards[e.Index].tokenFlags & 1024) == 1024)
+                    if ((sCards[e.Index].tokenFlags & SoftcardData.TOKEN_PERSONALIZED) == SoftcardData.TOKEN_PERSONALIZED)
                     {
                         // A counter at zero marks that PUK or PIN as locked. The red marker is
                         // drawn after this text.
@@ -333,7 +333,7 @@ namespace CloudService
 
             if (sCards[e.Index].valid == true)
             {
-                if ((sCards[e.Index].tokenFlags & 4) == 4)
+                if ((sCards[e.Index].tokenFlags & SoftcardData.TOKEN_LOGIN_NEED) == SoftcardData.TOKEN_LOGIN_NEED)
                 {
                     e.ItemHeight = lbCardList.Font.Height * 7;
                 }
@@ -476,9 +476,9 @@ namespace CloudService
 
             // An initialized card can't be initialized again. An uninitialized one can only be
             // initialized. Without flag 4, PIN/PUK actions and init never apply.
-            if ((sCards[lbCardList.SelectedIndex].tokenFlags & 4) == 4)
+            if ((sCards[lbCardList.SelectedIndex].tokenFlags & SoftcardData.TOKEN_LOGIN_NEED) == SoftcardData.TOKEN_LOGIN_NEED)
             {
-                if ((sCards[lbCardList.SelectedIndex].tokenFlags & 1024) == 1024)
+                if ((sCards[lbCardList.SelectedIndex].tokenFlags & SoftcardData.TOKEN_PERSONALIZED) == SoftcardData.TOKEN_PERSONALIZED)
                 {
                     tsInitCard.Available = false;
                 }

@@ -95,7 +95,7 @@ namespace CloudService
               cd.cardLabel = scd.userName;
               cd.cardType = scd.profileType;
               // Same lock test as in tsDeleteCert_Click; keep the two in step.
-              if (((scd.tokenFlags & 4) == 4) && scd.pin_count == 0)
+              if (((scd.tokenFlags & SoftcardData.TOKEN_LOGIN_NEED) == SoftcardData.TOKEN_LOGIN_NEED) && scd.pin_count == 0)
               {
                 cd.pinLocked = true;
               }
@@ -380,7 +380,7 @@ namespace CloudService
     {
       // Relies on pmCertMenu_Opening having cancelled the menu when nothing was selected.
       SoftcardData scd = CloudData.getSoftcardByNr(((CertData)lbCertList.Items[this.lbCertList.SelectedIndex]).cardNr);
-      if (((scd.tokenFlags & 4) == 4) && scd.pin_count == 0)
+      if (((scd.tokenFlags & SoftcardData.TOKEN_LOGIN_NEED) == SoftcardData.TOKEN_LOGIN_NEED) && scd.pin_count == 0)
       {
         MessageBox.Show(MainForm.texts.GetString("CardOpNotAllowedPinLocked", MainForm.ci), MainForm.texts.GetString("AppName", MainForm.ci), MessageBoxButtons.OK, MessageBoxIcon.Error);
         return;

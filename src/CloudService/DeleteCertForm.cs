@@ -102,7 +102,7 @@ namespace CloudService
 
             // pin
 
-            if ((card.tokenFlags & 4) == 4)
+            if ((card.tokenFlags & SoftcardData.TOKEN_LOGIN_NEED) == SoftcardData.TOKEN_LOGIN_NEED)
             {
                 // The PIN row is shown only when the value 4 is set in tokenFlags; otherwise pin
                 // stays null and is sent to the server as null.

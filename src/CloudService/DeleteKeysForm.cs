@@ -70,7 +70,7 @@ namespace CloudService {
             }
             // The PIN is asked for only when value 4 is set in tokenFlags; otherwise all PIN
             // controls are hidden and encPin stays null.
-            if((cards[cbCardList.SelectedIndex].tokenFlags & 4) == 4) {
+            if((cards[cbCardList.SelectedIndex].tokenFlags & SoftcardData.TOKEN_LOGIN_NEED) == SoftcardData.TOKEN_LOGIN_NEED) {
                 lPin.Visible = true;
                 tPin.Visible = true;
                 // A pin_count of 0 blocks the operation. A count of 1 is shown in red as the last

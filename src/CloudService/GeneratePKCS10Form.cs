@@ -72,7 +72,7 @@ namespace CloudService
             lCardMemoryFull.Visible = memoryFull;
             if (memoryFull)
                 bOk.Enabled = false;
-            bool pinNeeded = (card.tokenFlags & 4) != 0;
+            bool pinNeeded = (card.tokenFlags & SoftcardData.TOKEN_LOGIN_NEED) != 0;
             lPin.Visible = pinNeeded;
             tPin.Visible = pinNeeded;
             lPinLocked.Visible = pinNeeded;

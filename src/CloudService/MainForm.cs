@@ -301,7 +301,7 @@ namespace CloudService
 								// For the PIN, PUK and init items, a 'C' card counts only with
 								// flag 4 set, while 'Q' cards need no flag. The request items
 								// accept any 'C' card.
-								if ((softcardData.tokenFlags & 4) == 4)
+								if ((softcardData.tokenFlags & SoftcardData.TOKEN_LOGIN_NEED) == SoftcardData.TOKEN_LOGIN_NEED)
 								{
 									hasManageableCCard = true;
 								}
@@ -612,7 +612,7 @@ namespace CloudService
 					// Flag 1024 without flag 4 means this card does not count as manageable in
 					// refreshNi and is not offered for initialisation. It does pass the
 					// certificate request filters.
-					softcardData.tokenFlags = 1024;
+					softcardData.tokenFlags = SoftcardData.TOKEN_PERSONALIZED;
 					softcardData.infPubKeyID = null;
 					softcardData.infPubKey = null;
 					softcardData.addPublicKey(Config.otpAuthPubKey, CloudData.getPemFingerprint(Config.otpAuthPubKey));
@@ -1032,7 +1032,7 @@ namespace CloudService
 					{
 						// A card is offered when it is valid and either lacks flag 4 or has both 8
 						// and 1024 (1032 = 1024 | 8).
-						if ((softcardData.tokenFlags & 4) != 4 || (softcardData.tokenFlags & 1032) == 1032)
+						if ((softcardData.tokenFlags & SoftcardData.TOKEN_LOGIN_NEED) != SoftcardData.TOKEN_LOGIN_NEED || (softcardData.tokenFlags & 1032) == 1032)
 						{
 							list.Add(softcardData);
 						}
@@ -1078,7 +1078,7 @@ namespace CloudService
 					if (softcardData.valid)
 					{
 						// This uses the same card filter as certificate request generation.
-						if ((softcardData.tokenFlags & 4) != 4 || (softcardData.tokenFlags & 1032) == 1032)
+						if ((softcardData.tokenFlags & SoftcardData.TOKEN_LOGIN_NEED) != SoftcardData.TOKEN_LOGIN_NEED || (softcardData.tokenFlags & 1032) == 1032)
 						{
 							list.Add(softcardData);
 						}
@@ -1225,7 +1225,7 @@ namespace CloudService
 						continue;
 					}
 					// Only cards with flag 4 set and flag 1024 clear can be initialised.
-					if ((softcardData.tokenFlags & 4) == 4 && (softcardData.tokenFlags & 1024) == 0 && softcardData.valid)
+					if ((softcardData.tokenFlags & SoftcardData.TOKEN_LOGIN_NEED) == SoftcardData.TOKEN_LOGIN_NEED && (softcardData.tokenFlags & SoftcardData.TOKEN_PERSONALIZED) == 0 && softcardData.valid)
 					{
 						list.Add(softcardData);
 					}

@@ -613,7 +613,7 @@ namespace CloudService
             ltCardNo.Text = tmp;
 
             /* autoryzacja PIN */
-            if ((certs[cbCertList.SelectedIndex].card.tokenFlags & 4) == 4) /* PIN wymagany */
+            if ((certs[cbCertList.SelectedIndex].card.tokenFlags & SoftcardData.TOKEN_LOGIN_NEED) == SoftcardData.TOKEN_LOGIN_NEED) /* PIN wymagany */
             {
                 lPin.Visible = true;
                 tPin.Visible = true;
