@@ -118,7 +118,7 @@ namespace CloudService
                   cd.sadEnabled = false;
                 else
                   cd.sadEnabled = true;
-                if (cd.certType == CloudData.QSIG_CERTTYPE_QSEAL)
+                if (cd.certType == CloudData.CERT_TYPE_QSEAL)
                 {
                   if (MainForm.optionHideSeals)
                   {
@@ -244,22 +244,22 @@ namespace CloudService
       // An unlisted type value leaves the type row empty.
       switch (((CertData)lbCertList.Items[e.Index]).certType)
       {
-        case CloudData.QSIG_CERTTYPE_UNKNOWN:
+        case CloudData.CERT_TYPE_UNKNOWN:
           detailsString = detailsString + MainForm.texts.GetString("CertTypeUnknown", MainForm.ci);
           break;
-        case CloudData.QSIG_CERTTYPE_QUAL:
+        case CloudData.CERT_TYPE_Q:
           detailsString = detailsString + MainForm.texts.GetString("CertTypeQ", MainForm.ci);
           break;
-        case CloudData.QSIG_CERTTYPE_NONQUAL:
+        case CloudData.CERT_TYPE_NQ:
           detailsString = detailsString + MainForm.texts.GetString("CertTypeNQ", MainForm.ci);
           break;
-        case CloudData.QSIG_CERTTYPE_QSEAL:
+        case CloudData.CERT_TYPE_QSEAL:
           detailsString = detailsString + MainForm.texts.GetString("CertTypeQSeal", MainForm.ci);
           break;
-        case CloudData.QSIG_CERTTYPE_QNATURAL:
+        case CloudData.CERT_TYPE_QNATURAL:
           detailsString = detailsString + MainForm.texts.GetString("CertTypeQNatural", MainForm.ci);
           break;
-        case CloudData.QSIG_CERTTYPE_NONQUALCODE:
+        case CloudData.CERT_TYPE_NQCODE:
           detailsString = detailsString + MainForm.texts.GetString("CertTypeNQCode", MainForm.ci);
           break;
       }

@@ -44,13 +44,6 @@ namespace CloudService
         public const int CERT_TYPE_QNATURAL   = 4;
         public const int CERT_TYPE_NQCODE     = 5;
 
-        public const int QSIG_CERTTYPE_UNKNOWN     = CERT_TYPE_UNKNOWN;
-        public const int QSIG_CERTTYPE_QUAL        = CERT_TYPE_Q;
-        public const int QSIG_CERTTYPE_NONQUAL     = CERT_TYPE_NQ;
-        public const int QSIG_CERTTYPE_QSEAL       = CERT_TYPE_QSEAL;
-        public const int QSIG_CERTTYPE_QNATURAL    = CERT_TYPE_QNATURAL;
-        public const int QSIG_CERTTYPE_NONQUALCODE = CERT_TYPE_NQCODE;
-
         public const int CERT_STATUS_UNKNOWN   = 0;
         public const int CERT_STATUS_VALID     = 1;
         public const int CERT_STATUS_EXPIRED   = 2;
