@@ -443,14 +443,13 @@ namespace CloudService
 		}
 		public void loginUser(int reqProcess)
 		{
-			// Only one dialog is open at a time. An earlier one is closed and disposed, and errors
-			// from this are ignored.
+			// Only one dialog is open at a time. An earlier one is closed (its own ShowDialog caller
+			// carries on once it returns), and errors from this are ignored.
 			if (this.currentDialog != null)
 			{
 				try
 				{
 					this.currentDialog.Close();
-					this.currentDialog.Dispose();
 				}
 				catch
 				{
@@ -855,7 +854,6 @@ namespace CloudService
 			if (this.currentDialog != null)
 			{
 				this.currentDialog.Close();
-				this.currentDialog.Dispose();
 				this.currentDialog = null;
 			}
 			int certCount = 0;
@@ -920,7 +918,6 @@ namespace CloudService
 			if (this.currentDialog != null)
 			{
 				this.currentDialog.Close();
-				this.currentDialog.Dispose();
 				this.currentDialog = null;
 			}
 			this.currentDialog = new OptionsForm();
@@ -933,7 +930,6 @@ namespace CloudService
 			if (this.currentDialog != null)
 			{
 				this.currentDialog.Close();
-				this.currentDialog.Dispose();
 				this.currentDialog = null;
 			}
 			this.currentDialog = new AboutForm();
@@ -945,7 +941,6 @@ namespace CloudService
 			if (this.currentDialog != null)
 			{
 				this.currentDialog.Close();
-				this.currentDialog.Dispose();
 				this.currentDialog = null;
 			}
 			int certCount = 0;
@@ -976,7 +971,6 @@ namespace CloudService
 			if (this.currentDialog != null)
 			{
 				this.currentDialog.Close();
-				this.currentDialog.Dispose();
 				this.currentDialog = null;
 			}
 			int validCount = 0;
@@ -1004,7 +998,6 @@ namespace CloudService
 			if (this.currentDialog != null)
 			{
 				this.currentDialog.Close();
-				this.currentDialog.Dispose();
 				this.currentDialog = null;
 			}
 			bool uIShowQCertGenerateRequest = Config.getUIShowQCertGenerateRequest();
@@ -1053,7 +1046,6 @@ namespace CloudService
 			if (this.currentDialog != null)
 			{
 				this.currentDialog.Close();
-				this.currentDialog.Dispose();
 				this.currentDialog = null;
 			}
 			bool uIShowQCertDeleteRequests = Config.getUIShowQCertDeleteRequests();
@@ -1099,7 +1091,6 @@ namespace CloudService
 			if (this.currentDialog != null)
 			{
 				this.currentDialog.Close();
-				this.currentDialog.Dispose();
 				this.currentDialog = null;
 			}
 			int validCount = 0;
@@ -1130,7 +1121,6 @@ namespace CloudService
 			if (this.currentDialog != null)
 			{
 				this.currentDialog.Close();
-				this.currentDialog.Dispose();
 				this.currentDialog = null;
 			}
 			int operation = 0;
@@ -1202,7 +1192,6 @@ namespace CloudService
 			if (this.currentDialog != null)
 			{
 				this.currentDialog.Close();
-				this.currentDialog.Dispose();
 				this.currentDialog = null;
 			}
 			bool uIShowQCardInit = Config.getUIShowQCardInit();
@@ -1248,7 +1237,6 @@ namespace CloudService
 			if (this.currentDialog != null)
 			{
 				this.currentDialog.Close();
-				this.currentDialog.Dispose();
 				this.currentDialog = null;
 			}
 			this.currentDialog = new PersonalizeCardForm();

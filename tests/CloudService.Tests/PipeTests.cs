@@ -17,8 +17,8 @@ namespace CloudService.Tests
 {
     /// <summary>
     /// Requests from local applications through the named pipe, served by the pipe threads a
-    /// MainForm starts; the MainForm runs on its own thread with a message loop, as in the
-    /// program. Card 1111000000000701 (PIN 7011) is this file's.
+    /// MainForm starts, and the tray menu's dialogs; the MainForm runs on its own thread with a
+    /// message loop, as in the program. Card 1111000000000701 (PIN 7011) is this file's.
     /// </summary>
     [Collection("server")]
     public class PipeTests : IClassFixture<PipeTests.Program>
@@ -56,7 +56,7 @@ namespace CloudService.Tests
                         Application.DoEvents();
                         Thread.Sleep(10);
                     }
-                });
+                }) { IsBackground = true };
                 ui.Start();
                 ready.WaitOne();
                 MainForm.ci = ci;
@@ -70,7 +70,9 @@ namespace CloudService.Tests
                     Form.Dispose();
                     stop = true;
                 }));
-                ui.Join();
+                // A dialog that a failed test leaves in a modal loop that cannot end keeps the
+                // thread; it is a background thread, so it does not keep the test run.
+                ui.Join(5000);
                 MainForm.mainFormDialog = null;
                 using (RegistryKey key = Registry.CurrentUser.CreateSubKey(registryKey))
                 {
@@ -119,6 +121,48 @@ namespace CloudService.Tests
         {
             object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             return ((Configuration)system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system)).AppSettings.Settings;
+        }
+
+        [Fact]
+        public void ATrayDialogChosenOverAnOpenDialogTakesItsPlace()
+        {
+            Assert.Equal(0u, server.Login("alice"));
+            MainForm main = program.Form;
+            bool aboutShown = false;
+            IAsyncResult done = main.BeginInvoke(new Action(() =>
+            {
+                using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 })
+                {
+                    bool aboutChosen = false;
+                    timer.Tick += (s, e) =>
+                    {
+                        AboutForm about = Application.OpenForms.OfType<AboutForm>().FirstOrDefault();
+                        if (!aboutChosen && main.currentDialog is CardListForm)
+                        {
+                            aboutChosen = true;
+                            // Chosen from the tray while the card list's modal loop runs, as a click is.
+                            main.BeginInvoke(new Action(() => Click(main, "miAboutStrip_Click")));
+                        }
+                        else if (about != null && !aboutShown)
+                        {
+                            aboutShown = true;
+                            about.BeginInvoke(new Action(about.Close));
+                        }
+                    };
+                    timer.Start();
+                    Click(main, "miManageCardCardList_Click");
+                }
+            }));
+            // A disposed dialog's modal loop never ends under Mono: the test fails instead of waiting.
+            Assert.True(done.AsyncWaitHandle.WaitOne(30000));
+            main.EndInvoke(done);
+            Assert.True(aboutShown);
+            Assert.Null(main.currentDialog);
+        }
+
+        static void Click(MainForm main, string handler)
+        {
+            typeof(MainForm).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { null, null });
         }
 
         [Fact]
